@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using IxvoLia.WelvonixDecoder32_Communication;
+
+namespace IxvoLia.WelvonixDecoder32_Communication.CMD
+{
+    /// <summary>
+    /// Asks the device to stop sampling; the request and the reply rules are the same as for
+    /// StartSampling.
+    /// </summary>
+    public class CMD_ICMD_StopSampling : STM32_Command_Base
+    {
+        private STM32CommandHeader _header = new STM32CommandHeader();
+        private UInt16 _frameCount = 1;
+        const UInt16 _defaultTimeout_ms = 200;
+        private UInt16 _frameNr = 0;
+
+
+        public CMD_ICMD_StopSampling()
+        {
+            _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
+            _header.Command = (ushort)eSTM32Commands.StopSampling;
+            // A bare header with no payload.
+            _header.Length = (ushort)12;
+        }
+
+        public override STM32CommandHeader Header
+        {
+            get { return _header; }
+        }
+
+        public override bool ResponseExpected
+        {
+            get { return true; }
+        }
+
+        public override int ResponseTimeout_ms
+        {
+            get { return _defaultTimeout_ms; }
+        }
+        public UInt16 FrameNr
+        {
+            get { return _frameNr; }
+        }
+
+        public UInt16 FrameCount
+        {
+            get { return _frameCount; }
+        }
+
+        /// <summary>
+        /// Writes the 12-byte header only, each field little-endian after the magic word.
+        /// </summary>
+        public override byte[] GetBytes()
+        {
+
+            return new List<byte>(64) {
+                // Magic Word 4 byte
+                (byte)(_header.Header & 0x000000FF),
+                (byte)((_header.Header >> 8) & 0x000000FF),
+                (byte)((_header.Header >> 16) & 0x000000FF),
+                (byte)((_header.Header >> 24) & 0x000000FF),
+                (byte)(_header.Command & 0xFF),
+                (byte)((_header.Command >> 8) & 0xFF),
+                (byte)(_header.Length & 0xFF),
+                (byte)((_header.Length >> 8) & 0xFF),
+                (byte)(_frameNr & 0xFF),
+                (byte)((_frameNr >> 8) & 0xFF),
+                (byte)(_frameCount & 0xFF),
+                (byte)((_frameCount >> 8) & 0xFF)
+            }.ToArray();
+        }
+
+        /// <summary>
+        /// Frame number and count are decoded but are not part of the decision.
+        /// </summary>
+        public override bool ValidateResponse(byte[] Data)
+        {
+            try
+            {
+                if (Data.Length < _header.Length) //make sure there are enough bytes
+                    return false;
+
+                int index = 0;
+
+                String MagicWord = Encoding.ASCII.GetString(Data, index, 4);
+                index += 4;
+                UInt16 Command = (UInt16)((Data[index] << 0x00) | (Data[index + 1] << 0x08));
+                index += 2;
+                UInt16 Length = (UInt16)((Data[index] << 0x00) | (Data[index + 1] << 0x08));
+                index += 2;
+                UInt16 FrameNr = (UInt16)((Data[index] << 0x00) | (Data[index + 1] << 0x08));
+                index += 2;
+                UInt16 FrameCount = (UInt16)((Data[index] << 0x00) | (Data[index + 1] << 0x08));
+                index += 2;
+
+                if (!MagicWord.Contains("ICMD")) return false;
+
+                if ((Command & 0x0FFF) == _header.Command)//response for command found, parse the response
+                    return true;
+                else return false;
+            }
+            catch (Exception ex)
+            {
+            }
+
+            return false;
+        }
+
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
+{
+    /// <summary>
+    /// A header-only command with id 6. The 12-byte frame holds the ICMD tag, command, length,
+    /// frame number and frame count, all little-endian.
+    /// </summary>
+    public class CMD_C7083_ClearSamples : STM32_Command_Base
+    {
+        STM32CommandHeader _header; //command header
+
+        private const int _defaultTimeout_ms = 200; // determines default timeout while sending command
+
+        ushort _frameNr; //used to send commands in sequence
+        ushort _frameCount = 1; //total number of sequences
+
+        public CMD_C7083_ClearSamples()
+            : base()
+        {
+            // The four ASCII bytes are read into a uint on a little-endian host, so the shifts
+            // below send them out again in the order I, C, M, D.
+            _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
+            _header.Command = 6;
+            _header.Length = 12;
+        }
+
+        public override STM32CommandHeader Header
+        {
+            get { return _header; }
+        }
+
+        public override bool ResponseExpected
+        {
+            get { return true; }
+        }
+
+        public override int ResponseTimeout_ms
+        {
+            get { return _defaultTimeout_ms; }
+        }
+
+        public ushort FrameNr
+        {
+            get { return _frameNr; }
+        }
+
+        public ushort FrameCount
+        {
+            get { return _frameCount; }
+        }
+
+        public override byte[] GetBytes()
+        {
+            List<byte> ret = new List<byte>(64);
+            ret.Add((byte)((_header.Header >> 0) & 255));
+            ret.Add((byte)((_header.Header >> 8) & 255));
+            ret.Add((byte)((_header.Header >> 16) & 255));
+            ret.Add((byte)((_header.Header >> 24) & 255));
+
+            ret.Add((byte)((_header.Command >> 0) & 255));
+            ret.Add((byte)((_header.Command >> 8) & 255));
+
+            ret.Add((byte)((_header.Length >> 0) & 255));
+            ret.Add((byte)((_header.Length >> 8) & 255));
+
+            ret.Add((byte)((_frameNr >> 0) & 255));
+            ret.Add((byte)((_frameNr >> 8) & 255));
+
+            ret.Add((byte)((_frameCount >> 0) & 255));
+            ret.Add((byte)((_frameCount >> 8) & 255));
+
+            return ret.ToArray();
+        }
+
+        public override bool ValidateResponse(byte[] Data)
+        {
+            try
+            {
+                // Any response shorter than the 12-byte header is rejected before the header
+                // fields are read.
+                if (Data.Length < _header.Length) return false;
+
+                int c = 0;
+
+                string HeaderId = Encoding.ASCII.GetString(Data, c, 4); c += 4;
+                ushort command = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+                ushort length = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2; //always zero in response
+                ushort frameNr = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+                ushort frameCount = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+
+                if (!HeaderId.Contains("ICMD"))
+                {
+                    return false;
+                }
+
+                // Only the low 12 bits are compared, so any flag bits the device sets in the top
+                // four bits are ignored.
+                if (((command & 0xFFF) == _header.Command))
+                {
+                    return true;
+                }
+
+            }
+
+            catch(Exception )
+            { }
+            return false;
+
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
+{
+    /// <summary>
+    /// A header-only command with id 4. It has the longest timeout of these commands.
+    /// </summary>
+    public class CMD_C7083_SetDeviceConfig : STM32_Command_Base
+    {
+        STM32CommandHeader _header; //command header
+
+        /// <summary>
+        /// 3500 ms, compared with 200 ms for the other commands.
+        /// </summary>
+        private const int _defaultTimeout_ms = 3500; // determines default timeout while sending command
+
+        ushort _frameNr; //used to send commands in sequence
+        ushort _frameCount = 1; //total number of sequences
+
+        public CMD_C7083_SetDeviceConfig()
+            : base()
+        {
+            _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
+            _header.Command = 4; 
+            _header.Length = 12;
+        }
+
+        public override STM32CommandHeader Header
+        {
+            get { return _header; }
+        }
+
+        public ushort FrameNr
+        {
+            get { return _frameNr; }
+        }
+
+        public ushort FrameCount
+        {
+            get { return _frameCount; }
+        }
+
+        public override bool ResponseExpected
+        {
+            get { return true; }
+        }
+
+        public override int ResponseTimeout_ms
+        {
+            get { return _defaultTimeout_ms; }
+        }
+
+        public override byte[] GetBytes()
+        {
+            List<byte> ret = new List<byte>(64);
+            ret.Add((byte)((_header.Header >> 0) & 255));
+            ret.Add((byte)((_header.Header >> 8) & 255));
+            ret.Add((byte)((_header.Header >> 16) & 255));
+            ret.Add((byte)((_header.Header >> 24) & 255));
+
+            ret.Add((byte)((_header.Command >> 0) & 255));
+            ret.Add((byte)((_header.Command >> 8) & 255));
+
+            ret.Add((byte)((_header.Length >> 0) & 255));
+            ret.Add((byte)((_header.Length >> 8) & 255));
+
+            ret.Add((byte)((_frameNr >> 0) & 255));
+            ret.Add((byte)((_frameNr >> 8) & 255));
+
+            ret.Add((byte)((_frameCount >> 0) & 255));
+            ret.Add((byte)((_frameCount >> 8) & 255));
+
+            return ret.ToArray();
+        }
+
+        public override bool ValidateResponse(byte[] Data)
+        {
+            try
+            {
+                
+                // Responses shorter than the 12-byte header are rejected.
+                if (Data.Length < _header.Length) return false;
+
+                int c = 0;
+
+                string HeaderId = Encoding.ASCII.GetString(Data, c, 4); c += 4;
+                ushort command = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+                ushort length = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2; //always zero in response
+                ushort frameNr = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+                ushort frameCount = (ushort)(Data[c] | (Data[c + 1] << 8)); c += 2;
+
+                if (!HeaderId.Contains("ICMD")) return false;
+                // The command id is matched on its low 12 bits, and the frame numbering is not
+                // checked.
+                if ((command & 0xFFF) == _header.Command) return true;
+
+
+            }
+            catch (Exception ) { }
+            return false;
+
+        }
+    }
+}

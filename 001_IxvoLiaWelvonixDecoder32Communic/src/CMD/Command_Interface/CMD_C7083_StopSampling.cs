@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
+{
+  /// <summary>
+  /// Stop-sampling request. The packet is the header alone, sent as frame 0 of 1. The reply is
+  /// checked for the magic and the masked command ID only.
+  /// </summary>
+  public class CMD_C7083_StopSampling : STM32_Command_Base
+  {
+    #region variables, constructor
+
+    private STM32CommandHeader _header;
+    private const int _defaultTimeout_ms = 200;
+
+    private ushort _frameNr;
+    /// <summary>
+    /// Default 1 pairs with frame number 0 for a single-frame command.
+    /// </summary>
+    private ushort _frameCount = 1;
+
+    public CMD_C7083_StopSampling()
+    {
+      _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
+      _header.Command = (ushort)eCommandID.CMD_STOP_SAMPLING;
+      // Twelve bytes: magic 4, command 2, length 2, frame number 2, frame count 2.
+      _header.Length = 12;
+    }
+
+    #endregion
+
+
+
+    #region properties
+
+    public override STM32CommandHeader Header { get { return _header; } }
+    public override bool ResponseExpected {  get { return true; } }
+    public override int ResponseTimeout_ms {  get { return _defaultTimeout_ms; } }
+
+    public ushort FrameNr { get { return _frameNr; } }
+    public ushort FrameCount {  get { return _frameCount; } }
+
+    #endregion
+
+
+
+    #region functions
+
+    public override byte[] GetBytes()
+    {
+      List<byte> _bytes = new List<byte>
+      {
+        (byte)((_header.Header >>  0) & 0xFF),
+        (byte)((_header.Header >>  8) & 0xFF),
+        (byte)((_header.Header >> 16) & 0xFF),
+        (byte)((_header.Header >> 24) & 0xFF),
+
+        (byte)((_header.Command >> 0) & 0xFF),
+        (byte)((_header.Command >> 8) & 0xFF),
+
+        (byte)((_header.Length >> 0) & 0xFF),
+        (byte)((_header.Length >> 8) & 0xFF),
+
+        (byte)((_frameNr >> 0) & 0xFF),
+        (byte)((_frameNr >> 8) & 0xFF),
+
+        (byte)((_frameCount >> 0) & 0xFF),
+        (byte)((_frameCount >> 8) & 0xFF)
+      };
+
+      return _bytes.ToArray();
+    }
+
+    public override bool ValidateResponse(byte[] Data)
+    {
+      try
+      {
+        // Guards the fixed 12-byte parse below. A null or short array never reaches the field
+        // reads.
+        if (Data.Length < _header.Length)
+        {
+          return false;
+        }
+
+        int _offset = 0;
+
+        string _HeaderText = Encoding.ASCII.GetString(Data, _offset, 4);
+        _offset += 4;
+
+        UInt16 _Command = (UInt16)(UInt16)(Data[_offset + 0] | (Data[_offset + 1] << 8));
+        _offset += 2;
+
+        UInt16 _Length = (UInt16)(Data[_offset + 0] | (Data[_offset + 1] << 8));
+        _offset += 2;
+
+        UInt16 _FrameNr = (UInt16)(Data[_offset + 0] | (Data[_offset + 1] << 8));
+        _offset += 2;
+
+        UInt16 _FrameCount = (UInt16)(Data[_offset + 0] | (Data[_offset + 1] << 8));
+        _offset += 2;
+
+
+        // Contains on a four-character string is the same as an exact match. Bytes above 0x7F
+        // decode as '?' and fail.
+        if (_HeaderText.Contains("ICMD") == false)
+        {
+          return false;
+        }
+
+        // Upper four bits of the echoed command are not compared.
+        if ((_Command & 0x0FFF) == _header.Command)
+        {
+          return true;
+        }
+      }
+      catch (Exception)
+      { }
+
+      return false;
+    }
+
+    #endregion
+
+  }
+}

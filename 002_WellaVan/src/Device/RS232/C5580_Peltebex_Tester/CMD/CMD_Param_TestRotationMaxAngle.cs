@@ -1,0 +1,164 @@
+using System.Collections.Generic;
+using System.Linq;
+using WellaVan.Util;
+
+namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
+{
+    /// <summary>
+    /// Sets the rotation maximum angle parameter on the rig as one frame of command byte, angle
+    /// byte and checksum; the reply is expected to echo the command.
+    /// </summary>
+    public class CMD_Param_TestRotationMaxAngle : Communication.Command_Base
+    {
+        private const byte _cmd = 0x9F;
+
+        private byte _angle;
+        private List<byte> _cmdData;
+        private byte _len = PeltebexTestCommand.GetLength(_cmd);
+        private byte _responseLen = PeltebexTestCommand.GetResponseLength(_cmd);
+        private bool _validationDone = false;
+
+        public CMD_Param_TestRotationMaxAngle(int Angle)
+        {
+            // The cast keeps only the low eight bits, so 300 is sent as 44 and -1 as 255; callers
+            // must pass 0 to 255.
+            _angle = (byte)Angle;
+        }
+        public byte Angle
+        {
+            get
+            {
+                return _angle;
+            }
+            set
+            {
+                _angle = value;
+            }
+        }
+
+        public override byte Command
+        {
+            get
+            {
+                return _cmd;
+            }
+        }
+
+        public override byte Length
+        {
+            get
+            {
+                return _len;
+            }
+        }
+
+        public override byte CRC
+        {
+            get { return RawData.Last(); }
+        }
+        public override int ResponseLength
+        {
+            get
+            {
+                return _responseLen;
+            }
+        }
+
+        public override List<byte> RawData
+        {
+            get
+            {
+                // Rebuilt on every read, so CRC and Send always reflect the current Angle; the
+                // list is a fresh copy each time.
+                _cmdData = new List<byte>(_len);
+                _cmdData.Add(_cmd);
+                _cmdData.Add(_angle);
+
+                // The checksum covers the command and angle bytes only and must be computed before
+                // it is appended.
+                byte c = WellaVan.Util.CRC.GetCRC(_cmdData);
+                _cmdData.Add(c);
+
+                return _cmdData;
+            }
+        }
+
+        public override bool Send(Interface.WelvonixDevice TargetDevice)
+        {
+            TargetDevice.Write(RawData);
+            return true;
+        }
+
+        public override Communication.eCommunicationErrors ValidateResponse(byte[] ReceivedData)
+        {
+            // An empty reply is rejected without counting an error or marking validation as done.
+            if (ReceivedData.Length < 1)
+                return Communication.eCommunicationErrors.InvalidFrame;
+
+            _validationDone = true;
+
+            if (!WellaVan.Util.CRC.isCRCValid(ReceivedData))
+            {
+                ErrorCount++;
+                return Communication.eCommunicationErrors.InvalidCRC;
+            }
+            // Reply byte 0 is 0xB9 for a rejection and 0xBA for an acknowledgement; byte 1 must
+            // equal this command for either to count.
+            if (ReceivedData[0] == 0xB9 && ReceivedData[1] == Command)
+            {
+                ErrorCount++;
+                return Communication.eCommunicationErrors.CommandNAK;
+
+            }
+            if (ReceivedData[0] == 0xBA && ReceivedData[1] == Command)
+            {
+                // On acknowledgement the angle reported back by the rig replaces the value that
+                // was sent.
+                Angle = ReceivedData[2];
+                return Communication.eCommunicationErrors.None;
+            }
+
+            ErrorCount++;
+            return Communication.eCommunicationErrors.InvalidFrame;
+        }
+        public override int FrameNumber
+        {
+            get
+            {
+                return 1;
+            }
+        }
+
+        public override int FrameCount
+        {
+            get
+            {
+                return 1;
+            }
+        }
+
+        public override bool ResponseExpected
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override bool ValidationDone
+        {
+            get
+            {
+                return _validationDone;
+            }
+        }
+
+        public override byte TargetAddr
+        {
+            get
+            {
+                return 0x00;
+            }
+        }
+    }
+}
