@@ -36,8 +36,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("CONF"), 0);
             // The ACK/NAK value is ORed into the command code. Its bits must not overlap the bits
-            // of ICMD_DATAFRAME, or the command becomes ambiguous.
-            _header.Command = (ushort)(((ushort)eSTM32Commands.ICMD_DATAFRAME) | ACK_NAK_Frame);
+            // of CMD_DataFrame, or the command becomes ambiguous.
+            _header.Command = (ushort)(((ushort)eSTM32Commands.CMD_DataFrame) | ACK_NAK_Frame);
             // The length is 8 header bytes plus 2 bytes of frame number and 2 bytes of frame
             // count.
             _header.Length = 0x000C; // command length plus the parameter quantity in bytes

@@ -29,7 +29,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_Config_SetParameter(eConfigTarget ConfigTarget):base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("CONF"), 0);
-            _header.Command = (ushort)eSTM32Commands.CMD_SET_PARAMETER;
+            _header.Command = (ushort)eSTM32Commands.CONF_SetParameter;
             // The stated length of 13 is one byte more than the 9 bytes GetBytes writes.
             _header.Length =  0x000D; // 13 byte total
             this.ConfigTarget = ConfigTarget;

@@ -62,7 +62,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_DataFrame(UInt16 PayloadByteCount, UInt16 FrameNumber, UInt16 FrameCount, List<Byte> Data) : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ICMD_DATAFRAME;
+            _header.Command = (ushort)eSTM32Commands.CMD_DataFrame;
             _header.Length = (ushort)(12 + PayloadByteCount); // command length plus the parameter quantity in bytes
             _payloadLength = PayloadByteCount;
             _payload = Data;

@@ -50,7 +50,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
             // The four ASCII bytes of "ICMD" read as a little-endian UInt32, so GetBytes writes
             // them back in the same order they appear in the text.
             _header.Header  = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)Command_Interface.ECommand.GetDeviceConfig;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceConfig;
             // Length 12 matches the frame GetBytes builds: 4 header bytes, then command, length,
             // frame number and frame count at 2 bytes each.
             _header.Length  = 12;

@@ -19,7 +19,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_GetDeviceState()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.GetDeviceState;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceState;
             _header.Length = (ushort)12;
         }
 

@@ -24,7 +24,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
             // The four ASCII bytes become a UInt32 in the machine's byte order, so on a
             // little-endian host GetBytes sends them back out in their original order.
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ParamGetLEDCfg;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetLEDConfig;
             // 14 bytes: 12 for the common header plus 2 for the configuration index.
             _header.Length = (ushort)14;
             _cfgIndex = ConfigurationIndex;

@@ -22,7 +22,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_GetLEDState()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ParamGetLEDState;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetLEDState;
             // The request is only the 12-byte header and carries no payload.
             _header.Length = (ushort)12;
         }

@@ -23,7 +23,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_GetSamples()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.GetSamples;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetSamples;
             _header.Length = (ushort)12;
         }
 

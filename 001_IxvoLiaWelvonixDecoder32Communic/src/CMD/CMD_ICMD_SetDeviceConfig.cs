@@ -23,7 +23,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_SetDeviceConfig()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.SetDeviceConfig;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetDeviceConfig;
             _header.Length = (ushort)12;
         }
 

@@ -22,7 +22,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_SetLEDConfig(UInt16 ConfigurationIndex)
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ParamSetLEDCfg;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetLEDConfig;
             // 14 bytes: 12 for the header plus 2 for the index.
             _header.Length = (ushort)14;
             _cfgIndex = ConfigurationIndex;

@@ -22,7 +22,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_SetLEDState(UInt16 NewLEDState)
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ParamSetLEDState;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetLEDState;
             // 14 bytes: 12 for the header plus 2 for the requested state.
             _header.Length = (ushort)14;
             _newLEDStatus = NewLEDState;

@@ -20,7 +20,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_StartSampling()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.StartSampling;
+            _header.Command = (ushort)eSTM32Commands.ICMD_StartSampling;
             // A bare header with no payload.
             _header.Length = (ushort)12;
         }

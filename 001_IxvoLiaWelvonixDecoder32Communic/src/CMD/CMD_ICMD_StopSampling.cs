@@ -21,7 +21,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_StopSampling()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.StopSampling;
+            _header.Command = (ushort)eSTM32Commands.ICMD_StopSampling;
             // A bare header with no payload.
             _header.Length = (ushort)12;
         }

@@ -7,7 +7,7 @@ using IxvoLia.WelvonixDecoder32_Communication;
 namespace IxvoLia.WelvonixDecoder32_Communication.CMD
 {
     /// <summary>
-    /// Uses the same ParamGetLEDCfg command as CMD_ICMD_GetLEDConfig but sends no configuration
+    /// Uses the same ICMD_GetLEDConfig command as CMD_ICMD_GetLEDConfig but sends no configuration
     /// index, so the frame is only 12 bytes.
     /// </summary>
     public class CMD_OptSwitch_GetLEDConfig : STM32_Command_Base
@@ -21,7 +21,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_OptSwitch_GetLEDConfig()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.ParamGetLEDCfg;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetLEDConfig;
             // 12 bytes, so no index field follows the header.
             _header.Length = (ushort)12;
         }

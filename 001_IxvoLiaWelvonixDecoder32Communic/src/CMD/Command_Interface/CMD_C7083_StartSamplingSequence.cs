@@ -27,7 +27,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // GetBytes emits this value low byte first. Because BitConverter read the four ASCII bytes
       // in host order, the wire shows "ICMD" on a little-endian host.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_START_SAMPLING_SEQUENCE;
+      _header.Command = (ushort)eSTM32Commands.ICMD_StartSamplingSequence;
       // 4 magic + 2 command + 2 length + 2 frame number + 2 frame count = 12 bytes.
       _header.Length = 12;
     }

@@ -27,7 +27,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // The shift-and-mask in GetBytes writes this low byte first. The bytes come out as "ICMD"
       // again when the host is little-endian.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_START_ZERO_SEQUENCE;
+      _header.Command = (ushort)eSTM32Commands.ICMD_StartZeroSequence;
       // Four fields of 4, 2, 2 and 2 bytes plus the 2-byte frame count: 12 in total.
       _header.Length = 12;
     }

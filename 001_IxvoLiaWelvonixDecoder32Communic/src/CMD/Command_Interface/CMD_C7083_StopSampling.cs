@@ -25,7 +25,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
     public CMD_C7083_StopSampling()
     {
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_STOP_SAMPLING;
+      _header.Command = (ushort)eSTM32Commands.ICMD_StopSampling;
       // Twelve bytes: magic 4, command 2, length 2, frame number 2, frame count 2.
       _header.Length = 12;
     }

@@ -23,7 +23,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // GetBytes writes least significant byte first. The wire magic reads "ICMD" when
       // BitConverter used little-endian order.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_STOP_SAMPLING_SEQUENCE;
+      _header.Command = (ushort)eSTM32Commands.ICMD_StopSamplingSequence;
       // 4 + 2 + 2 + 2 + 2 = 12 bytes. This must match the list built in GetBytes.
       _header.Length = 12;
     }

@@ -21,7 +21,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
     public CMD_C7374_GetDeviceSettings()
     {
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_GET_DEVICE_SETTINGS;
+      _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceSettings;
       // Header-only packet: 4 magic + 2 command + 2 length + 2 frame number + 2 frame count = 12
       // bytes.
       _header.Length = 12;

@@ -27,7 +27,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // Written low byte first by GetBytes, so a little-endian BitConverter read puts "ICMD" on
       // the wire.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_SET_LED_CONFIG;
+      _header.Command = (ushort)eSTM32Commands.ICMD_SetLEDConfig;
       // No payload: 4 + 2 + 2 + 2 + 2 = 12.
       _header.Length = 12;
     }

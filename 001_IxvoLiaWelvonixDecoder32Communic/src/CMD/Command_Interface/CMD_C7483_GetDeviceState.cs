@@ -27,7 +27,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
     public CMD_C7483_GetDeviceState()
     {
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_GET_DEVICECALIBRATIONSTATE;
+      _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceState;
       // The request is header only, 12 bytes, although the reply carries two more.
       _header.Length = 12;
     }

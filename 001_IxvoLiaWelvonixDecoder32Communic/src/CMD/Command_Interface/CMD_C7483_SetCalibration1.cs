@@ -25,7 +25,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
     public CMD_C7483_SetCalibration1()
     {
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_SET_CALIBRATION1;
+      _header.Command = (ushort)eSTM32Commands.ICMD_SetCalibration_1;
       // Header only: magic 4, command 2, length 2, frame number 2, frame count 2 = 12.
       _header.Length = 12;
     }

@@ -24,7 +24,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // GetBytes emits this least significant byte first, restoring "ICMD" order on a
       // little-endian host.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_SET_CALIBRATION2;
+      _header.Command = (ushort)eSTM32Commands.ICMD_SetCalibration_2;
       // 4 + 2 + 2 + 2 + 2 = 12. This must stay equal to the byte count in GetBytes.
       _header.Length = 12;
     }

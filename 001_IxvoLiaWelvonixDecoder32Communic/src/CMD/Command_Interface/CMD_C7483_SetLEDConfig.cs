@@ -34,7 +34,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       }
 
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_SET_LED_CONFIG;
+      _header.Command = (ushort)eSTM32Commands.ICMD_SetLEDConfig;
       // 12 header bytes plus 3 colour bytes = 15.
       _header.Length = 15;
 

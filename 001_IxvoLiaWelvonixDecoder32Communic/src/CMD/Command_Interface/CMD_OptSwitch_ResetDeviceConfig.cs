@@ -24,7 +24,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
     public CMD_OptSwitch_ResetDeviceConfig()
     {
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_RESET_DEVICECONFIG;
+      _header.Command = (ushort)eSTM32Commands.ICMD_FactoryReset;
       // Magic 4, command 2, length 2, frame number 2, frame count 2 bytes.
       _header.Length = 12;
     }

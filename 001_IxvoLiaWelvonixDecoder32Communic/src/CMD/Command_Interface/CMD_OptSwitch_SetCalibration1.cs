@@ -26,7 +26,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
       // GetBytes writes this low byte first, so the wire reads "ICMD" when BitConverter used
       // little-endian order.
       _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-      _header.Command = (ushort)eCommandID.CMD_SET_CALIBRATION1;
+      _header.Command = (ushort)eSTM32Commands.ICMD_SetCalibration_1;
       // 4 + 2 + 2 + 2 + 2 = 12 bytes, header only.
       _header.Length = 12;
     }
