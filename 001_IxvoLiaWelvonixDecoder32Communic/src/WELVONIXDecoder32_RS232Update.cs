@@ -5,6 +5,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using System.IO.Ports;
 using Reporting;
+using RenbeRen.Device;
 
 namespace 
 IxvoLia

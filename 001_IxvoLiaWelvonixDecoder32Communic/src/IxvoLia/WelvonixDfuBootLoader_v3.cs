@@ -6,19 +6,6 @@ using Reporting;
 
 namespace IxvoLia
 {
-    /// <summary>
-    /// Identifies the target chip. UNKNOWN (0) is the default set by dfuInterfaceDetails.
-    /// </summary>
-    public enum eTarget_CPU
-    {
-        UNKNOWN = 0,
-        STM32F103_256KB,
-        TI430FR5969,
-        TI430FR6989,
-        TM4C123GH6PM,
-    }
-        
-
     public class dfuInterfaceDetails : HIDInterfaceDetails
     {
         public eTarget_CPU CPU;
