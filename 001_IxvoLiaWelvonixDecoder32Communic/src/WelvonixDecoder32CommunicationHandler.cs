@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IxvoLia.WelvonixDecoder32_Communication.CMD;
 using IxvoLia.WelvonixDecoder32_Communication.Info;
+using Command_Interface = IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface;
 using WellaVan.Device.Communication.DeviceEventArgs;
 using WellaVan.Interface;
 using WellaVan;
@@ -188,10 +189,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         private PayloadBuffer _Payload = null;
 
         /// <summary>
-        /// Stays Unknown until a caller sets Command_InterfaceType. Until then, every
+        /// Stays None until a caller sets Command_InterfaceType. Until then, every
         /// ITargetInterface_Command call builds no frame and sends nothing.
         /// </summary>
-        private eCommandInterfaceType targetCommandInterfaceType = eCommandInterfaceType.Unknown;
+        private eCommandInterfaceType targetCommandInterfaceType = eCommandInterfaceType.None;
 
         private Config_DeviceSettings _deviceCfg = null;
         private IxdaVel.KeyMapping.KeyMap _deviceKeyMap = null;
@@ -682,16 +683,17 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 {
                                     case eSTM32Commands.CONF_GetParameter:
 
-                                        // Length - d < 64 - d is the same as Length < 64. A
-                                        // shorter report yields Length bytes after the header, so
-                                        // Length 30 gives 30 bytes. Otherwise the rest of the
-                                        // report is taken, 56 bytes.
+                                        // Length - d < 64 - d is the same as Length < 64. Length
+                                        // counts from the start of the report, so a shorter report
+                                        // yields Length - d bytes after the header, and Length 30
+                                        // gives 22 bytes. Otherwise the rest of the report is
+                                        // taken, 56 bytes.
                                         if (ResponseHeader.Length - d < 64 - d)
-                                            segm = response.Data.Skip(d).Take(ResponseHeader.Length).ToArray();
+                                            segm = response.Data.Skip(d).Take(ResponseHeader.Length - d).ToArray();
                                         else
                                             segm = response.Data.Skip(d).Take(64 - d).ToArray();
 
-                                        new Config_DeviceSettings(segm);
+                                        Parse_ConfigData(eConfigTarget.DeviceSettings, segm.ToList());
                                         continue;
 
                                     case eSTM32Commands.CMD_DataFrame:
@@ -705,7 +707,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         d += 2;
 
                                         if (ResponseHeader.Length - d < 64 - d)
-                                            segm = response.Data.Skip(d).Take(ResponseHeader.Length).ToArray();
+                                            segm = response.Data.Skip(d).Take(ResponseHeader.Length - d).ToArray();
                                         else
                                             segm = response.Data.Skip(d).Take(64 - d).ToArray();
 
@@ -783,6 +785,11 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
                                 {
                                     case eSTM32Commands.CMD_DataFrame:
+                                        // This frame answers the confirm sent for the one before,
+                                        // so that confirm is retired.
+                                        if (_commandResponseQueue.TryPeek(out lastRequest) && lastRequest is CMD_ICMD_ConfirmFrame)
+                                            _commandResponseQueue.TryDequeue(out lastRequest);
+
                                         //send confirm frame
                                         FrmNr = BitConverter.ToUInt16(response.Data, d);
                                         d += 2;
@@ -868,7 +875,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             // Confirm frames can sit at the head of the response queue ahead of the real request.
             // Entries are taken while they are confirm frames and more remain. The last one taken
-            // stands in as the request being answered.
+            // stands in as the request being answered; with nothing else outstanding the confirm
+            // itself does.
             if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
             {
                //drop ack frames
@@ -880,7 +888,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                 while (_commandResponseQueue.TryDequeue(out d) && _commandResponseQueue.Count > 0 && d.GetType() == typeof(CMD_ICMD_ConfirmFrame));
 
-                LastCommand = d;
+                LastCommand = d ?? LastCommand;
             }
 
          
@@ -1429,7 +1437,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             if (this._USB_Device != null)
             {
-                if (!Welvonix_USB_Device.isInterfaceAvailable(this._USB_Device.DeviceInfo, eWELVONIX_USB_Device_TargetInterface.WELVONIX_Decoder))
+                if (!Welvonix_USB_Device.isInterfaceAvailable(this._USB_Device.DeviceInfo, eWELVONIX_USB_Device_TargetInterface.IF_Command))
                 {
                     if (this.IsConnected)
                     {
@@ -2166,6 +2174,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         parameter = new Command_Interface.C7507_DeviceSettings();
 
                         break;
+                    // C7374 asks with the same command 1 as CMD_C7083_GetDeviceSettings.
+                    case eCommandInterfaceType.C7374_JALVOTRO:
                     case eCommandInterfaceType.C7083_Wolf:
                         parameter = new Command_Interface.C7083_DeviceSettings();
                         break;
@@ -2201,6 +2211,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                     case eCommandInterfaceType.C7083_Wolf:
                     case eCommandInterfaceType.C7507_Wolf:
+                    case eCommandInterfaceType.C7374_JALVOTRO:
                         parameter = new Command_Interface.C7083_DeviceState();
                         break;
                     case eCommandInterfaceType.C7483_Alvira:
@@ -2217,9 +2228,6 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                     case eCommandInterfaceType.WELVONIX_OptSwitch:
 
                         parameter = new Command_Interface.WELVONIX_OptSwitch_DeviceState();
-
-                        break;
-                    case eCommandInterfaceType.C7374_JALVOTRO:
 
                         break;
 
@@ -2390,7 +2398,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         else if (setCommand != null)
                             parameter = new Command_Interface.WELVONIX_Decoder_LED_Status(setCommand.LEDStatus);
                         else
-                            parameter = new Command_Interface.WELVONIX_Decoder_LED_Status(CMD.Command_Interface.eLEDTargets.ERROR);
+                            parameter = new Command_Interface.WELVONIX_Decoder_LED_Status(CMD.Command_Interface.eLEDTargets.Unknown);
 
                         break;
 

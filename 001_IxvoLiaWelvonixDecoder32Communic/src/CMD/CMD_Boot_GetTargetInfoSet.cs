@@ -30,7 +30,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
             byte[] buffer = new byte[_header.Length];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
             System.Runtime.InteropServices.Marshal.StructureToPtr(_header, ptr, true);
-            System.Runtime.InteropServices.Marshal.Copy(ptr, buffer, 0, _header.Length);
+            System.Runtime.InteropServices.Marshal.Copy(ptr, buffer, 0, 8);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
 
             // The PID is written big-endian, unlike the little-endian header fields.

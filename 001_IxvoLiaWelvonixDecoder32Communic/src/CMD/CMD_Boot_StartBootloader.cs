@@ -33,7 +33,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
             byte[] buffer = new byte[_header.Length];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
             System.Runtime.InteropServices.Marshal.StructureToPtr(_header, ptr, true);
-            System.Runtime.InteropServices.Marshal.Copy(ptr, buffer, 0, _header.Length);
+            System.Runtime.InteropServices.Marshal.Copy(ptr, buffer, 0, 8);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
 
             // The PID sits just before the 8-byte sequence, at offsets 8 and 9, and is written
