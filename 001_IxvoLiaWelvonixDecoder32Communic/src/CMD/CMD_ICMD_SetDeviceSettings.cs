@@ -25,7 +25,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_ICMD_SetDeviceSettings(STM32_Parameter_Base Settings)
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)eSTM32Commands.SetDeviceSettings;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetDeviceSettings;
             _header.Length = (ushort)12;
             _settings = Settings;
         }
@@ -56,8 +56,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         }
 
         /// <summary>
-        /// Each call adds the payload size plus 4 to _header.Length again, so a second call sends
-        /// and validates against a larger length than the first.
+        /// Each call sets _header.Length to 12 plus the payload size plus 4, so a resend sends and
+        /// validates against the same length as the first.
         /// </summary>
         public override byte[] GetBytes()
         {
@@ -70,7 +70,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
 
             // Example: a 20-byte payload gives a length of 12 + 20 + 4 = 36, while the frame is 32
             // bytes long.
-            _header.Length += (UInt16)(payload_.Length + 4); //since this byte-stream has a payload, make sure the payload will fit
+            _header.Length = (UInt16)(12 + payload_.Length + 4); //since this byte-stream has a payload, make sure the payload will fit
 
             payload.Add((byte)(_header.Header & 0x000000FF));
             payload.Add((byte)((_header.Header >> 8) & 0x000000FF));

@@ -74,10 +74,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             else if (_settings_C7507 != null) settingsBytes = _settings_C7507.GetBytes();
             else throw new Exception("Unknown Settings!");
 
-            // This adds to the stored length, so every call makes it larger. For example, with 40
-            // settings bytes the first call gives 12+44=56 and a second call gives 100. Validation
-            // of the response also uses this larger length.
-            _header.Length += (ushort)(settingsBytes.Length + 4);
+            // Set anew on every call, so a resend keeps the length. For example, with 40 settings
+            // bytes it is 12+44=56. Validation of the response also uses this length.
+            _header.Length = (ushort)(12 + settingsBytes.Length + 4);
 
             ret.Add((byte)((_header.Header >> 0) & 255));
             ret.Add((byte)((_header.Header >> 8) & 255));

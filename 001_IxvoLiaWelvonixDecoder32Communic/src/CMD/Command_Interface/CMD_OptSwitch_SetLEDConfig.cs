@@ -7,8 +7,8 @@ using System.Text;
 namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 {
     /// <summary>
-    /// Sends LED values for command 13; the declared length is fixed at 24, that is 12 header bytes
-    /// plus 12 value bytes.
+    /// Sends LED values for command 13; the declared length is the 12 header bytes plus every value
+    /// byte sent.
     /// </summary>
     public class CMD_OptSwitch_SetLEDConfig :STM32_Command_Base
     {
@@ -97,8 +97,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             PayloadData.AddRange(HeaderPayload);
 
 
-            // Every byte passed in is appended, so an array longer than 12 makes the frame longer
-            // than its declared length of 24.
+            // Every byte passed in is appended, as the declared length counts them.
             PayloadData.AddRange(_LED_Values);
             
             Payload = PayloadData.ToArray();
@@ -112,7 +111,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
         {
             try
             {
-                // The reply must be at least 24 bytes, the declared length of the request.
+                // The reply must be at least as long as the declared length of the request.
                 if (Data.Length < _header.Length)
                 {
                     return false;
@@ -162,8 +161,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 
         public CMD_OptSwitch_SetLEDConfig(Byte[] LED_Values)
         {
-            // Fewer than 12 bytes cannot fill the payload that the fixed length of 24 declares. A
-            // null array throws NullReferenceException here.
+            // Fewer than 12 value bytes are refused. A null array throws NullReferenceException
+            // here.
             if (LED_Values.Length < 12)
             {
                 throw new Exception("Invalid Parameter!");
@@ -172,7 +171,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 
             _header.Header = BitConverter.ToUInt32(ASCIIEncoding.ASCII.GetBytes("ICMD"), 0);
             _header.Command = 13;
-            _header.Length = 24;
+            _header.Length = (ushort)(12 + LED_Values.Length);
 
 
             _LED_Values.AddRange(LED_Values);

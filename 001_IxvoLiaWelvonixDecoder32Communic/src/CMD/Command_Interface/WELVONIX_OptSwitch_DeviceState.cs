@@ -44,10 +44,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 
 
         /// <summary>
-        /// Parse does nothing, so Status changes only through the constructor or the public field.
+        /// The state is the first two payload bytes (bytes 12-13 of the reply), low byte first.
         /// </summary>
         public override void Parse(byte[] Data)
         {
+            if (Data != null && Data.Length > 1)
+                Status = (UInt16)(Data[0] | (Data[1] << 8));
         }
     }
 }
