@@ -5,6 +5,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using System.IO.Ports;
 using Reporting;
+using RenbeRen.Device;
 
 namespace 
 IxvoLia
@@ -46,8 +47,7 @@ IxvoLia
         const int timeOut_ms = 1000;                    //Communication timeout in ms
 
         /// <summary>
-        /// Set by DataReceiveHandler after each driver notification. Erase and LeaveBootLoader wait
-        /// on it, while StartBootLoader, Read and Write poll BytesToRead directly.
+        /// Set by DataReceiveHandler after each driver notification.
         /// </summary>
         public AutoResetEvent DataReceivedEvent = new AutoResetEvent(false); //Event which is raised whenever data is received
 
@@ -58,8 +58,8 @@ IxvoLia
         int expectedResponseLen = 1;
 
         /// <summary>
-        /// Filled on the driver's receive thread and drained by Erase and LeaveBootLoader, hence a
-        /// concurrent queue.
+        /// Filled by ReceiveResponse (or the driver's receive thread) and drained by Erase and
+        /// LeaveBootLoader, hence a concurrent queue.
         /// </summary>
         ConcurrentQueue<DeviceRawData> inBuffer;
 
@@ -110,6 +110,23 @@ IxvoLia
             }
         }
 
+
+        /// <summary>
+        /// Waits up to timeout_ms for a reply and queues what is pending in inBuffer, polling
+        /// BytesToRead as Read and Write do.
+        /// </summary>
+        void ReceiveResponse(int timeout_ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
+            while ((serialPort.BytesToRead == 0) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
+            int dataReceived = serialPort.BytesToRead;
+            if (dataReceived > 0)
+            {
+                byte[] newdata = new byte[dataReceived];
+                serialPort.Read(newdata, 0, dataReceived);
+                inBuffer.Enqueue(new DeviceRawData(newdata.ToList()));
+            }
+        }
 
         /// <summary>
         /// Sends 0x7F until the target answers 0x79 or 0x1F, giving up after 20 other replies. Each
@@ -185,7 +202,7 @@ IxvoLia
                 serialPort.Write(sendData, 0, sendData.Count());
 
                 //Wait for a maximum of 100 ms. to fetch the serial chunk
-                DataReceivedEvent.WaitOne(100);
+                ReceiveResponse(100);
 
                 if (inBuffer.Count > 0)
                 {
@@ -206,7 +223,7 @@ IxvoLia
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[1]);
                             serialPort.Write(eraseData, 0, eraseData.Count()); //Send the erase code
 
-                            DataReceivedEvent.WaitOne(100);
+                            ReceiveResponse(100);
                             // If no second reply is queued within 100 ms, wait stays true and the
                             // command is sent again without counting a failure.
                             if (inBuffer.TryDequeue(out recBuffer))
@@ -227,7 +244,7 @@ IxvoLia
                         }
 
                         //Send an event with the received data, so the user may show the data in a terminal window
-                        if (OnRS232BootloaderResponseReceived != null)
+                        if ((OnRS232BootloaderResponseReceived != null) && (recBuffer != null))
                         {
                             OnRS232BootloaderResponseReceived(this, recBuffer);
                         }
@@ -264,7 +281,7 @@ IxvoLia
                 serialPort.Write(sendData, 0, sendData.Count());
 
                 //Wait for a maximum of 100 ms. to fetch the serial chunk
-                DataReceivedEvent.WaitOne(100);
+                ReceiveResponse(100);
 
                 if (inBuffer.Count > 0)
                 {
@@ -288,7 +305,7 @@ IxvoLia
                             do
                             {
                                 serialPort.Write(commandData, 0, commandData.Count()); //Send the address
-                                DataReceivedEvent.WaitOne(100);
+                                ReceiveResponse(100);
                                 if (inBuffer.TryDequeue(out recBuffer))
                                 {
                                     if (recBuffer.RawData[0] == 0x79)
@@ -304,7 +321,7 @@ IxvoLia
                             } while ((wait) && (failedCount < 20));
                         }
                         //Send an event with the received data, so the user may show the data in a terminal window
-                        if (OnRS232BootloaderResponseReceived != null)                        
+                        if ((OnRS232BootloaderResponseReceived != null) && (recBuffer != null))
                         {
                             OnRS232BootloaderResponseReceived(this, recBuffer);
                         };
@@ -318,13 +335,13 @@ IxvoLia
         }
 
         /// <summary>
-        /// Reads ByteCount bytes in blocks of at most 255, one command/address/count sequence per
+        /// Reads ByteCount bytes in blocks of at most 256, one command/address/count sequence per
         /// block. StartAddr is not used; reading always begins at 0x08000000.
         /// </summary>
         public void Read(uint StartAddr, uint ByteCount)
         {
             eReadSteps readStep = eReadSteps.SendCommand;
-            uint readCount = (uint)255;                         //Read count can maximum be 256 bytes
+            uint readCount = (uint)256;                         //Read count can maximum be 256 bytes
             uint startAddress1 = 0;
             uint StartAddr2 = 0x08000000;
             uint readBlocks = 0;
@@ -333,7 +350,7 @@ IxvoLia
             //Buffer to contain the entire readmemory data
             List<byte> DataBuffer = new List<byte>();
 
-            // Example: ByteCount 600 gives 600 / 255 = 2 blocks plus 1 for the 90-byte remainder,
+            // Example: ByteCount 600 gives 600 / 256 = 2 blocks plus 1 for the 88-byte remainder,
             // so 3 blocks.
             readBlocks = ByteCount / readCount;               //Calculate the # of blocks to read
 
@@ -359,8 +376,7 @@ IxvoLia
                     case eReadSteps.SetAddr: //<ADDR0>,<ADDR1>,<ADDR2>,<ADDR3>,<XOR>
                         sendAddr[0] = sendAddr[1] = sendAddr[2] = sendAddr[3] = sendAddr[4] = 0;
                         // Advancing by the buffer length is correct only while each block appends
-                        // exactly readCount bytes. A reply byte counted in expectedLen or a NAK
-                        // added to the buffer also shifts this offset.
+                        // exactly readCount bytes. A NAK added to the buffer also shifts this offset.
                         startAddress1 = StartAddr2 + (uint)DataBuffer.Count;     //Calculate the start address with the current offset
                         //Make sure not to try to read more than the requested count
                         if (readBlocks == 1)
@@ -368,7 +384,7 @@ IxvoLia
                             if (readCount > (ByteCount - DataBuffer.Count))
                             {
                                 // On the last block the count shrinks to what remains; 600 bytes
-                                // gives 255, 255, 90.
+                                // gives 256, 256, 88.
                                 readCount = (ByteCount - (uint)DataBuffer.Count);
                             }
                         }
@@ -385,16 +401,16 @@ IxvoLia
                         serialPort.Write(sendAddr, 0, sendAddr.Count()); //Send the address
                         break;
                     case eReadSteps.SetByteCnt: //<COUNT>,<!COUNT>
-                        sendLen[0] = (byte)(readCount);
-                        // The count byte is followed by its bitwise complement, for example 0xFF
-                        // then 0x00.
-                        sendLen[1] = (byte)(~readCount);
+                        // The bootloader takes N = count - 1, followed by its bitwise complement,
+                        // for example 0xFF then 0x00 for 256 bytes.
+                        sendLen[0] = (byte)(readCount - 1);
+                        sendLen[1] = (byte)(~(readCount - 1));
                         expectedLen = 1;
                         serialPort.Write(sendLen, 0, sendLen.Count()); //Send the byte count
                         break;
                     case eReadSteps.ReadBlock:
-                        // The block's bytes plus one, all taken from the buffer in one read.
-                        expectedLen = (int)readCount + 1;
+                        // The block's bytes, all taken from the buffer in one read.
+                        expectedLen = (int)readCount;
                         System.Threading.Thread.Sleep(25);
                         break;
                     case eReadSteps.ReadDone:
@@ -463,13 +479,13 @@ IxvoLia
 
 
         /// <summary>
-        /// Writes Data in blocks of at most 255 bytes. As with Read, StartAddr is ignored and the
+        /// Writes Data in blocks of at most 256 bytes. As with Read, StartAddr is ignored and the
         /// first block goes to 0x08000000.
         /// </summary>
         public void Write(uint StartAddr, List<byte> Data)
         {
             eWriteSteps writeStep = eWriteSteps.SendCommand;
-            uint writeCount = (uint)255;                         //Write count can maximum be 256 bytes
+            uint writeCount = (uint)256;                         //Write count can maximum be 256 bytes
             uint startAddress1 = 0;
             uint StartAddr2 = 0x08000000;
             uint writeBlocks = 0;
@@ -506,7 +522,7 @@ IxvoLia
                             if (writeCount > (dataLen - dataOffset))
                             {
                                 // On the last block the count shrinks to the remainder, so a
-                                // 300-byte list is written as 255 then 45.
+                                // 300-byte list is written as 256 then 44.
                                 writeCount = (dataLen - (uint)dataOffset);
                             }
                         }
@@ -524,18 +540,19 @@ IxvoLia
                         break;
                     case eWriteSteps.WriteBlock:
 
-                        byte[] dataBlock = new byte[writeCount+2];  //<DataCount>,<DATA>..n,<XOR> (Data XOR)
-                        // The frame is count, data bytes, then the XOR of the data bytes only.
-                        dataBlock[0] = (byte)(writeCount);
+                        // The bootloader takes a multiple of 4 bytes: the block is padded with 0xFF (erased flash).
+                        uint blockLen = (writeCount + 3) & ~3u;
+                        byte[] dataBlock = new byte[blockLen+2];  //<N = DataCount - 1>,<DATA>..n,<XOR> (XOR of N and data)
+                        dataBlock[0] = (byte)(blockLen - 1);
 
-                        byte dataXor = 0;
+                        byte dataXor = dataBlock[0];
 
-                        for(int i=0; i < writeCount; i++){
-                            dataBlock[1 + i] = Data[dataOffset + i];
-                            dataXor = (byte)(dataXor  ^ Data[dataOffset + i]);
+                        for(int i=0; i < blockLen; i++){
+                            dataBlock[1 + i] = (i < writeCount) ? Data[dataOffset + i] : (byte)0xFF;
+                            dataXor = (byte)(dataXor  ^ dataBlock[1 + i]);
                         }
-                        dataBlock[writeCount + 1] = dataXor;
-                        serialPort.Write(dataBlock, 0, (int)writeCount + 2); //Send data block  
+                        dataBlock[blockLen + 1] = dataXor;
+                        serialPort.Write(dataBlock, 0, (int)blockLen + 2); //Send data block  
 
                         expectedLen = 1;
                         System.Threading.Thread.Sleep(25); //This seems to be required to give the system time to process the last data block
