@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxdaVel.HID;
 using IxdaVel.Keyboard;
+using IxdaVel.KeyMapping;
 using IxdaVel.Lighting;
 
 namespace IxdaVel.IODeviceMapping
@@ -15,11 +16,7 @@ namespace IxdaVel.IODeviceMapping
         private const int     _RowCount = 2;
         private const int _ColumnCount = 16;
 
-        private int           _LevelCount;
-        private int          _LevelOffset;
-        private int         _ColumnOffset;
-        private int            _RowOffset;
-
+        private KeyMap                   _KeyGrid;
         private List<List<Keyboard_Key>> _KeyMap;
 
         private List<LED>        _LEDMap;
@@ -123,8 +120,6 @@ namespace IxdaVel.IODeviceMapping
 			set { _LEDDimmingGroups = value; }
 		}	
 
-        private HID_KeyCodes _keyTable = HID_KeyCodes.Instance;
-
 //Constructor
 //-------------------------------------------------------------------------------------------------------
         public IODeviceMap(int LevelCount, int LevelOffset,
@@ -132,13 +127,10 @@ namespace IxdaVel.IODeviceMapping
                             int BiColor_LED_GroupCount, int BiColor_LED_DimmingGroupCount,
                             int RGB_LED_GroupCount,     int RGB_LED_DimmingGroupCount)
 		{
-            _LevelCount         = LevelCount;
-            _LevelOffset        = LevelOffset;
             // One column holds every level back to back, and one row holds all sixteen columns.
             // With LevelCount 4 and LevelOffset 2, ColumnOffset is 8 and RowOffset is 128, so the
             // two rows fill bytes 0 to 255.
-            _ColumnOffset       = _LevelCount * _LevelOffset;
-            _RowOffset          = _ColumnCount * _ColumnOffset;
+            _KeyGrid            = new KeyMap(_RowCount, _ColumnCount, LevelCount, LevelOffset);
 
             _LEDGroupCount      = LED_GroupCount;
             _LEDMap             = new List<LED>(LED_GroupCount);
@@ -155,7 +147,7 @@ namespace IxdaVel.IODeviceMapping
             _RGBLEDDimmingGroupCount = RGB_LED_DimmingGroupCount;
             _RGBDimmingGroups = new List<byte>(RGB_LED_DimmingGroupCount);
 			
-            _KeyMap = new List<List<Keyboard_Key>>();
+            _KeyMap = _KeyGrid.KeyMapKeys;
         }
 
         /// <summary>
@@ -167,28 +159,7 @@ namespace IxdaVel.IODeviceMapping
             int index = 0;
             if (ParseKeys)
             {
-                for(int r = 0; r < _RowCount; ++r)
-                {
-                    _KeyMap.Add(new List<Keyboard_Key>());
-                    for(int c = 0; c < _ColumnCount; ++c)
-                    {
-                        var keyboardKey = new Keyboard_Key(_LevelCount);
-                        for(int l = 0; l < _LevelCount; ++l)
-                        {
-                            // Byte offset of a key level: r*RowOffset + c*ColumnOffset +
-                            // l*LevelOffset. With LevelCount 4 and LevelOffset 2, row 1, column 3,
-                            // level 2 starts at 128 + 24 + 4 = 156.
-                            index = (r * _RowOffset) + (c * _ColumnOffset) + (l * _LevelOffset);
-                            var subArray = IOMapBytes.GetRange(index, _LevelOffset);
-                            // Zero marks an unused slot in a level, so it is dropped before
-                            // conversion. A level of all zeros yields an empty code list.
-                            subArray.RemoveAll(delegate(byte b) {return b == 0;});
-                            var keysToAdd = _keyTable.ConvertToKey(subArray);
-                            keyboardKey.Add(l, keysToAdd);
-                        }
-                        _KeyMap[r].Add(keyboardKey);
-                    }
-                }
+                _KeyGrid.ParseKeyMap(IOMapBytes);
             }
             // Light settings always start at byte 256, whatever the key layout, so keys must fit
             // in the first 256 bytes. It is also set when ParseKeys is false, so lights can be
@@ -200,7 +171,7 @@ namespace IxdaVel.IODeviceMapping
                 _LEDMap.Add(led);
             }
 
-            for (int u = 0; u < _LEDGroupCount; ++u)
+            for (int u = 0; u < _LEDDimmingGroupCount; ++u)
             {
                 _LEDDimmingGroups.Add(IOMapBytes[index++]);
             }
@@ -261,32 +232,8 @@ namespace IxdaVel.IODeviceMapping
 
             // With no parsed keys, the first 256 bytes stay zero. Light settings are still written
             // from 256.
-            if (_KeyMap != null && _KeyMap.Count > 0)
-            {
-
-                for (int r = 0; r < _RowCount; ++r)
-                {
-
-                    for (int c = 0; c < _ColumnCount; ++c)
-                    {
-                        for (int l = 0; l < _LevelCount; ++l)
-                        {
-
-                            for (int i = 0; i < _LevelOffset; ++i)
-                            {
-                                // Levels with fewer codes than LevelOffset are padded with zeros,
-                                // which ParseKeyMap strips again on read.
-                                if (i < _KeyMap[r][c].HID_Keys[l].Count)
-                                    IOMapBytes[index] = _KeyMap[r][c].HID_Keys[l][i].HID_KeyCode;
-                                else
-                                    IOMapBytes[index] = 0x00;
-
-                                index++;
-                            }
-                        }
-                    }
-                }
-            }
+            foreach (byte b in _KeyGrid.GetKeyMapBytes())
+                IOMapBytes[index++] = b;
 
             index = 256;
 
@@ -297,7 +244,7 @@ namespace IxdaVel.IODeviceMapping
                 IOMapBytes[index++] = _LEDMap[c].Intensity;
             }
 
-            for (int c = 0; c < _LEDGroupCount; ++c)
+            for (int c = 0; c < _LEDDimmingGroupCount; ++c)
             {
                 IOMapBytes[index++] = _LEDDimmingGroups[c];
             }
