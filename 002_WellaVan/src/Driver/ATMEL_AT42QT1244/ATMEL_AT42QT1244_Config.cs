@@ -461,6 +461,14 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         /// </summary>
         public void Parse(List<byte> Data)
         {
+            Parse(Data, true);
+        }
+
+        /// <summary>
+        /// CheckBlock false loads the block without the checks for a bad chip read (used by Clone).
+        /// </summary>
+        private void Parse(List<byte> Data, bool CheckBlock)
+        {
             try
             {
                 lock (ATMEL_AT42QT1244_Config._object)
@@ -500,7 +508,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                     }
 
 
-                    if (MustParse)
+                    if (MustParse || !CheckBlock)
                     {
                         int Length = Marshal.SizeOf(typeof(ATMEL_AT42QT1244_RawConfig));
                         // Short data returns silently, leaving every field unchanged.
@@ -650,14 +658,13 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         }
 
         /// <summary>
-        /// Deep copy through a byte round trip. A block whose bytes are all equal would not parse,
-        /// so the clone would keep its defaults.
+        /// Deep copy through a byte round trip; the block is loaded without Parse's checks.
         /// </summary>
         public object Clone()
         {
             ATMEL_AT42QT1244_Config Conf = new ATMEL_AT42QT1244_Config();
             // The clone's change event fires during Parse, but it has no subscribers yet.
-            Conf.Parse(((byte[])GetBytes().Clone()).ToList<byte>());
+            Conf.Parse(((byte[])GetBytes().Clone()).ToList<byte>(), false);
             return Conf;
         }
         

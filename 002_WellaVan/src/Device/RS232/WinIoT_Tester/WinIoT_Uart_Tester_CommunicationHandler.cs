@@ -96,7 +96,8 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
                 if (OnDeviceStateChangedEvent != null)
                 {
                     // The event is raised outside the lock, on the thread that set the status.
-                    OnDeviceStateChangedEvent(this, _targetStatus);
+                    // The event carries eDeviceStates; listeners read the new status from TargetStatus.
+                    OnDeviceStateChangedEvent(this, eDeviceStates.APPLICATION_MODE);
                 }
             }
         }
