@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using WellaVan;
+using WellaVan.Device.Communication.DeviceEventArgs;
+using WellaVan.Interface.USB;
+using WellaVan.Simulation.Usb;
+using Xunit;
+
+namespace OptiSet.Tests
+{
+    /// <summary>
+    /// The USB jobs of WellaVan on the simulated USB bus. Tests sharing the static bus join this collection.
+    /// </summary>
+    [Collection("Simulated USB bus")]
+    public class WellaVanUsbTests : IDisposable
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+        private readonly List<SimulatedUsbDevice> attached = new List<SimulatedUsbDevice>();
+
+        private T Attach<T>(T device) where T : SimulatedUsbDevice
+        {
+            attached.Add(device);
+            SimulatedUsbBus.Attach(device);
+            return device;
+        }
+
+        private static HIDInterfaceDetails Listed(SimulatedUsbDevice device)
+        {
+            return HIDInterface.getConnectedDevices().Single(d => d.VID == device.VID && d.serialNumber == device.SerialNumber);
+        }
+
+        public void Dispose()
+        {
+            foreach (SimulatedUsbDevice device in attached) SimulatedUsbBus.Detach(device);
+        }
+
+        [Fact]
+        public void ListAttachedDevices_ShowsEachAttachedDevice()
+        {
+            Attach(new SimulatedOpticalSwitch("OS-LIST-0001") { Configuration = "Rev B" });
+            Attach(SimulatedLicensedDevices.SpinWarrior("SPW-LIST"));
+
+            var shown = HIDInterface.getConnectedDevices().Select(d => d.ToString()).ToList();
+            Assert.Contains("WELVONIX: Rev B [2225 - 3212] - OS-LIST-0001", shown);
+            Assert.Contains("Code Mercenaries:  [07C0 - 1200] - SPW-LIST", shown);
+        }
+
+        [Fact]
+        public void IsInterfaceAvailable_OnlyForInterfacesTheVendorDeviceHas()
+        {
+            var sw = Attach(new SimulatedOpticalSwitch("OS-AVAIL-001"));
+            var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-AVAIL"));
+
+            Assert.True(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_GameControl));
+            Assert.True(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_Command));
+            Assert.False(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_LED_Status));
+            Assert.False(Welvonix_USB_Device.isInterfaceAvailable(Listed(spw), eWELVONIX_USB_Device_TargetInterface.IF_Command));
+        }
+
+        [Fact]
+        public void CommandInterface_WritesPaddedReport_AndPassesReplyWithoutReportId()
+        {
+            var sw = Attach(new SimulatedOpticalSwitch("OS-CMD-00001"));
+            var written = new BlockingCollection<byte[]>();
+            // Answers with report ID 7 and the frame it was sent.
+            sw.CommandResponder = report => { written.Add(report); return new[] { new byte[] { 7 }.Concat(report.Skip(1)).ToArray() }; };
+
+            using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_Command))
+            {
+                var received = new BlockingCollection<DataEventArgs>();
+                DataEventArgs sent = null;
+                dev.OnDataReceived += (s, e) => received.Add(e);
+                dev.OnDataSend += (s, e) => sent = e;
+                Assert.True(dev.Connect());
+
+                byte[] frame = { (byte)'I', (byte)'C', (byte)'M', (byte)'D', 0x05, 0x00, 0x0C, 0x00 };
+                dev.Write(frame);
+
+                Assert.Equal(eWELVONIX_USB_Device_TargetHardware.STM32, dev.Target_Hardware);
+                Assert.Equal(frame, sent.Data);
+                Assert.True(written.TryTake(out byte[] report, Timeout));
+                Assert.Equal(65, report.Length);
+                Assert.Equal(0, report[0]);
+                Assert.True(received.TryTake(out DataEventArgs reply, Timeout));
+                Assert.Equal(64, reply.Data.Length);
+                Assert.Equal(frame, reply.Data.Take(frame.Length));
+                Assert.All(reply.Data.Skip(frame.Length), b => Assert.Equal(0, b));
+            }
+        }
+
+        [Fact]
+        public void GameControlInterface_DeliversReadings_AsTheSwitchReportsThem()
+        {
+            var sw = Attach(new SimulatedOpticalSwitch("OS-GC-000001"));
+            using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_GameControl))
+            {
+                var received = new BlockingCollection<DataEventArgs>();
+                dev.OnDataReceived += (s, e) => received.Add(e);
+                dev.Connect();
+
+                sw.SetReadings(42, 0x1234, 0x80000101);
+
+                Assert.True(received.TryTake(out DataEventArgs e2, Timeout));
+                Assert.Equal(42, e2.Data[0]);
+                Assert.Equal(0x1234, e2.Data[3] | (e2.Data[4] << 8));
+                Assert.Equal(0x80000101u, (uint)(e2.Data[6] | (e2.Data[7] << 8) | (e2.Data[8] << 16) | (e2.Data[9] << 24)));
+            }
+        }
+
+        [Fact]
+        public async Task Receiving_DropsReportsBeforeConnect()
+        {
+            var sw = Attach(new SimulatedOpticalSwitch("OS-DROP-0001"));
+            using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_GameControl))
+            {
+                var received = new BlockingCollection<DataEventArgs>();
+                dev.OnDataReceived += (s, e) => received.Add(e);
+
+                Task dropped = sw.SetReadings(1, 0, 0);
+                Assert.Same(dropped, await Task.WhenAny(dropped, Task.Delay(Timeout)));
+                dev.Connect();
+                sw.SetReadings(2, 0, 0);
+
+                Assert.True(received.TryTake(out DataEventArgs first, Timeout));
+                Assert.Equal(2, first.Data[0]);
+            }
+        }
+
+        [Fact]
+        public void Write_AfterDetach_RaisesConnectionLostAndThrows()
+        {
+            var sw = Attach(new SimulatedOpticalSwitch("OS-LOST-0001"));
+            using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_Command))
+            {
+                int lost = 0;
+                dev.OnConnectionLost += s => lost++;
+                dev.Connect();
+
+                SimulatedUsbBus.Detach(sw);
+
+                Assert.ThrowsAny<Exception>(() => dev.Write(new byte[] { 1, 2, 3 }));
+                Assert.Equal(1, lost);
+                Assert.False(dev.IsConnected);
+            }
+        }
+
+        [Fact]
+        public void UsbObserver_ReportsAttachAndDetachOfObservedDevicesOnly_AndCountsThem()
+        {
+            var events = new BlockingCollection<string>();
+            using (var observer = new USB_Observer())
+            {
+                observer.OnObservedDeviceAttached += (s, vid, pid) => events.Add("attached " + vid.ToString("X4") + " " + pid.ToString("X4"));
+                observer.OnObservedDeviceDetached += (s, vid, pid) => events.Add("detached " + vid.ToString("X4") + " " + pid.ToString("X4"));
+                observer.AddObservedDevice(0x2225, 0x3212);
+
+                var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-OBS"));
+                var sw = Attach(new SimulatedOpticalSwitch("OS-OBS-00001"));
+                Assert.True(events.TryTake(out string e1, Timeout));
+                Assert.Equal("attached 2225 3212", e1);
+                Assert.Equal(1, observer.ConnectedDeviceCount(0x2225, 0x3212));
+
+                SimulatedUsbBus.Detach(spw);
+                SimulatedUsbBus.Detach(sw);
+                Assert.True(events.TryTake(out string e2, Timeout));
+                Assert.Equal("detached 2225 3212", e2);
+                Assert.Equal(0, observer.ConnectedDeviceCount(0x2225, 0x3212));
+                Assert.Empty(events);
+            }
+        }
+
+        [Fact]
+        public void IODeviceAndSpinWarrior_WithoutPrototypeProduct_RefuseWithMissingLicense()
+        {
+            var io = Attach(SimulatedLicensedDevices.IODevice("IO-LIC"));
+            var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-LIC"));
+
+            Assert.StartsWith("Missing license!", Assert.ThrowsAny<Exception>(() => new Welvonix_USB_IODevice(Listed(io))).Message);
+            Assert.StartsWith("Missing license!", Assert.ThrowsAny<Exception>(() => new Welvonix_USB_CM_SPW_Device(Listed(spw))).Message);
+        }
+
+        [Fact]
+        public void TouchTester_OpensThirdInterface_AndExchangesAReport()
+        {
+            var tester = Attach(new SimulatedTouchTester("KC-0001"));
+            HIDInterfaceDetails details = Listed(tester);
+            var dev = new Welvonix_USB_TouchTester_KC20600(ref details);
+            var received = new BlockingCollection<DataEventArgs>();
+            dev.OnDataReceived += (s, e) => received.Add(e);
+            dev.Connect();
+            try
+            {
+                Assert.Equal(details.interfacePaths[2], dev.DeviceInfo.devicePath);
+                dev.Write(new List<byte> { 0x10, 0x20, 0x30 });
+
+                Assert.True(received.TryTake(out DataEventArgs reply, Timeout));
+                Assert.Equal(new byte[] { 0x10, 0x20, 0x30 }, reply.Data.Take(3));
+                Assert.Equal(64, reply.Data.Length);
+            }
+            finally
+            {
+                dev.Disconnect();
+            }
+        }
+    }
+}
