@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using IxvoLia.WelvonixDecoder32_Communication;
+using IxvoLia.WelvonixDecoder32_Communication.CMD;
+using IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface;
+using WellaVan;
+using WellaVan.Simulation.Usb;
+using Xunit;
+
+namespace OptiSet.Tests
+{
+    // The Decoder32 jobs of IxvoLia's handler, joined as OptDeviceHandler joins it, on simulated devices.
+    [Collection("Simulated USB bus")]
+    public class Decoder32Tests : IDisposable
+    {
+        private readonly BlockingCollection<STM32_Parameter_Base> parameters = new BlockingCollection<STM32_Parameter_Base>();
+        private readonly BlockingCollection<eSTM32Commands> executed = new BlockingCollection<eSTM32Commands>();
+        private readonly BlockingCollection<eSTM32Commands> failed = new BlockingCollection<eSTM32Commands>();
+        private readonly List<WelvonixDecoder32CommunicationHandler> opened = new List<WelvonixDecoder32CommunicationHandler>();
+        private readonly List<SimulatedUsbDevice> attached = new List<SimulatedUsbDevice>();
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+
+        private WelvonixDecoder32CommunicationHandler Open(SimulatedDecoder32 device, eCommandInterfaceType type)
+        {
+            attached.Add(device);
+            SimulatedUsbBus.Attach(device);
+            HIDInterfaceDetails info = HIDInterface.getConnectedDevices().Single(d => d.serialNumber == device.SerialNumber);
+            var handler = new WelvonixDecoder32CommunicationHandler(new Welvonix_USB_Device(info, eWELVONIX_USB_Device_TargetInterface.IF_Command));
+            opened.Add(handler);
+            handler.Command_InterfaceType = type;
+            handler.Command_Interface.OnSettingsChanged += (s, e) => parameters.Add(e.Parameter);
+            handler.Command_Interface.OnCommandExecuted += (s, e) => executed.Add(e.Parameter);
+            handler.Command_Interface.OnCommandFailed += (s, e) => failed.Add(e.Parameter);
+            return handler;
+        }
+
+        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> wanted)
+        {
+            var until = DateTime.UtcNow + Timeout;
+            while (events.TryTake(out T e, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero))
+                if (wanted(e)) return e;
+            throw new TimeoutException("no event within " + Timeout);
+        }
+
+        private T Next<T>() where T : STM32_Parameter_Base
+        {
+            return (T)Next(parameters, p => p is T);
+        }
+
+        /// <summary>
+        /// Calls the command and waits until the handler reports it executed.
+        /// </summary>
+        private void Run(Action call, eSTM32Commands command)
+        {
+            while (executed.TryTake(out _)) { }
+            call();
+            Next(executed, c => c == command);
+        }
+
+        public void Dispose()
+        {
+            foreach (var handler in opened) handler.Dispose();
+            foreach (var device in attached) SimulatedUsbBus.Detach(device);
+        }
+
+        [Fact]
+        public void OptSwitchConfig_ReadGivesTheDeviceValues_WriteThenReadGivesWhatWasWritten()
+        {
+            var sw = new SimulatedOpticalSwitch("OS-CFG-00001");
+            var config = new WELVONIX_OptSwitch_DeviceConfig_V2 { TriggerOn_mm = 40, TimerOn_10ms = 300, CleanModeFeature = true };
+            config.Config.ColorBrightness = 77;
+            sw[SimulatedDecoder32.Config, 0] = config.GetBytes();
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+
+            h.Command_Interface.GetConfig();
+            var read = Next<WELVONIX_OptSwitch_DeviceConfig_V2>();
+            Assert.Equal(config.GetBytes(), read.GetBytes());
+            Assert.Equal(40, read.TriggerOn_mm);
+
+            read.TriggerOff_mm = 55;
+            read.OutputInvert = true;
+            Run(() => h.Command_Interface.SetConfig(read), eSTM32Commands.ICMD_SetDeviceConfig);
+            h.Command_Interface.GetConfig();
+            var back = Next<WELVONIX_OptSwitch_DeviceConfig_V2>();
+            Assert.Equal(read.GetBytes(), back.GetBytes());
+            Assert.True(back.OutputInvert);
+        }
+
+        [Fact]
+        public void OptSwitchLedConfig_SetThenGet_GivesTheColours()
+        {
+            var h = Open(new SimulatedOpticalSwitch("OS-LED-00001"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            byte[] colours = Enumerable.Range(1, 15).Select(i => (byte)(i * 11)).ToArray();
+
+            Run(() => h.Command_Interface.SetLEDConfig(new WELVONIX_OptSwitch_LED_Config(colours)), eSTM32Commands.ICMD_SetLEDConfig);
+            h.Command_Interface.GetLEDConfig();
+
+            var read = Next<WELVONIX_OptSwitch_LED_Config>();
+            Assert.Equal(colours, read.GetBytes());
+            Assert.Equal(new byte[] { 44, 55, 66 }, new[] { read.GetColor(1).R, read.GetColor(1).G, read.GetColor(1).B });
+        }
+
+        [Fact]
+        public void OptSwitchCalibration_StatusCarriesIt_StepsAndFactoryResetChangeIt()
+        {
+            var sw = new SimulatedOpticalSwitch("OS-CAL-00001") { CalibrationState = 2 };
+            sw[SimulatedDecoder32.Config, 0] = Enumerable.Repeat((byte)0x5A, 38).ToArray();
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+
+            h.Command_Interface.GetStatus();
+            Assert.Equal(2, Next<WELVONIX_OptSwitch_DeviceState>().Status);
+
+            Run(h.Command_Interface.SetCalibration_1, eSTM32Commands.ICMD_SetCalibration_1);
+            h.Command_Interface.GetStatus();
+            Assert.Equal(1, Next<WELVONIX_OptSwitch_DeviceState>().Status);
+
+            Run(h.Command_Interface.SetCalibration_2, eSTM32Commands.ICMD_SetCalibration_2);
+            Assert.Equal(2, sw.CalibrationState);
+
+            Run(h.Command_Interface.FactoryReset, eSTM32Commands.ICMD_FactoryReset);
+            Assert.Equal(0, sw.CalibrationState);
+            Assert.Equal(new byte[38], sw[SimulatedDecoder32.Config, 0]);
+            Assert.Empty(failed);
+        }
+    }
+}
