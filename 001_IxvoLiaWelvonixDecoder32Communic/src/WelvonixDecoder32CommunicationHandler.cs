@@ -520,8 +520,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         lock (_SendControlLock)
                         {
                             // No timeout. Only a pulse on _SendControlLock wakes the worker, from
-                            // EnqueueRequest, the isBusy getter or Dispose.
-                            Monitor.Wait(_SendControlLock);
+                            // EnqueueRequest, the isBusy getter or Dispose; after Dispose's pulse
+                            // there is none to wait for.
+                            if (!_exitCommunicationControlThread) Monitor.Wait(_SendControlLock);
                         }
                         
                     }

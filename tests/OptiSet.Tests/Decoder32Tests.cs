@@ -2,6 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using IxdaVel.KeyMapping;
+using IxdaVel.SoundMapping;
 using IxvoLia.WelvonixDecoder32_Communication;
 using IxvoLia.WelvonixDecoder32_Communication.CMD;
 using IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface;
@@ -123,6 +127,90 @@ namespace OptiSet.Tests
             Assert.Equal(0, sw.CalibrationState);
             Assert.Equal(new byte[38], sw[SimulatedDecoder32.Config, 0]);
             Assert.Empty(failed);
+        }
+
+        [Fact]
+        public void Session_ReadsTheChipInfoAndTheDeviceSettings()
+        {
+            var sw = new SimulatedOpticalSwitch("OS-SESS-0001") { FlashSize = 0x10000, Uid = new uint[] { 0x11, 0x22, 0x33 }, VersionNumber = 0x0207, FirmwareDate = "Mar 14 2024" };
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+            var done = new AutoResetEvent(false);
+            h.OnTargetInfoChanged += s => done.Set();
+            h.OnTargetConfigReceiveDone += s => done.Set();
+
+            h.Bootloader_Interface.GetTargetInfo();
+            Assert.True(done.WaitOne(Timeout));
+            h.Configuration_Interface.GetDeviceSettings();
+            Assert.True(done.WaitOne(Timeout));
+
+            Assert.Equal("STM32F072RBT", h.TargetInfo.TargetIDString);
+            Assert.Equal(0x10000u, h.TargetInfo.FlashSize_byte);
+            Assert.Equal(sw.Uid, h.TargetInfo.DeviceUID);
+            Assert.Equal("OS-SESS-0001", h.DeviceConfig.SerialNumber);
+            Assert.Equal("Mar 14 2024", h.DeviceConfig.TimeStamp_Date.TrimEnd('\0'));
+            Assert.Equal(0x0207, h.DeviceConfig.VersionNr);
+        }
+
+        [Fact]
+        public void KeymapAndSounds_WrittenThenRead_AreEqual()
+        {
+            var h = Open(new SimulatedOpticalSwitch("OS-MAPS-0001"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            var done = new AutoResetEvent(false);
+            h.OnTargetConfigTransmitDone += s => done.Set();
+            h.OnTargetConfigReceiveDone += s => done.Set();
+            // Two-byte levels: a letter key, and a modifier on every second level.
+            byte[] keys = Enumerable.Range(0, 8 * 32 * 3 * 2).Select(i => (byte)(i % 2 == 0 ? 0x04 + i / 2 % 26 : i / 2 % 2 == 0 ? 0 : 0xE1)).ToArray();
+            byte[] sounds = Enumerable.Range(0, 100).Select(i => (byte)(i * 7)).ToArray();
+            h.Keymap = new KeyMap(8, 32, 3, 2);
+            h.Keymap.ParseKeyMap(keys.ToList());
+            h.Sounds = new SoundMapping(sounds.Length);
+            h.Sounds.ParseData(sounds.ToList());
+
+            h.Configuration_Interface.SetKeyMap();
+            Assert.True(done.WaitOne(Timeout));
+            h.Configuration_Interface.SetSounds();
+            Assert.True(done.WaitOne(Timeout));
+            h.Keymap = null;
+            h.Sounds = null;
+            h.Configuration_Interface.GetKeyMap();
+            Assert.True(done.WaitOne(Timeout));
+            h.Configuration_Interface.GetSounds();
+            Assert.True(done.WaitOne(Timeout));
+
+            Assert.Equal(keys, h.Keymap.GetKeyMapBytes());
+            Assert.Equal(sounds, h.Sounds.GetKeySoundMappingBytes());
+        }
+
+        [Fact]
+        public void CheckConnectionStatus_KeepsAPresentDevice_ReportsADetachedOneOnce()
+        {
+            var sw = new SimulatedOpticalSwitch("OS-CONN-0001");
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+            int lost = 0;
+            h.OnConnectionLost += s => Interlocked.Increment(ref lost);
+
+            h.CheckConnectionStatus();
+            Assert.True(h.IsConnected);
+            SimulatedUsbBus.Detach(sw);
+            h.CheckConnectionStatus();
+            h.CheckConnectionStatus();
+
+            Assert.Equal(1, lost);
+            Assert.False(h.IsConnected);
+        }
+
+        [Fact]
+        public void DisconnectAndDispose_EndTheWorkerThread()
+        {
+            var disconnected = Open(new SimulatedOpticalSwitch("OS-END-00001"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            var disposed = Open(new SimulatedOpticalSwitch("OS-END-00002"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            FieldInfo worker = typeof(WelvonixDecoder32CommunicationHandler).GetField("_CommunicationControlThread", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            disconnected.Disconnect();
+            disposed.Dispose();
+
+            Assert.True(((Thread)worker.GetValue(disconnected)).Join(Timeout));
+            Assert.True(((Thread)worker.GetValue(disposed)).Join(Timeout));
         }
     }
 }

@@ -12,6 +12,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.Info
     {
         public string TimeStamp_Date = "";
         public string TimeStamp_Time = "";
+        public string SerialNumber = "";
         public UInt16 VersionNr = 0;
         public byte FNLevel = 0;
         public bool KeyLockFeatureEnabled = false;
@@ -148,6 +149,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.Info
                 // differently from machine to machine.
                 TimeStamp_Date  = System.Text.Encoding.Default.GetString(TimeStamp_Date_Raw);
                 TimeStamp_Time = System.Text.Encoding.Default.GetString(TimeStamp_Time_Raw);
+                SerialNumber = System.Text.Encoding.Default.GetString(Serial_Raw);
             }
         }
     }
