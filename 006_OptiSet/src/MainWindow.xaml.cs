@@ -300,7 +300,7 @@ namespace OptiSet
             usbDeviceObserver.OnObservedDeviceDetached += OnObserverDetachEvent;
         }
 
-        private const ushort WELVONIX_VID = 0x2215;
+        private const ushort WELVONIX_VID = 0x2225;
         private const ushort OPT_Device_PID = 0x3212;
         private OptDeviceHandler targetDevice = null;
         private readonly USB_Observer usbDeviceObserver;
