@@ -28,7 +28,7 @@ namespace OptiSet
     {
         private int _targetCalibrationStatus;
         private WelvonixDecoder32CommunicationHandler cmdIFHandle;
-        private WelvonixDecoder32_Communication.CMD.Command_Interface.WELVONIX_OptSwitch_DeviceConfig_V2 targetConfig;
+        private WELVONIX_OptSwitch_DeviceConfig_V2 targetConfig;
 
         private Welvonix_USB_Device gcIFHandle;
         private Thread mappingThread;
@@ -69,7 +69,7 @@ namespace OptiSet
         /// of the listed fields differs or when no config was held before. Fields not listed here
         /// do not count as a change.
         /// </summary>
-        public WelvonixDecoder32_Communication.CMD.Command_Interface.WELVONIX_OptSwitch_DeviceConfig_V2 Config
+        public WELVONIX_OptSwitch_DeviceConfig_V2 Config
         {
             get
             {
@@ -113,7 +113,7 @@ namespace OptiSet
             cmdIFHandle.Command_Interface.OnSettingsChanged += Command_Interface_SettingsChanged;
             cmdIFHandle.Command_Interface.OnCommandFailed += Command_Interface_OnCommandFailed;
             cmdIFHandle.Command_Interface.OnCommandExecuted += Command_Interface_OnCommandExecuted;
-            cmdIFHandle.Command_InterfaceType = eCommandInterfaceType.WELVONIX_OS_OptSwitch;
+            cmdIFHandle.Command_InterfaceType = eCommandInterfaceType.WELVONIX_OptSwitch;
             cmdIFHandle.OnConnectionLost += CmdIFHandle_OnConnectionLost;
             targetConfig = null;
         }
@@ -261,7 +261,7 @@ namespace OptiSet
                         {
                             if (hash.SequenceEqual(hash_Expected))
                             {
-                                WelvonixDecoder32_Communication.CMD.Command_Interface.WELVONIX_OptSwitch_DeviceConfig_V2 config = new WelvonixDecoder32_Communication.CMD.Command_Interface.WELVONIX_OptSwitch_DeviceConfig_V2();
+                                WELVONIX_OptSwitch_DeviceConfig_V2 config = new WELVONIX_OptSwitch_DeviceConfig_V2();
                                 config.Parse(dataBlock_WithoutCRC);
                                 Config = config;
                                 return true;
@@ -278,7 +278,7 @@ namespace OptiSet
             return false;
         }
 
-        public void SetColor(WelvonixDecoder32_Communication.CMD.Command_Interface.WELVONIX_OptSwitch_LED_Config LEDSettings)
+        public void SetColor(WELVONIX_OptSwitch_LED_Config LEDSettings)
         {
             if (cmdIFHandle.IsConnected)
             {
@@ -319,13 +319,13 @@ namespace OptiSet
         }
         public void SetLEDColor(byte R, byte G, byte B)
         {
-            WelvonixDecoder32_Communication.CMD.Command_Interface.C7483_LED_Config LEDConfig = new WelvonixDecoder32_Communication.CMD.Command_Interface.C7483_LED_Config()
+            C7483_LED_Config LEDConfig = new C7483_LED_Config()
             {
                 R = R,
                 G = G,
                 B = B
             };
-            this.cmdIFHandle.Command_InterfaceType = eCommandInterfaceType.WELVONIX_OS_OptSwitch;
+            this.cmdIFHandle.Command_InterfaceType = eCommandInterfaceType.WELVONIX_OptSwitch;
             this.cmdIFHandle.Command_Interface.SetLEDConfig(LEDConfig);
         }
 
