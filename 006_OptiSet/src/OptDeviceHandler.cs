@@ -330,7 +330,9 @@ namespace OptiSet
         }
 
         /// <summary>
-        /// Only parameters of the V2 config type are taken up. Any other payload is ignored.
+        /// Only parameters of the V2 config type and the device state are taken up. Any other
+        /// payload is ignored. A calibration state other than the one last held raises
+        /// OnCalibrationStatusChangedEvent.
         /// </summary>
         private void Command_Interface_SettingsChanged(object sender, Command_Interface_ParameterArgs args)
         {
@@ -338,6 +340,12 @@ namespace OptiSet
             if(tmp != null)
             {
                 Config = tmp;
+            }
+            WELVONIX_OptSwitch_DeviceState state = args.Parameter as WELVONIX_OptSwitch_DeviceState;
+            if (state != null && state.Status != _targetCalibrationStatus)
+            {
+                _targetCalibrationStatus = state.Status;
+                OnCalibrationStatusChangedEvent?.Invoke(this, state.Status);
             }
         }
         /// <summary>
