@@ -293,6 +293,11 @@ namespace OptiSet
             Title = "Vendor YO220800 Config";
 
             SetUIBindings();
+            colPick_Idle.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_Active.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_OnDelay.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_On.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_Clean.OnSelectionChanged += colorPicker_OnSelectionChanged;
 
             usbDeviceObserver = new USB_Observer();
             usbDeviceObserver.AddObservedDevice(WELVONIX_VID, OPT_Device_PID);
