@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using IxvoLia;
+using Reporting;
+using Stubs.Serial;
+using Xunit;
+
+namespace OptiSet.Tests
+{
+    public class RS232UpdateTests
+    {
+        static WELVONIXDecoder32_RS232Update Open(Stm32UartBootloader bootloader, out SerialPort port)
+        {
+            ExceptionReport.InitExceptionReport(Path.Combine(Path.GetTempPath(), "optiset-tests"));
+            port = new SerialPort(bootloader.PortName, 115200, Parity.Even, 8, StopBits.One);
+            port.Open();
+            return new WELVONIXDecoder32_RS232Update(ref port);
+        }
+
+        [Fact]
+        public void Update_SyncsErasesWritesReadsBackAndLeaves()
+        {
+            using (var bootloader = new Stm32UartBootloader())
+            {
+                var update = Open(bootloader, out SerialPort port);
+                List<byte> lastResponse = null;
+                int written = 0, read = 0;
+                update.OnRS232BootloaderResponseReceived += (s, d) => lastResponse = d.RawData;
+                update.OnRS232BootloaderDataBlockWrite += (s, current, total) => written = current;
+                update.OnRS232BootloaderDataBlockRead += (s, current, total) => read = current;
+
+                update.StartBootLoader();
+                Assert.True(bootloader.Synced);
+                bootloader.Flash[10] = 0x00;
+                update.Erase();
+                Assert.Equal(1, bootloader.MassErases);
+                Assert.Equal(0xFF, bootloader.Flash[10]);
+
+                // 602 bytes: two full 256-byte blocks and a last one that is not a multiple of 4.
+                var image = Enumerable.Range(0, 602).Select(i => (byte)(i * 7 + 1)).ToList();
+                update.Write(Stm32UartBootloader.FlashBase, image);
+                Assert.Equal(602, written);
+                Assert.Equal(image, bootloader.Flash.Take(602));
+
+                update.Read(Stm32UartBootloader.FlashBase, 602);
+                Assert.Equal(602, read);
+                Assert.Equal(image, lastResponse);
+
+                update.LeaveBootLoader();
+                Assert.Equal(Stm32UartBootloader.FlashBase, bootloader.JumpAddress);
+                port.Close();
+            }
+        }
+
+        [Fact]
+        public void Update_NakFromBootloader_IsNotTakenAsDone()
+        {
+            using (var bootloader = new Stm32UartBootloader { ReadProtected = true })
+            {
+                var update = Open(bootloader, out SerialPort port);
+                var responses = new List<List<byte>>();
+                bool blockWritten = false;
+                update.OnRS232BootloaderResponseReceived += (s, d) => responses.Add(d.RawData);
+                update.OnRS232BootloaderDataBlockWrite += (s, current, total) => blockWritten = true;
+                update.StartBootLoader();
+
+                update.Write(Stm32UartBootloader.FlashBase, new List<byte> { 1, 2, 3, 4 });
+                Assert.False(blockWritten);
+                Assert.Equal(new byte[] { 0x1F }, responses.Last());
+                Assert.Equal(0xFF, bootloader.Flash[0]);
+
+                update.Read(Stm32UartBootloader.FlashBase, 4);
+                Assert.Empty(responses.Last());
+                port.Close();
+            }
+        }
+    }
+}
