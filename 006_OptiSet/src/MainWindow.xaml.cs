@@ -293,6 +293,11 @@ namespace OptiSet
             Title = "Vendor YO220800 Config";
 
             SetUIBindings();
+            colPick_Idle.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_Active.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_OnDelay.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_On.OnSelectionChanged += colorPicker_OnSelectionChanged;
+            colPick_Clean.OnSelectionChanged += colorPicker_OnSelectionChanged;
 
             usbDeviceObserver = new USB_Observer();
             usbDeviceObserver.AddObservedDevice(WELVONIX_VID, OPT_Device_PID);
@@ -300,7 +305,7 @@ namespace OptiSet
             usbDeviceObserver.OnObservedDeviceDetached += OnObserverDetachEvent;
         }
 
-        private const ushort WELVONIX_VID = 0x2215;
+        private const ushort WELVONIX_VID = 0x2225;
         private const ushort OPT_Device_PID = 0x3212;
         private OptDeviceHandler targetDevice = null;
         private readonly USB_Observer usbDeviceObserver;
