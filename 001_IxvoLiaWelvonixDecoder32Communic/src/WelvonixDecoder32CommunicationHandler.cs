@@ -520,9 +520,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         lock (_SendControlLock)
                         {
                             // No timeout. Only a pulse on _SendControlLock wakes the worker, from
-                            // EnqueueRequest, the isBusy getter or Dispose; after Dispose's pulse
-                            // there is none to wait for.
-                            if (!_exitCommunicationControlThread) Monitor.Wait(_SendControlLock);
+                            // EnqueueRequest, the isBusy getter or Dispose; a request queued or a
+                            // Dispose before this point left no pulse to wait for.
+                            if (!_exitCommunicationControlThread && _commandRequestQueue.IsEmpty) Monitor.Wait(_SendControlLock);
                         }
                         
                     }
@@ -876,9 +876,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             // Confirm frames can sit at the head of the response queue ahead of the real request.
             // Entries are taken while they are confirm frames and more remain. The last one taken
-            // stands in as the request being answered; with nothing else outstanding the confirm
-            // itself does.
-            if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
+            // stands in as the request being answered; with nothing else outstanding, or when the
+            // reply is the confirm's own echo (0x8CDF), the confirm itself does.
+            if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame) && ReceivedFrameHeader.Command != (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
             {
                //drop ack frames
                 STM32_Command_Base  d;
@@ -1268,7 +1268,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         }
 
         /// <summary>
-        /// Queues one request and wakes the worker if it was idle. The request is ignored when it
+        /// Queues one request and wakes the worker. The request is ignored when it
         /// is null, after Disconnect or Dispose, or while the device is not connected. Errors are
         /// swallowed, so the caller gets no sign that nothing was queued.
         /// </summary>
@@ -1282,19 +1282,19 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                     {
                        
                         // Read before the flag is set, so only the caller that finds the worker
-                        // idle clears the queues and pulses.
+                        // idle clears the queues. Every caller pulses: the flag may have been
+                        // read just before a worker going idle cleared it.
                         bool IFree = !this.isBusy;
 
                         //internal busy state
                         this.isBusy = true;
                     
-                     
-                       
+                        // Cleared before queuing: a worker just started may already send the
+                        // request and await its reply.
+                        if (IFree) ClearInQueues();
 
                         this._commandRequestQueue.Enqueue(Command);
-                        if (IFree)
                         {
-                            ClearInQueues();
                             lock (this._SendControlLock)
                             {
                                 Monitor.Pulse(this._SendControlLock);
@@ -1330,7 +1330,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         //internal busy state
                         this.isBusy = true;
 
-                       
+                        if (IFree) ClearInQueues();
                         this._commandRequestQueue.Enqueue(Command);
 
                         foreach (CMD_ICMD_DataFrame fr in DataFrames)
@@ -1338,10 +1338,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             this._commandRequestQueue.Enqueue(fr);
                         }
                        
-                        if (IFree)
                         {
-
-                            ClearInQueues();
 
                             lock (this._SendControlLock)
                             {
@@ -1382,16 +1379,14 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         //internal busy state
                         this.isBusy = true;
 
-
+                        if (IFree) ClearInQueues();
                         this._commandRequestQueue.Enqueue(Command);
                         foreach (CMD_Config_DataFrame fr in DataFrames)
                         {
                             this._commandRequestQueue.Enqueue(fr);
                         }
                        
-                        if (IFree)
                         {
-                            ClearInQueues();
                             lock (this._SendControlLock)
                             {
                                 Monitor.Pulse(this._SendControlLock);

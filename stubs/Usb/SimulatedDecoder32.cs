@@ -192,13 +192,13 @@ namespace WellaVan.Simulation.Usb
         }
 
         /// <summary>
-        /// Sends the first of the data's frames (52 bytes each, at least one); the others answer the
-        /// host's confirms.
+        /// Sends the first of the data's frames (52 bytes each, at least one) as the answer; the
+        /// others, data frames of the device's own, answer the host's confirms.
         /// </summary>
         private IEnumerable<byte[]> Read(String tag, int command, byte[] data, byte[] afterLast)
         {
             int count = Math.Max(1, (data.Length + FramePayload - 1) / FramePayload);
-            readFrames = Enumerable.Range(0, count).Select(nr => Framed(tag, command, nr, count, data.Skip(nr * FramePayload).Take(FramePayload))).ToList();
+            readFrames = Enumerable.Range(0, count).Select(nr => Framed(tag, nr == 0 ? command : 0x0CDF, nr, count, data.Skip(nr * FramePayload).Take(FramePayload))).ToList();
             afterLastFrame = afterLast;
             return new[] { readFrames[0] };
         }

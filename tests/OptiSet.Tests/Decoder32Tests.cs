@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -40,17 +41,17 @@ namespace OptiSet.Tests
             return handler;
         }
 
-        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> wanted)
+        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> wanted, object what)
         {
             var until = DateTime.UtcNow + Timeout;
             while (events.TryTake(out T e, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero))
                 if (wanted(e)) return e;
-            throw new TimeoutException("no event within " + Timeout);
+            throw new TimeoutException("no " + what + " within " + Timeout);
         }
 
         private T Next<T>() where T : STM32_Parameter_Base
         {
-            return (T)Next(parameters, p => p is T);
+            return (T)Next(parameters, p => p is T, typeof(T).Name);
         }
 
         /// <summary>
@@ -60,7 +61,7 @@ namespace OptiSet.Tests
         {
             while (executed.TryTake(out _)) { }
             call();
-            Next(executed, c => c == command);
+            Next(executed, c => c == command, command);
         }
 
         public void Dispose()
@@ -211,6 +212,179 @@ namespace OptiSet.Tests
 
             Assert.True(((Thread)worker.GetValue(disconnected)).Join(Timeout));
             Assert.True(((Thread)worker.GetValue(disposed)).Join(Timeout));
+        }
+
+        [Fact]
+        public void EveryFamilysCommands_RunOnTheDevice()
+        {
+            var wolf = new C7083_DeviceConfig();
+            wolf.Parse(new byte[0]);
+            var c7374Leds = new C7374_LED_Config();
+            c7374Leds.Parse(Enumerable.Range(0, 60).Select(i => (byte)i).ToArray());
+            var c7374 = new SimulatedDecoder32(0x3202, 0x0100, "C7374-000001", "C7374", 0, 0, 0);
+            var c7483 = new SimulatedDecoder32(0x3204, 0x0100, "C7483-000001", "C7483", 0, 0, 3);
+            var calls = new (SimulatedDecoder32, eCommandInterfaceType, (Action<ITargetInterface_Command>, eSTM32Commands)[])[]
+            {
+                (new SimulatedDecoder32(0x3201, 0x0100, "C7083-000001", "C7083", 24, 0, 0), eCommandInterfaceType.C7083_Wolf, new (Action<ITargetInterface_Command>, eSTM32Commands)[]
+                {
+                    (c => c.GetStatus(), eSTM32Commands.ICMD_GetDeviceState), (c => c.SetSettings(new C7083_DeviceSettings()), eSTM32Commands.ICMD_SetDeviceSettings),
+                    (c => c.GetSettings(), eSTM32Commands.ICMD_GetDeviceSettings), (c => c.SetConfig(wolf), eSTM32Commands.ICMD_SetDeviceConfig),
+                    (c => c.GetConfig(), eSTM32Commands.ICMD_GetDeviceConfig), (c => c.ClearSamples(), eSTM32Commands.ICMD_ClearSamples),
+                    (c => c.StartSampling(), eSTM32Commands.ICMD_StartSampling), (c => c.StopSampling(), eSTM32Commands.ICMD_StopSampling),
+                    (c => c.StartSamplingSequence(), eSTM32Commands.ICMD_StartSamplingSequence), (c => c.StopSamplingSequence(), eSTM32Commands.ICMD_StopSamplingSequence),
+                    (c => c.StartZeroSequence(), eSTM32Commands.ICMD_StartZeroSequence),
+                }),
+                (new SimulatedDecoder32(0x3203, 0x0100, "C7507-000001", "C7507", 24, 0, 0), eCommandInterfaceType.C7507_Wolf, new (Action<ITargetInterface_Command>, eSTM32Commands)[]
+                {
+                    (c => c.SetSettings(new C7507_DeviceSettings()), eSTM32Commands.ICMD_SetDeviceSettings), (c => c.GetSamples(), eSTM32Commands.ICMD_GetSamples),
+                }),
+                (c7374, eCommandInterfaceType.C7374_JALVOTRO, new (Action<ITargetInterface_Command>, eSTM32Commands)[]
+                {
+                    (c => c.GetStatus(), eSTM32Commands.ICMD_GetDeviceState), (c => c.GetSettings(), eSTM32Commands.ICMD_GetDeviceSettings),
+                    (c => c.SetLEDConfig(c7374Leds), eSTM32Commands.ICMD_SetLEDConfig), (c => c.GetLEDConfig(), eSTM32Commands.ICMD_GetLEDConfig),
+                }),
+                (c7483, eCommandInterfaceType.C7483_Alvira, new (Action<ITargetInterface_Command>, eSTM32Commands)[]
+                {
+                    (c => c.SetLEDConfig(new C7483_LED_Config(new byte[] { 10, 20, 30 })), eSTM32Commands.ICMD_SetLEDConfig),
+                    (c => c.SetCalibration_1(), eSTM32Commands.ICMD_SetCalibration_1), (c => c.GetStatus(), eSTM32Commands.ICMD_GetDeviceState),
+                    (c => c.SetCalibration_2(), eSTM32Commands.ICMD_SetCalibration_2),
+                }),
+                (new SimulatedDecoder32(0x3205, 0x0100, "TOUCH-000001", "Touchpad", 8, 0, 0), eCommandInterfaceType.WELVONIX_Touchpad, new (Action<ITargetInterface_Command>, eSTM32Commands)[]
+                {
+                    (c => c.StartSampling(), eSTM32Commands.ICMD_StartSampling), (c => c.StopSampling(), eSTM32Commands.ICMD_StopSampling),
+                    (c => c.GetSamples(), eSTM32Commands.ICMD_GetSamples),
+                }),
+            };
+
+            foreach (var (device, type, commands) in calls)
+            {
+                var h = Open(device, type);
+                foreach (var (call, command) in commands) Run(() => call(h.Command_Interface), command);
+            }
+
+            Assert.Equal(c7374Leds.GetBytes(), Next<C7374_LED_Config>().GetBytes());
+            Assert.Equal(1, Next<C7483_DeviceState>().Status);
+            Assert.Equal(2, c7483.CalibrationState);
+            Assert.Equal(new byte[] { 10, 20, 30 }, c7483[SimulatedDecoder32.LEDConfig, 0]);
+            Assert.Empty(failed);
+        }
+
+        [Fact]
+        public void C7083Samples_ComeScaledWithMeanAndSigma()
+        {
+            var wolf = new SimulatedDecoder32(0x3201, 0x0100, "C7083-SAMPLE", "C7083", 24, 0, 0);
+            wolf[SimulatedDecoder32.Samples, 0] = Enumerable.Range(1, 20).SelectMany(i => BitConverter.GetBytes(i * 100000)).ToArray();
+            var h = Open(wolf, eCommandInterfaceType.C7083_Wolf);
+
+            h.Command_Interface.GetSamples();
+
+            var samples = Next<C7083_Samples>().Values;
+            Assert.Equal(Enumerable.Range(1, 20).Select(i => (double)i), samples.Select(v => v.Value));
+            Assert.Equal(2, samples[2].Mean);
+            Assert.Equal(1, samples[2].Sigma);
+            Assert.Equal(10.5, samples[19].Mean);
+            Assert.Equal(Math.Round(Math.Sqrt(35), 5), samples[19].Sigma);
+        }
+
+        [Fact]
+        public void C7507Config_OfVersion0102_IsWrittenAndReadAsV102()
+        {
+            var wolf = new SimulatedDecoder32(0x3203, 0x0102, "C7507-V102-1", "C7507", 24, 0, 0);
+            var h = Open(wolf, eCommandInterfaceType.C7507_Wolf);
+            var config = new C7507_DeviceConfig_V102();
+            config.Parse(new byte[0]);
+            config.SilvacInstrumentID = 0x1234;
+            config.Speed_1 = 1500;
+            config.DeviceName_String = "Wolf 7507";
+            config.DisplayBrightness = 7;
+
+            h.Command_Interface.SetConfig(config);
+            h.Command_Interface.GetConfig();
+
+            var read = Next<C7507_DeviceConfig_V102>();
+            Assert.Equal(214, wolf[SimulatedDecoder32.Config, 0].Length);
+            Assert.Equal(config.GetBytes(), read.GetBytes());
+            Assert.Equal("Wolf 7507", read.DeviceName_String);
+            Assert.Equal(7, read.DisplayBrightness);
+        }
+
+        [Fact]
+        public void DecoderLedParameterAndLedState_SetThenGet()
+        {
+            var h = Open(new SimulatedDecoder32(0x3206, 0x0100, "DECODER-LED1", "Decoder", 0, 0, 0), eCommandInterfaceType.WELVONIX_Decoder);
+            var leds = Enumerable.Range(0, 60).Select(i => (byte)(200 - i)).ToList();
+
+            h.Command_Interface.SetLEDConfig(new WELVONIX_Decoder_LED_Parameter(2, leds));
+            h.Command_Interface.GetLEDConfig(2);
+            var read = Next<WELVONIX_Decoder_LED_Parameter>();
+            h.Command_Interface.SetLEDState((UInt16)(eLEDTargets.LED_Group_0 | eLEDTargets.LED_Group_2));
+            var set = Next<WELVONIX_Decoder_LED_Status>();
+            h.Command_Interface.GetLEDState();
+            var state = Next<WELVONIX_Decoder_LED_Status>();
+
+            Assert.Equal(2, read.ConfigurationIndex);
+            Assert.Equal(leds, read.GetBytes());
+            Assert.Equal(set.GetBytes(), state.GetBytes());
+            Assert.True(state.isEnabled(eLEDTargets.LED_Group_2));
+            Assert.False(state.isEnabled(eLEDTargets.LED_Group_1));
+        }
+
+        [Fact]
+        public void TouchpadSettings_SetThenGet()
+        {
+            var h = Open(new SimulatedDecoder32(0x3205, 0x0100, "TOUCH-SETT01", "Touchpad", 8, 0, 0), eCommandInterfaceType.WELVONIX_Touchpad);
+            var settings = new WELVONIX_Touchpad_GetAzoteq_DeviceParameter();
+            settings.Settings.MaxReadCount = 12;
+            settings.Settings.ReadLength = 200;
+
+            Run(() => h.Command_Interface.SetSettings(settings), eSTM32Commands.ICMD_SetDeviceSettings);
+            h.Command_Interface.GetSettings();
+
+            var read = Next<WELVONIX_Touchpad_GetAzoteq_DeviceParameter>();
+            Assert.Equal(settings.GetBytes(), read.GetBytes());
+            Assert.Equal(200, read.Settings.ReadLength);
+        }
+
+        /// <summary>
+        /// An optical switch that loses the first command report, or answers it as if it were GetConfig.
+        /// </summary>
+        private class FirstReportFault : SimulatedOpticalSwitch
+        {
+            private readonly bool lose;
+            public int Reports;
+
+            public FirstReportFault(String serialNumber, bool lose) : base(serialNumber)
+            {
+                this.lose = lose;
+                CalibrationState = 1;
+            }
+
+            protected override void OnCommandReport(byte[] report)
+            {
+                if (Interlocked.Increment(ref Reports) == 1)
+                {
+                    if (lose) return;
+                    report[5] = (byte)eSTM32Commands.ICMD_GetDeviceConfig;
+                }
+                base.OnCommandReport(report);
+            }
+        }
+
+        [Fact]
+        public void Request_AnsweredForAnotherCommandOrNotAtAll_IsSentAgain()
+        {
+            foreach (bool lose in new[] { false, true })
+            {
+                var sw = new FirstReportFault(lose ? "OS-LOST-0001" : "OS-WRONG-001", lose);
+                var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+                var watch = Stopwatch.StartNew();
+
+                Run(h.Command_Interface.GetStatus, eSTM32Commands.ICMD_GetDeviceState);
+
+                Assert.Equal(1, Next<WELVONIX_OptSwitch_DeviceState>().Status);
+                Assert.Equal(2, sw.Reports);
+                if (lose) Assert.InRange(watch.ElapsedMilliseconds, 190, 5000);
+            }
         }
     }
 }
