@@ -431,7 +431,6 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
 
                                 if (command == null)
                                 {
-                                    _DeviceCommandStack.Push(command);
                                     continue;
                                 }
 
@@ -500,6 +499,9 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                         //if a response is expected we queue the command in our response queue
                         if (command.ResponseExpected)
                             _ResponseQueue.Enqueue(command);
+                        // (Re)started on every send, so the timeout counts from the latest command.
+                        _AsyncCommunicationTimer.Stop();
+                        _AsyncCommunicationTimer.Start();
                     }
 
 

@@ -254,6 +254,18 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                             error = ResponseCommand.ValidateResponse(ReceivedData.Data.ToArray<byte>());
                         } while (!(error == eCommunicationErrors.None));
 
+                        if (!DataRecieved && error == eCommunicationErrors.None)
+                        {
+                            // No reply yet: the command keeps waiting for its own reply.
+                            _ResponseStack.Push(ResponseCommand);
+                            lock (_ReadLock)
+                            {
+                                if (_ReceivedDataQueue.IsEmpty)
+                                    Monitor.Wait(_ReadLock);
+                            }
+                            continue;
+                        }
+
                         if (error != eCommunicationErrors.None)
                         {
                             // The error event carries the last rejected chunk, or the command's

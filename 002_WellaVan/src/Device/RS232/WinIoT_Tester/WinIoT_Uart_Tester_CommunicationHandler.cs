@@ -57,6 +57,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
 
     public override void Connect()
     {
+      closeConnection = false;
       _device.Connect();
       // The device is connected before the receive handler is attached and the worker tasks are
       // started.
@@ -78,6 +79,10 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
       while (_IOControllerResponseDataQueue.TryDequeue(out de)) { }
       while (_IOControllerResponseQueue.TryDequeue(out cb)) { }
       while (_IOControllerCommandQueue.TryDequeue(out cb)) { }
+      // Both tasks wake once more, see closeConnection and end.
+      closeConnection = true;
+      DataOutTriggerEvent.Set();
+      DataInTriggerEvent.Set();
     }
 
     public eWinIoT_UART_TargetStatus TargetStatus
