@@ -30,6 +30,9 @@ namespace Stubs.Serial
         /// <summary>The slave path (/dev/pts/N) the program opens as its port.</summary>
         public string PortName { get; }
 
+        /// <summary>Milliseconds the device takes to answer (line and processing time); Send waits as long.</summary>
+        public int Latency { get; set; }
+
         protected PtyDevice()
         {
             if (openpty(out master, out slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) != 0)
@@ -75,6 +78,7 @@ namespace Stubs.Serial
 
         protected void Send(params byte[] data)
         {
+            if (Latency > 0) Thread.Sleep(Latency);
             if (!disposed && data.Length > 0) write(master, data, (IntPtr)data.Length);
         }
 
