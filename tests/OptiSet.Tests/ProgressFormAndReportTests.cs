@@ -45,21 +45,25 @@ namespace OptiSet.Tests
         }
     }
 
+    // Tests that point the exception log somewhere run one at a time.
+    [Collection("Exception report")]
     public class ExceptionReportTests
     {
         [Fact]
         public void LogException_CreatesDayFile_AndAppendsSecondEntry()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "exlog-" + Guid.NewGuid().ToString("N"));
+            string app = "App-" + Guid.NewGuid().ToString("N");
+            string dir = Path.Combine(Path.GetTempPath(), "exlog-" + app);
             ExceptionReport.InitExceptionReport(dir);
             try { throw new InvalidOperationException("first"); }
-            catch (Exception ex) { ExceptionReport.LogException("App", false, ex); }
-            ExceptionReport.LogException("App", true, new ArgumentException("second"));
+            catch (Exception ex) { ExceptionReport.LogException(app, false, ex); }
+            ExceptionReport.LogException(app, true, new ArgumentException("second"));
 
             string file = Path.Combine(dir, "ExceptionLog-" + DateTime.Now.ToString("dd-MM-yyyy") + ".xml");
             var doc = new XmlDocument();
             doc.Load(file);
-            var entries = doc.DocumentElement.SelectNodes("Application");
+            // Other code under test may log into the same file meanwhile: only this test's entries count.
+            var entries = doc.DocumentElement.SelectNodes("Application[text()='" + app + "']");
             Assert.Equal(2, entries.Count);
             Assert.Equal("HANDLED", entries[0]["ExceptionHandling"].InnerText);
             Assert.Equal("System.InvalidOperationException", entries[0]["Exception"].InnerText);

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace OptiSet.Tests
 {
+    [Collection("Exception report")]
     public class RS232UpdateTests
     {
         static WELVONIXDecoder32_RS232Update Open(Stm32UartBootloader bootloader, out SerialPort port)
