@@ -47,19 +47,19 @@ IxvoLia
         const int timeOut_ms = 1000;                    //Communication timeout in ms
 
         /// <summary>
-        /// Set by DataReceiveHandler after each driver notification.
+        /// Set by DataReceiveHandler after each chunk it reads.
         /// </summary>
         public AutoResetEvent DataReceivedEvent = new AutoResetEvent(false); //Event which is raised whenever data is received
 
         /// <summary>
-        /// DataReceiveHandler only queues a chunk longer than this, so with 1 a lone reply byte is
-        /// left in the driver buffer and only the event is signalled.
+        /// DataReceiveHandler queues a chunk of at least this many bytes, so a lone reply byte is
+        /// queued too.
         /// </summary>
         int expectedResponseLen = 1;
 
         /// <summary>
-        /// Filled by ReceiveResponse (or the driver's receive thread) and drained by Erase and
-        /// LeaveBootLoader, hence a concurrent queue.
+        /// Filled by DataReceiveHandler and drained by Erase and LeaveBootLoader, hence a
+        /// concurrent queue.
         /// </summary>
         ConcurrentQueue<DeviceRawData> inBuffer;
 
@@ -76,8 +76,8 @@ IxvoLia
  
 
         /// <summary>
-        /// Runs on the serial driver's thread. Reads whatever is pending at that moment, so one
-        /// reply can arrive split across several queued chunks.
+        /// Called by ReceiveResponse. Reads whatever is pending at that moment, so one reply can
+        /// arrive split across several queued chunks.
         /// </summary>
         void DataReceiveHandler(object sender, SerialDataReceivedEventArgs e)
         {
@@ -89,7 +89,7 @@ IxvoLia
                 try
                 {
                     int dataReceived = sp.BytesToRead;
-                    if (dataReceived > expectedResponseLen)
+                    if (dataReceived >= expectedResponseLen)
                         {
                         byte[] newdata = new byte[dataReceived];
                         sp.Read(newdata, 0, dataReceived); //Data is fetched from the interface driver
@@ -112,20 +112,14 @@ IxvoLia
 
 
         /// <summary>
-        /// Waits up to timeout_ms for a reply and queues what is pending in inBuffer, polling
-        /// BytesToRead as Read and Write do.
+        /// Waits up to timeout_ms for a reply, polling BytesToRead as Read and Write do, and hands
+        /// what is pending to DataReceiveHandler.
         /// </summary>
         void ReceiveResponse(int timeout_ms)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while ((serialPort.BytesToRead == 0) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
-            int dataReceived = serialPort.BytesToRead;
-            if (dataReceived > 0)
-            {
-                byte[] newdata = new byte[dataReceived];
-                serialPort.Read(newdata, 0, dataReceived);
-                inBuffer.Enqueue(new DeviceRawData(newdata.ToList()));
-            }
+            while ((serialPort.BytesToRead < expectedResponseLen) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
+            DataReceiveHandler(serialPort, null);
         }
 
         /// <summary>

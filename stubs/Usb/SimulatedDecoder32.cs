@@ -50,12 +50,6 @@ namespace WellaVan.Simulation.Usb
         public SimulatedHidInterface Command { get { return Interfaces.First(hid => hid.Capabilities.UsagePage == 0xFFFF); } }
 
         /// <summary>
-        /// Answers a report written to the command interface (report ID at [0], frame after it) with
-        /// the reports it returns, in place of the firmware.
-        /// </summary>
-        public Func<byte[], IEnumerable<byte[]>> CommandResponder { get; set; }
-
-        /// <summary>
         /// Chip info for BOOT GetTargetInfo: the ID register (low 12 bits the chip, 0x448 STM32F072),
         /// the flash size in bytes and the three UID words.
         /// </summary>
@@ -105,8 +99,7 @@ namespace WellaVan.Simulation.Usb
         /// </summary>
         protected virtual void OnCommandReport(byte[] report)
         {
-            IEnumerable<byte[]> replies = CommandResponder != null ? CommandResponder(report) : Answer(report.Skip(1).ToArray());
-            foreach (byte[] reply in replies) Command.SendInputReport(reply);
+            foreach (byte[] reply in Answer(report.Skip(1).ToArray())) Command.SendInputReport(reply);
         }
 
         private static int Key(int command, int index)

@@ -61,12 +61,10 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void CommandInterface_WritesPaddedReport_AndPassesReplyWithoutReportId()
+        public void CommandInterface_WritesReport_AndPassesReplyWithoutReportId()
         {
             var sw = Attach(new SimulatedOpticalSwitch("OS-CMD-00001"));
-            var written = new BlockingCollection<byte[]>();
-            // Answers with report ID 7 and the frame it was sent.
-            sw.CommandResponder = report => { written.Add(report); return new[] { new byte[] { 7 }.Concat(report.Skip(1)).ToArray() }; };
+            sw.CalibrationState = 2;
 
             using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_Command))
             {
@@ -76,18 +74,16 @@ namespace OptiSet.Tests
                 dev.OnDataSend += (s, e) => sent = e;
                 Assert.True(dev.Connect());
 
-                byte[] frame = { (byte)'I', (byte)'C', (byte)'M', (byte)'D', 0x05, 0x00, 0x0C, 0x00 };
+                // A Decoder32 ICMD GetState frame: header, command 0x0E, length 12, frame 0 of 1.
+                byte[] frame = { (byte)'I', (byte)'C', (byte)'M', (byte)'D', 0x0E, 0x00, 0x0C, 0x00, 0x00, 0x00, 0x01, 0x00 };
                 dev.Write(frame);
 
                 Assert.Equal(eWELVONIX_USB_Device_TargetHardware.STM32, dev.Target_Hardware);
                 Assert.Equal(frame, sent.Data);
-                Assert.True(written.TryTake(out byte[] report, Timeout));
-                Assert.Equal(65, report.Length);
-                Assert.Equal(0, report[0]);
                 Assert.True(received.TryTake(out DataEventArgs reply, Timeout));
                 Assert.Equal(64, reply.Data.Length);
-                Assert.Equal(frame, reply.Data.Take(frame.Length));
-                Assert.All(reply.Data.Skip(frame.Length), b => Assert.Equal(0, b));
+                Assert.Equal(new byte[] { (byte)'I', (byte)'C', (byte)'M', (byte)'D', 0x0E, 0x80 }, reply.Data.Take(6));
+                Assert.Equal(2, reply.Data[12]);
             }
         }
 

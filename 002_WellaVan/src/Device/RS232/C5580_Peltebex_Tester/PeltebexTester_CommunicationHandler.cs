@@ -127,7 +127,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
             _AsyncCommunicationTimer.Enabled = false;
             Command_Base TimeOutCommand;
             //reschedule running command
-            if (_ResponseQueue.TryDequeue(out TimeOutCommand))
+            if (_ResponseStack.TryPop(out TimeOutCommand) || _ResponseQueue.TryDequeue(out TimeOutCommand))
             {
                 _DeviceCommandStack.Push(TimeOutCommand);
 
@@ -256,8 +256,10 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
 
                         if (!DataRecieved && error == eCommunicationErrors.None)
                         {
-                            // No reply yet: the command keeps waiting for its own reply.
+                            // No reply yet: the command keeps waiting for its own reply, and is
+                            // resent if none arrives in time.
                             _ResponseStack.Push(ResponseCommand);
+                            _AsyncCommunicationTimer.Start();
                             lock (_ReadLock)
                             {
                                 if (_ReceivedDataQueue.IsEmpty)
