@@ -551,7 +551,7 @@ namespace OptiSet
 
                         SetTOFValues(dist);
                         LUXValue = (ushort)(result.Data[3] | (result.Data[4] << 8));
-                        ButtonStates = (ulong)(result.Data[6] | (result.Data[7] << 8) | (result.Data[8] << 16) | (result.Data[9] << 24));
+                        ButtonStates = (uint)(result.Data[6] | (result.Data[7] << 8) | (result.Data[8] << 16) | (result.Data[9] << 24));
                     }
                 }
 
