@@ -465,12 +465,16 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             // early.
                             if (_responseDataQueue.Count == 0)
                             {
+                                DateTime waitUntil = DateTime.Now.AddMilliseconds(d.ResponseTimeout_ms);
                                 lock (_ReceiveControlLock)
                                 {
                                     
                                     // Returns false when no pulse arrives within
-                                    // ResponseTimeout_ms.
-                                    result = Monitor.Wait(_ReceiveControlLock, d.ResponseTimeout_ms);
+                                    // ResponseTimeout_ms. A pulse with no report queued (from the
+                                    // isBusy getter) does not end the wait.
+                                    do
+                                        result = Monitor.Wait(_ReceiveControlLock, (int)Math.Max(0, (waitUntil - DateTime.Now).TotalMilliseconds));
+                                    while (result && _responseDataQueue.Count == 0);
                                 }
                             }
                             else

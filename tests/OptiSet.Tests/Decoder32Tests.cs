@@ -386,5 +386,28 @@ namespace OptiSet.Tests
                 if (lose) Assert.InRange(watch.ElapsedMilliseconds, 190, 5000);
             }
         }
+
+        /// <summary>
+        /// An optical switch that answers each command report 100 ms late.
+        /// </summary>
+        private class SlowSwitch : SimulatedOpticalSwitch
+        {
+            public SlowSwitch(String serialNumber) : base(serialNumber) { CalibrationState = 1; }
+
+            protected override void OnCommandReport(byte[] report)
+            {
+                System.Threading.Tasks.Task.Delay(100).ContinueWith(t => base.OnCommandReport(report));
+            }
+        }
+
+        [Fact]
+        public void Reply_ArrivingWhileIsBusyIsPolled_IsStillTaken()
+        {
+            var h = Open(new SlowSwitch("OS-SLOW-0001"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            h.Command_Interface.GetStatus();
+            while (h.isBusy) Thread.Sleep(1);
+
+            Assert.Equal(1, Next<WELVONIX_OptSwitch_DeviceState>().Status);
+        }
     }
 }

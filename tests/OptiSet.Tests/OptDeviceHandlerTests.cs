@@ -42,18 +42,6 @@ namespace OptiSet.Tests
             return h;
         }
 
-        /// <summary>
-        /// Sends a command as a click in the window does: once IxvoLia's command worker is idle, not
-        /// behind an unanswered one (whose reply its isBusy getter's pulse can lose; so the flag is read).
-        /// </summary>
-        private void Click(Action command)
-        {
-            object cmd = typeof(OptDeviceHandler).GetField("cmdIFHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h);
-            FieldInfo busy = cmd.GetType().GetField("_busy", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(SpinWait.SpinUntil(() => !(bool)busy.GetValue(cmd), Timeout));
-            command();
-        }
-
         private static T Next<T>(BlockingCollection<T> events)
         {
             Assert.True(events.TryTake(out T e, Timeout), "no event within " + Timeout);
@@ -101,8 +89,8 @@ namespace OptiSet.Tests
             h.Config.OutputInvert = true;
             byte[] written = h.Config.GetBytes();
 
-            Click(h.WriteConfig);
-            Click(h.ReadConfig);
+            h.WriteConfig();
+            h.ReadConfig();
 
             Assert.Equal(written, Next(configs).GetBytes());
         }
@@ -139,8 +127,8 @@ namespace OptiSet.Tests
             Connect();
             Next(configs);
 
-            Click(h.FactoryReset);
-            Click(h.ReadConfig);
+            h.FactoryReset();
+            h.ReadConfig();
 
             Assert.Equal(new byte[h.Config.RawSize], Next(configs).GetBytes());
         }
@@ -152,10 +140,10 @@ namespace OptiSet.Tests
             Next(configs);
             var colours = new WELVONIX_OptSwitch_LED_Config(Enumerable.Range(1, 15).Select(i => (byte)(i * 11)).ToArray());
 
-            Click(() => h.SetColor(colours));
+            h.SetColor(colours);
             h.Config.LEDConfig = colours;
-            Click(h.WriteConfig);
-            Click(h.ReadConfig);
+            h.WriteConfig();
+            h.ReadConfig();
 
             Assert.Equal(colours.GetBytes(), Next(configs).LEDConfig.GetBytes());
             Assert.Equal(colours.GetBytes(), sw[SimulatedDecoder32.LEDConfig, 0]);
@@ -166,12 +154,12 @@ namespace OptiSet.Tests
         {
             Connect();
 
-            Click(h.UpdateCalibrationState);
-            Click(h.TriggerCalibrationStep1);
-            Click(h.UpdateCalibrationState);
+            h.UpdateCalibrationState();
+            h.TriggerCalibrationStep1();
+            h.UpdateCalibrationState();
             Assert.Equal((ushort)eTOF_Element_CalibrationStatus.Step1_OK, Next(calibration));
-            Click(h.TriggerCalibrationStep2);
-            Click(h.UpdateCalibrationState);
+            h.TriggerCalibrationStep2();
+            h.UpdateCalibrationState();
             Assert.Equal((ushort)eTOF_Element_CalibrationStatus.Step2_OK, Next(calibration));
         }
 
