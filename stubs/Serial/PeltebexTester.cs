@@ -21,7 +21,6 @@ namespace Stubs.Serial
         public PeltebexTester() { Latency = 20; }
 
         public sbyte Angle { get; private set; }
-        public byte Push { get; private set; }
         public bool Running { get; private set; }
         /// <summary>Data last written per command; cycle parameters under 0x9200 + cycle index.</summary>
         public ConcurrentDictionary<int, byte[]> Values { get; } = new ConcurrentDictionary<int, byte[]>();
@@ -59,7 +58,6 @@ namespace Stubs.Serial
                     }
                     Angle = a;
                     break;
-                case 0xAB: Push = data[0]; break;
                 case 0xAD: case 0xAE: case 0xAF:
                     Angle = Limit(cmd - 0x10, 0);
                     data = new[] { (byte)Angle };
@@ -68,10 +66,6 @@ namespace Stubs.Serial
                 case 0xA1: Running = false; break;
                 case 0x92: Values[0x9200 + data[0]] = data; break;
                 case 0x6F: Saved = Values.Where(v => v.Key >= 0x60 && v.Key <= 0x6D).ToDictionary(v => v.Key, v => v.Value); break;
-                case 0x6B: case 0x6C: case 0x6D:
-                    Push = (byte)(cmd - 0x6B);
-                    Values[cmd] = data;
-                    break;
                 default: Values[cmd] = data; break;
             }
             return true;

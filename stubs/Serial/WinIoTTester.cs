@@ -14,7 +14,7 @@ namespace Stubs.Serial
 {
     public class WinIoTTester : PtyDevice
     {
-        public byte Status { get; private set; }
+        byte status;
         public byte[] InfoBlock { get; private set; } = new byte[0];
 
         bool connected;
@@ -34,12 +34,12 @@ namespace Stubs.Serial
                     switch (cmd)
                     {
                         case 0x70: connected = false; break;
-                        case 0x71: connected = true; Status = 1; break;
-                        case 0x73: Status = payload[0]; break;
+                        case 0x71: connected = true; status = 1; break;
+                        case 0x73: status = payload[0]; break;
                         case 0x74: extra = InfoBlock; break;
                         case 0x75: InfoBlock = payload; break;
                     }
-                var reply = new List<byte> { (byte)(ok ? 0xBA : 0xB9), cmd, (byte)(4 + extra.Length), Status };
+                var reply = new List<byte> { (byte)(ok ? 0xBA : 0xB9), cmd, (byte)(4 + extra.Length), status };
                 reply.AddRange(extra);
                 reply.Add(CRC.GetCRC(reply));
                 Send(reply.Concat(new byte[64 - reply.Count]).ToArray());

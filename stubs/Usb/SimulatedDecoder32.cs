@@ -53,7 +53,7 @@ namespace WellaVan.Simulation.Usb
         /// Chip info for BOOT GetTargetInfo: the ID register (low 12 bits the chip, 0x448 STM32F072),
         /// the flash size in bytes and the three UID words.
         /// </summary>
-        public UInt32 ChipId { get; set; } = 0x10006448;
+        const UInt32 ChipId = 0x10006448;
         public UInt32 FlashSize { get; set; } = 0x20000;
         public UInt32[] Uid { get; set; } = new UInt32[3];
 
@@ -62,7 +62,7 @@ namespace WellaVan.Simulation.Usb
         /// settings with the serial number and the version.
         /// </summary>
         public String FirmwareDate { get; set; } = "Jan 15 2024";
-        public String FirmwareTime { get; set; } = "12:00:00";
+        const String FirmwareTime = "12:00:00";
 
         /// <summary>
         /// The block a Get command (see the keys above) answers for this index; the Set writes it.

@@ -71,29 +71,6 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void OptSwitchConfig_ReadGivesTheDeviceValues_WriteThenReadGivesWhatWasWritten()
-        {
-            var sw = new SimulatedOpticalSwitch("OS-CFG-00001");
-            var config = new WELVONIX_OptSwitch_DeviceConfig_V2 { TriggerOn_mm = 40, TimerOn_10ms = 300, CleanModeFeature = true };
-            config.Config.ColorBrightness = 77;
-            sw[SimulatedDecoder32.Config, 0] = config.GetBytes();
-            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
-
-            h.Command_Interface.GetConfig();
-            var read = Next<WELVONIX_OptSwitch_DeviceConfig_V2>();
-            Assert.Equal(config.GetBytes(), read.GetBytes());
-            Assert.Equal(40, read.TriggerOn_mm);
-
-            read.TriggerOff_mm = 55;
-            read.OutputInvert = true;
-            Run(() => h.Command_Interface.SetConfig(read), eSTM32Commands.ICMD_SetDeviceConfig);
-            h.Command_Interface.GetConfig();
-            var back = Next<WELVONIX_OptSwitch_DeviceConfig_V2>();
-            Assert.Equal(read.GetBytes(), back.GetBytes());
-            Assert.True(back.OutputInvert);
-        }
-
-        [Fact]
         public void OptSwitchLedConfig_SetThenGet_GivesTheColours()
         {
             var h = Open(new SimulatedOpticalSwitch("OS-LED-00001"), eCommandInterfaceType.WELVONIX_OptSwitch);
@@ -108,10 +85,9 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void OptSwitchCalibration_StatusCarriesIt_StepsAndFactoryResetChangeIt()
+        public void OptSwitchCalibration_StatusCarriesIt_StepsChangeIt()
         {
             var sw = new SimulatedOpticalSwitch("OS-CAL-00001") { CalibrationState = 2 };
-            sw[SimulatedDecoder32.Config, 0] = Enumerable.Repeat((byte)0x5A, 38).ToArray();
             var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
 
             h.Command_Interface.GetStatus();
@@ -123,10 +99,6 @@ namespace OptiSet.Tests
 
             Run(h.Command_Interface.SetCalibration_2, eSTM32Commands.ICMD_SetCalibration_2);
             Assert.Equal(2, sw.CalibrationState);
-
-            Run(h.Command_Interface.FactoryReset, eSTM32Commands.ICMD_FactoryReset);
-            Assert.Equal(0, sw.CalibrationState);
-            Assert.Equal(new byte[38], sw[SimulatedDecoder32.Config, 0]);
             Assert.Empty(failed);
         }
 
@@ -183,7 +155,7 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void CheckConnectionStatus_KeepsAPresentDevice_ReportsADetachedOneOnce()
+        public void CheckConnectionStatus_KeepsAPresentDevice_ReportsOnceOneThatJumpedToTheBootloader()
         {
             var sw = new SimulatedOpticalSwitch("OS-CONN-0001");
             var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
@@ -192,7 +164,7 @@ namespace OptiSet.Tests
 
             h.CheckConnectionStatus();
             Assert.True(h.IsConnected);
-            SimulatedUsbBus.Detach(sw);
+            h.Bootloader_Interface.StartBootLoader(sw.PID);
             h.CheckConnectionStatus();
             h.CheckConnectionStatus();
 

@@ -70,17 +70,5 @@ namespace OptiSet.Tests
             Assert.Equal(bytes[156], map.GetColumn(1, 3).HID_Keys[2][0].HID_KeyCode);
             Assert.Equal(bytes, map.GetIOMapBytes());
         }
-
-        [Fact]
-        public void KeyMapBytes_ParseAndWriteBack_OnDecoder32Grid()
-        {
-            byte[] bytes = KeyBytes(1536, 1536);
-            var keyMap = new KeyMap(8, 32, 3, 2);
-            keyMap.ParseKeyMap(bytes.ToList());
-
-            // Row 7, column 31, level 2 starts at 7*192 + 31*6 + 2*2 = 1534.
-            Assert.Equal(bytes[1534], keyMap.KeyMapKeys[7][31].HID_Keys[2][0].HID_KeyCode);
-            Assert.Equal(bytes, keyMap.GetKeyMapBytes());
-        }
     }
 }

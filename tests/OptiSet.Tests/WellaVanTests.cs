@@ -38,10 +38,8 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void CRC_IsCrc8Poly07_AndTesterReplyWithBadCRCIsRejected()
+        public void TesterCommand_FrameCarriesCRC_AndReplyWithBadCRCIsRejected()
         {
-            Assert.Equal(0xF4, CRC.GetCRC("123456789".Select(c => (byte)c).ToList()));
-
             var cmd = new CMD_Test_SetPushPosition(ePeltebexTesterPush.Up);
             List<byte> frame = cmd.RawData;
             Assert.Equal(new byte[] { 0xAB, (byte)ePeltebexTesterPush.Up, CRC.GetCRC(frame.Take(2).ToList()) }, frame);

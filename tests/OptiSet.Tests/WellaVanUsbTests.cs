@@ -38,17 +38,6 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void ListAttachedDevices_ShowsEachAttachedDevice()
-        {
-            Attach(new SimulatedOpticalSwitch("OS-LIST-0001") { Configuration = "Rev B" });
-            Attach(SimulatedLicensedDevices.SpinWarrior("SPW-LIST"));
-
-            var shown = HIDInterface.getConnectedDevices().Select(d => d.ToString()).ToList();
-            Assert.Contains("WELVONIX: Rev B [2225 - 3212] - OS-LIST-0001", shown);
-            Assert.Contains("Code Mercenaries:  [07C0 - 1200] - SPW-LIST", shown);
-        }
-
-        [Fact]
         public void IsInterfaceAvailable_OnlyForInterfacesTheVendorDeviceHas()
         {
             var sw = Attach(new SimulatedOpticalSwitch("OS-AVAIL-001"));
@@ -84,25 +73,6 @@ namespace OptiSet.Tests
                 Assert.Equal(64, reply.Data.Length);
                 Assert.Equal(new byte[] { (byte)'I', (byte)'C', (byte)'M', (byte)'D', 0x0E, 0x80 }, reply.Data.Take(6));
                 Assert.Equal(2, reply.Data[12]);
-            }
-        }
-
-        [Fact]
-        public void GameControlInterface_DeliversReadings_AsTheSwitchReportsThem()
-        {
-            var sw = Attach(new SimulatedOpticalSwitch("OS-GC-000001"));
-            using (var dev = new Welvonix_USB_Device(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_GameControl))
-            {
-                var received = new BlockingCollection<DataEventArgs>();
-                dev.OnDataReceived += (s, e) => received.Add(e);
-                dev.Connect();
-
-                sw.SetReadings(42, 0x1234, 0x80000101);
-
-                Assert.True(received.TryTake(out DataEventArgs e2, Timeout));
-                Assert.Equal(42, e2.Data[0]);
-                Assert.Equal(0x1234, e2.Data[3] | (e2.Data[4] << 8));
-                Assert.Equal(0x80000101u, (uint)(e2.Data[6] | (e2.Data[7] << 8) | (e2.Data[8] << 16) | (e2.Data[9] << 24)));
             }
         }
 

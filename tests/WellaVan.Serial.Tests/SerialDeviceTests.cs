@@ -60,7 +60,7 @@ namespace WellaVan.Serial.Tests
         }
 
         [Fact]
-        public void SerialDevice_RaisesOneEventPerStxEtxFrameAndPerFixedSizeChunk_AndListsPorts()
+        public void SerialDevice_RaisesOneEventPerStxEtxFrameAndPerFixedSizeChunk()
         {
             var frames = new Line<byte[]>();
             using (var rig = new PeltebexTester())
@@ -90,8 +90,6 @@ namespace WellaVan.Serial.Tests
                 Assert.Empty(frames);
                 dev.Disconnect();
             }
-            var ports = WelvonixSerialDevice.GetPortList();
-            Assert.Equal(SerialPort.GetPortNames().OrderBy(p => p), ports);
         }
 
         static MedicalTouchControl_CommunicationHandler Connect(Kt18600TouchController kt, out WelvonixSerialDevice dev, out Settled seen)

@@ -5,8 +5,7 @@ namespace WellaVan.Util
 {
     /// <summary>
     /// Frame checksum of the RS232 devices and the simulation: the last byte of a frame is the CRC
-    /// of all bytes before it. The algorithm is not given by the code; it is CRC-8 with polynomial
-    /// 0x07, initial value 0, MSB first, no final XOR (the serial stand-ins use the same).
+    /// of all bytes before it: CRC-8 with polynomial 0x07, initial value 0, MSB first, no final XOR.
     /// </summary>
     public static class CRC
     {

@@ -127,9 +127,6 @@ namespace IxdaVel.IODeviceMapping
                             int BiColor_LED_GroupCount, int BiColor_LED_DimmingGroupCount,
                             int RGB_LED_GroupCount,     int RGB_LED_DimmingGroupCount)
 		{
-            // One column holds every level back to back, and one row holds all sixteen columns.
-            // With LevelCount 4 and LevelOffset 2, ColumnOffset is 8 and RowOffset is 128, so the
-            // two rows fill bytes 0 to 255.
             _KeyGrid            = new KeyMap(_RowCount, _ColumnCount, LevelCount, LevelOffset);
 
             _LEDGroupCount      = LED_GroupCount;

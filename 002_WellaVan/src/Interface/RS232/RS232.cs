@@ -14,4 +14,11 @@ namespace WellaVan.Interface.RS232
       /// End of frame
       End = 0x03,
    }
+
+   /// <summary>
+   /// Defines event handler of Data Sent Event
+   /// </summary>
+   /// <param name="sender">Object that throws Data Sent event</param>
+   /// <param name="Data">List of byte data passed by encapsulated Data Sent event in RS232 object</param>
+   public delegate void OnDataSendEventHandler(object sender, List<byte> Data);
 }

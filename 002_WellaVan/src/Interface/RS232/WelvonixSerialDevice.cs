@@ -206,7 +206,7 @@ namespace WellaVan.Interface.RS232
 
     }
 
-    public override event OnDataSendEventHandler OnDataSend;
+    public override event WellaVan.Interface.OnDataSendEventHandler OnDataSend;
 
     public override event OnConnectionLostEventHandler OnConnectionLost;
 

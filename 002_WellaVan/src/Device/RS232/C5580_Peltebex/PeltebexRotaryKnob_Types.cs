@@ -2,8 +2,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
 {
     /// <summary>
     /// First byte of what the knob sends: the echo of a command, or 0x96 (150) starting a data
-    /// frame. The command bytes are not given by the code: 0x91 to 0x94 (the serial stand-in uses
-    /// the same).
+    /// frame.
     /// </summary>
     public enum ePeltebexRotaryKnobCommands : byte
     {

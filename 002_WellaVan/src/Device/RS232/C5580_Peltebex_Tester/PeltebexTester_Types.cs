@@ -1,8 +1,7 @@
 namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
 {
     /// <summary>
-    /// Push unit position, sent as one byte. The values are not given by the code: Down = 0,
-    /// Middle = 1, Up = 2 (the serial stand-in uses the same).
+    /// Push unit position, sent as one byte.
     /// </summary>
     public enum ePeltebexTesterPush : byte
     {

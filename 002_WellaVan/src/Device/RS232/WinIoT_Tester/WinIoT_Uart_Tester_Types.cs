@@ -2,7 +2,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
 {
     /// <summary>
     /// Command bytes of the WinIoT tester, as its CMD classes send them. No class sends
-    /// Disconnect; its value 0x70 is not given by the code (the serial stand-in uses the same).
+    /// Disconnect.
     /// </summary>
     public enum eWinIoT_UART_Commands : byte
     {
@@ -16,8 +16,6 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
 
     /// <summary>
     /// Test status of the target, one byte on the wire; a next test step is the status plus one.
-    /// The values are not given by the code: Unknown = 0, Init_Done = 1, the steps count up from
-    /// there, Test_Passed = 0xFE, Test_Failed = 0xFF (the serial stand-in uses the same).
     /// </summary>
     public enum eWinIoT_UART_TargetStatus : byte
     {

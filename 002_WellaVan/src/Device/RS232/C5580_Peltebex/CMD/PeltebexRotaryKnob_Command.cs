@@ -81,8 +81,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex.CMD
 
     /// <summary>
     /// The knob's 6-byte data frame: 0x96, the angle as a signed 32-bit big-endian number, then the
-    /// button state (0 released, else pressed). The layout after 0x96 is not given by the code
-    /// (the serial stand-in uses the same).
+    /// button state (0 released, else pressed).
     /// </summary>
     public class CMD_DataFrame : PeltebexRotaryKnob_Command
     {

@@ -6,8 +6,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
 {
     /// <summary>
     /// Starts or stops the configured test cycles: command byte and checksum; the rig answers
-    /// status, echoed command and checksum. The command bytes (start 0xA0, stop 0xA1) are not
-    /// given by the code (the serial stand-in uses the same).
+    /// status, echoed command and checksum.
     /// </summary>
     public abstract class CMD_Test_TestCycles : Command_Base
     {
