@@ -227,8 +227,8 @@ namespace OptiSet
         }
 
         /// <summary>
-        /// Needs a config already loaded, because its RawSize sets the minimum file length. Returns
-        /// false for a short file, a hash mismatch, or any read or parse error. On success,
+        /// Needs a config already loaded, because its RawSize sets the file length. Returns
+        /// false for a file of any other length, a hash mismatch, or any read or parse error. On success,
         /// assigning Config raises the change event.
         /// </summary>
         public bool ImportConfig(string targetFilePath)
@@ -239,8 +239,8 @@ namespace OptiSet
                 {
                     List<byte> data = File.ReadAllBytes(targetFilePath).ToList();
 
-                    // A file no longer than RawSize cannot hold both the config and the hash.
-                    if (data.Count() > (targetConfig.RawSize))
+                    // Taken only when the file holds exactly RawSize config bytes and their 16-byte MD5.
+                    if (data.Count() == (targetConfig.RawSize + 16))
                     {
                         byte[] hash;
                         byte[] hash_Expected;

@@ -116,6 +116,9 @@ namespace OptiSet.Tests
             Assert.False(h.ImportConfig(file));
             File.WriteAllBytes(file, config);
             Assert.False(h.ImportConfig(file));
+            byte[] part = config.Take(30).ToArray();
+            File.WriteAllBytes(file, part.Concat(MD5.Create().ComputeHash(part)).ToArray());
+            Assert.False(h.ImportConfig(file));
             Assert.Same(held, h.Config);
             Assert.Empty(configs);
         }
