@@ -123,8 +123,8 @@ IxvoLia
         }
 
         /// <summary>
-        /// Sends 0x7F until the target answers 0x79 or 0x1F, giving up after 20 other replies. Each
-        /// wait for a reply has no timeout, so a silent target blocks here.
+        /// Sends 0x7F until the target answers 0x79 or 0x1F, giving up after 20 other or missing
+        /// replies. Each wait for a reply lasts up to timeOut_ms.
         /// </summary>
         public void StartBootLoader()
         {
@@ -142,7 +142,9 @@ IxvoLia
             {
                 serialPort.Write(sendData, 0, 1); //Send the StartBootLoader command
                 //Wait for a response
-                while (serialPort.BytesToRead < expectedLen){;}
+                DateTime end = DateTime.Now.AddMilliseconds(timeOut_ms);
+                while ((serialPort.BytesToRead < expectedLen) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
+                if (serialPort.BytesToRead < expectedLen) { failedCount++; continue; }
                 //Read the data from the serial buffer
                 byte[] recBuffer = new byte[expectedLen];
                 serialPort.Read(recBuffer, 0, expectedLen); //Data is fetched from the interface driver
@@ -218,8 +220,8 @@ IxvoLia
                             serialPort.Write(eraseData, 0, eraseData.Count()); //Send the erase code
 
                             ReceiveResponse(100);
-                            // If no second reply is queued within 100 ms, wait stays true and the
-                            // command is sent again without counting a failure.
+                            // If no second reply is queued within 100 ms or it is not 0x79, a
+                            // failure is counted and the command is sent again.
                             if (inBuffer.TryDequeue(out recBuffer))
                             {
                                 if (recBuffer.RawData[0] == 0x79)
@@ -227,6 +229,7 @@ IxvoLia
                                     wait = false;
                                 }
                             }
+                            if (wait) { failedCount++; }
                         }
                         else if (recBuffer.RawData[0] == 0x1F)
                         {
@@ -238,7 +241,7 @@ IxvoLia
                         }
 
                         //Send an event with the received data, so the user may show the data in a terminal window
-                        if ((OnRS232BootloaderResponseReceived != null) && (recBuffer != null))
+                        if (OnRS232BootloaderResponseReceived != null)
                         {
                             OnRS232BootloaderResponseReceived(this, recBuffer);
                         }
@@ -315,7 +318,7 @@ IxvoLia
                             } while ((wait) && (failedCount < 20));
                         }
                         //Send an event with the received data, so the user may show the data in a terminal window
-                        if ((OnRS232BootloaderResponseReceived != null) && (recBuffer != null))
+                        if (OnRS232BootloaderResponseReceived != null)                        
                         {
                             OnRS232BootloaderResponseReceived(this, recBuffer);
                         };
@@ -330,14 +333,14 @@ IxvoLia
 
         /// <summary>
         /// Reads ByteCount bytes in blocks of at most 256, one command/address/count sequence per
-        /// block. StartAddr is not used; reading always begins at 0x08000000.
+        /// block.
         /// </summary>
         public void Read(uint StartAddr, uint ByteCount)
         {
             eReadSteps readStep = eReadSteps.SendCommand;
             uint readCount = (uint)256;                         //Read count can maximum be 256 bytes
             uint startAddress1 = 0;
-            uint StartAddr2 = 0x08000000;
+            uint StartAddr2 = StartAddr;
             uint readBlocks = 0;
             int expectedLen = 1;
 
@@ -473,15 +476,14 @@ IxvoLia
 
 
         /// <summary>
-        /// Writes Data in blocks of at most 256 bytes. As with Read, StartAddr is ignored and the
-        /// first block goes to 0x08000000.
+        /// Writes Data in blocks of at most 256 bytes.
         /// </summary>
         public void Write(uint StartAddr, List<byte> Data)
         {
             eWriteSteps writeStep = eWriteSteps.SendCommand;
             uint writeCount = (uint)256;                         //Write count can maximum be 256 bytes
             uint startAddress1 = 0;
-            uint StartAddr2 = 0x08000000;
+            uint StartAddr2 = StartAddr;
             uint writeBlocks = 0;
             uint dataLen = (uint)Data.Count();
             int expectedLen = 1;

@@ -403,7 +403,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         /// <summary>
         /// Worker loop. Each pass sends at most one request. If that request expects a reply, the
         /// pass waits for the reply or its timeout before the next pass. The idle wait has no
-        /// timeout, so leaving the loop needs _exitCommunicationControlThread set and a pulse. Any
+        /// timeout; once _exitCommunicationControlThread is set it is skipped and the loop ends. Any
         /// exception ends the loop and the thread without being rethrown. A ThreadAbortException
         /// from Disconnect is caught here and raised again by the runtime at the end of the catch.
         /// </summary>
@@ -829,8 +829,11 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         break;
                                     default:
 
-                                        // Any other device-initiated ICMD command is reported as
-                                        // failed.
+                                        // A refusal (0x4000) retires the request it refuses. It,
+                                        // like any other device-initiated ICMD command, is
+                                        // reported as failed.
+                                        if ((ResponseHeader.Command & CommandIdentifier) == 0x4000)
+                                            _commandResponseQueue.TryDequeue(out lastRequest);
                                         if (OnCommandFailed != null)
                                             OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000)));
 
@@ -880,8 +883,8 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             // Confirm frames can sit at the head of the response queue ahead of the real request.
             // Entries are taken while they are confirm frames and more remain. The last one taken
-            // stands in as the request being answered; with nothing else outstanding, or when the
-            // reply is the confirm's own echo (0x8CDF), the confirm itself does.
+            // stands in as the request being answered; when the reply is the confirm's own echo
+            // (0x8CDF), the confirm itself does.
             if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame) && ReceivedFrameHeader.Command != (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
             {
                //drop ack frames
@@ -893,7 +896,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                 while (_commandResponseQueue.TryDequeue(out d) && _commandResponseQueue.Count > 0 && d.GetType() == typeof(CMD_ICMD_ConfirmFrame));
 
-                LastCommand = d ?? LastCommand;
+                LastCommand = d;
             }
 
          

@@ -151,7 +151,7 @@ namespace WellaVan
                         }
                         break;
 
-                    // An interface type without a case here, including IF_Command, is never
+                    // An interface type without a case here, such as WELVONIX_Decoder, is never
                     // reported as available.
                     default:
                         return false;

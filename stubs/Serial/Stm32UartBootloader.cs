@@ -1,7 +1,8 @@
 // Stand-in for the STM32 system bootloader on the chip's UART (no device here): it keeps a flash
 // image and answers by the bootloader's serial protocol on a pty (see PtyDevice): 0x7F sync,
 // each command byte followed by its complement, ACK 0x79, NAK 0x1F; Read Memory 0x11,
-// Write Memory 0x31, Extended Erase 0x44, Go 0x21. With ReadProtected set, Read and Write NAK.
+// Write Memory 0x31, Extended Erase 0x44, Go 0x21. With ReadProtected set, Read and Write NAK;
+// with WriteProtected set, the mass erase is NAKed after its code.
 using System.Linq;
 
 namespace Stubs.Serial
@@ -13,6 +14,7 @@ namespace Stubs.Serial
 
         public byte[] Flash { get; } = Enumerable.Repeat((byte)0xFF, 128 * 1024).ToArray();
         public bool ReadProtected { get; set; }
+        public bool WriteProtected { get; set; }
         public bool Synced { get; private set; }
         public int MassErases { get; private set; }
         public uint? JumpAddress { get; private set; }
@@ -80,7 +82,7 @@ namespace Stubs.Serial
             Send(ACK);
             byte hi = ReadByte(), lo = ReadByte();
             // Only the global (mass) erase code 0xFFFF with its checksum is served.
-            if (hi != 0xFF || lo != 0xFF || ReadByte() != (byte)(hi ^ lo)) { Send(NAK); return; }
+            if (hi != 0xFF || lo != 0xFF || ReadByte() != (byte)(hi ^ lo) || WriteProtected) { Send(NAK); return; }
             for (int i = 0; i < Flash.Length; i++) Flash[i] = 0xFF;
             MassErases++;
             Send(ACK);

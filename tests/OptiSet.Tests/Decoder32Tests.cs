@@ -388,6 +388,42 @@ namespace OptiSet.Tests
         }
 
         /// <summary>
+        /// An optical switch whose firmware refuses calibration step 1: it answers 0x4000 | command.
+        /// </summary>
+        private class RefusingSwitch : SimulatedOpticalSwitch
+        {
+            public int Reports;
+
+            public RefusingSwitch(String serialNumber) : base(serialNumber) { CalibrationState = 2; }
+
+            protected override void OnCommandReport(byte[] report)
+            {
+                Interlocked.Increment(ref Reports);
+                if (report[5] != (byte)eSTM32Commands.ICMD_SetCalibration_1) base.OnCommandReport(report);
+                else
+                {
+                    report[6] |= 0x40;
+                    Command.SendInputReport(report);
+                }
+            }
+        }
+
+        [Fact]
+        public void Request_RefusedByTheDevice_FailsOnce_AndTheCommandBehindItRuns()
+        {
+            var sw = new RefusingSwitch("OS-REFUSE-01");
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+
+            h.Command_Interface.SetCalibration_1();
+            h.Command_Interface.GetStatus();
+
+            Assert.Equal(2, Next<WELVONIX_OptSwitch_DeviceState>().Status);
+            Assert.Equal(eSTM32Commands.ICMD_SetCalibration_1, Next(failed, c => true, "refusal"));
+            Assert.Equal(2, sw.Reports);
+            Assert.Empty(failed);
+        }
+
+        /// <summary>
         /// An optical switch that answers each command report 100 ms late.
         /// </summary>
         private class SlowSwitch : SimulatedOpticalSwitch

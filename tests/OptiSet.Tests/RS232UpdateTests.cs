@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using IxvoLia;
+using IxvoLia.RS232_Bootloader.CMD;
 using Reporting;
 using Stubs.Serial;
 using Xunit;
@@ -12,10 +15,10 @@ namespace OptiSet.Tests
     [Collection("Exception report")]
     public class RS232UpdateTests
     {
-        static WELVONIXDecoder32_RS232Update Open(Stm32UartBootloader bootloader, out SerialPort port)
+        static WELVONIXDecoder32_RS232Update Open(PtyDevice device, out SerialPort port)
         {
             ExceptionReport.InitExceptionReport(Path.Combine(Path.GetTempPath(), "optiset-tests"));
-            port = new SerialPort(bootloader.PortName, 115200, Parity.Even, 8, StopBits.One);
+            port = new SerialPort(device.PortName, 115200, Parity.Even, 8, StopBits.One);
             port.Open();
             return new WELVONIXDecoder32_RS232Update(ref port);
         }
@@ -41,11 +44,11 @@ namespace OptiSet.Tests
 
                 // 602 bytes: two full 256-byte blocks and a last one that is not a multiple of 4.
                 var image = Enumerable.Range(0, 602).Select(i => (byte)(i * 7 + 1)).ToList();
-                update.Write(Stm32UartBootloader.FlashBase, image);
+                update.Write(Stm32UartBootloader.FlashBase + 0x2000, image);
                 Assert.Equal(602, written);
-                Assert.Equal(image, bootloader.Flash.Take(602));
+                Assert.Equal(image, bootloader.Flash.Skip(0x2000).Take(602));
 
-                update.Read(Stm32UartBootloader.FlashBase, 602);
+                update.Read(Stm32UartBootloader.FlashBase + 0x2000, 602);
                 Assert.Equal(602, read);
                 Assert.Equal(image, lastResponse);
 
@@ -58,7 +61,7 @@ namespace OptiSet.Tests
         [Fact]
         public void Update_NakFromBootloader_IsNotTakenAsDone()
         {
-            using (var bootloader = new Stm32UartBootloader { ReadProtected = true })
+            using (var bootloader = new Stm32UartBootloader { ReadProtected = true, WriteProtected = true })
             {
                 var update = Open(bootloader, out SerialPort port);
                 var responses = new List<List<byte>>();
@@ -74,6 +77,25 @@ namespace OptiSet.Tests
 
                 update.Read(Stm32UartBootloader.FlashBase, 4);
                 Assert.Empty(responses.Last());
+
+                Assert.True(Task.Run(update.Erase).Wait(5000));
+                Assert.Equal(0, bootloader.MassErases);
+                Assert.Equal(new byte[] { 0x1F }, responses.Last());
+                port.Close();
+            }
+        }
+
+        [Fact]
+        public void StartBootLoader_OnAPortThatNeverAnswers_GivesUp()
+        {
+            // A wrong port: the touch controller there does not answer 0x7F.
+            using (var touch = new Kt18600TouchController())
+            {
+                var update = Open(touch, out SerialPort port);
+
+                Assert.True(Task.Run(update.StartBootLoader).Wait(30000));
+                var state = typeof(WELVONIXDecoder32_RS232Update).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal(eRS232_BootloaderStates.Default_State, state.GetValue(update));
                 port.Close();
             }
         }

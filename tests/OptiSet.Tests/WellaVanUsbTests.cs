@@ -152,6 +152,8 @@ namespace OptiSet.Tests
                 observer.OnObservedDeviceAttached += (s, vid, pid) => events.Add("attached " + vid.ToString("X4") + " " + pid.ToString("X4"));
                 observer.OnObservedDeviceDetached += (s, vid, pid) => events.Add("detached " + vid.ToString("X4") + " " + pid.ToString("X4"));
                 observer.AddObservedDevice(0x2225, 0x3212);
+                observer.AddObservedDevice(0x2225, 0x3204);
+                string Next() => events.TryTake(out string e, Timeout) ? e : "nothing";
 
                 var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-OBS"));
                 var sw = Attach(new SimulatedOpticalSwitch("OS-OBS-00001"));
@@ -159,10 +161,20 @@ namespace OptiSet.Tests
                 Assert.Equal("attached 2225 3212", e1);
                 Assert.Equal(1, observer.ConnectedDeviceCount(0x2225, 0x3212));
 
+                // Two more while the first stays plugged in: each is reported.
+                var c7483 = Attach(new SimulatedDecoder32(0x3204, 0x0100, "C7483-OBS-01", "C7483", 0, 0, 3));
+                var sw2 = Attach(new SimulatedOpticalSwitch("OS-OBS-00002"));
+                Assert.Equal(new[] { "attached 2225 3204", "attached 2225 3212" }, new[] { Next(), Next() }.OrderBy(e => e));
+                Assert.Equal(2, observer.ObservedDeviceCount(0x2225, 0x3212));
+
                 SimulatedUsbBus.Detach(spw);
                 SimulatedUsbBus.Detach(sw);
                 Assert.True(events.TryTake(out string e2, Timeout));
                 Assert.Equal("detached 2225 3212", e2);
+                Assert.Equal(1, observer.ConnectedDeviceCount(0x2225, 0x3212));
+                SimulatedUsbBus.Detach(c7483);
+                SimulatedUsbBus.Detach(sw2);
+                Assert.Equal(new[] { "detached 2225 3204", "detached 2225 3212" }, new[] { Next(), Next() }.OrderBy(e => e));
                 Assert.Equal(0, observer.ConnectedDeviceCount(0x2225, 0x3212));
                 Assert.Empty(events);
             }

@@ -493,9 +493,8 @@ namespace WellaVan.Interface.USB
                             If found, tell appearance.
                         */
                         founddevice = false;
-                        // This loop stops at the first device whose ID matches a list entry, so
-                        // one pass attaches at most one new device. Further matches wait until the
-                        // event is signaled again.
+                        // founddevice stays false, so one pass checks every device whose ID
+                        // matches a list entry, and each new one is attached in that pass.
                         foreach (var device in collection)
                         {
                             if (!founddevice)
@@ -537,7 +536,6 @@ namespace WellaVan.Interface.USB
                                                     }
                                                 }
                                             }
-                                            founddevice = true;
                                             break;
                                         }
                                     }
