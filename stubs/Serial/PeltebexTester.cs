@@ -5,7 +5,8 @@
 // It keeps what is written: rotation angle 0xAA (refused outside the calibrated min/max angle
 // 0x63/0x64), push position 0xAB, test angles 0x9D-0x9F (0xAD-0xAF move there), cycle count 0x91,
 // cycle parameters 0x92, test cycles run 0xA0 / stop 0xA1, calibration 0x60-0x6D (push min/mid/max
-// PWM 0x6B-0x6D move the push down/middle/up), saved by 0x6F. It answers after 20 ms (Latency).
+// PWM 0x6B-0x6D move the push down/middle/up), saved by 0x6F. It answers after 20 ms (Latency);
+// with Split set, the first Split bytes of a reply go out alone and the rest one Latency later.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace Stubs.Serial
         public sbyte Angle { get; private set; }
         public byte Push { get; private set; }
         public bool Running { get; private set; }
+        public int Split { get; set; }
         /// <summary>Data last written per command; cycle parameters under 0x9200 + cycle index.</summary>
         public ConcurrentDictionary<int, byte[]> Values { get; } = new ConcurrentDictionary<int, byte[]>();
         /// <summary>Calibration (0x60-0x6D) as saved by 0x6F.</summary>
@@ -42,7 +44,9 @@ namespace Stubs.Serial
                 var reply = new List<byte> { ok ? ACK : NAK, cmd };
                 reply.AddRange(data.Concat(new byte[8]).Take(PeltebexTestCommand.GetResponseLength(cmd) - 3));
                 reply.Add(CRC.GetCRC(reply));
-                Send(new byte[] { 0x02 }.Concat(reply).Concat(new byte[] { 0x03 }).ToArray());
+                byte[] bytes = new byte[] { 0x02 }.Concat(reply).Concat(new byte[] { 0x03 }).ToArray();
+                if (Split > 0) Send(bytes.Take(Split).ToArray());
+                Send(bytes.Skip(Split).ToArray());
             }
         }
 

@@ -63,16 +63,16 @@ namespace WellaVan.Serial.Tests
         public void SerialDevice_RaisesOneEventPerStxEtxFrameAndPerFixedSizeChunk_AndListsPorts()
         {
             var frames = new Line<byte[]>();
-            using (var rig = new PeltebexTester())
+            using (var rig = new PeltebexTester { Split = 5 })
             {
                 var dev = Port(rig, 5, true);
                 dev.OnDataReceived += (s, e) => frames.Add(e.Data);
                 dev.Connect();
-                var push = new CMD_Test_SetPushPosition(ePeltebexTesterPush.Up);
+                var pwm = new CMD_Calib_SetPushPWMValue(3); // reply 02 BA 6A 03 00 CRC 03, split after 5 bytes
                 var turn = new CMD_Test_SetRotationAngle(-5);
-                push.Send(dev);
+                pwm.Send(dev);
                 turn.Send(dev);
-                Assert.Equal(eCommunicationErrors.None, push.ValidateResponse(frames.Next()));
+                Assert.Equal(eCommunicationErrors.None, pwm.ValidateResponse(frames.Next()));
                 Assert.Equal(eCommunicationErrors.None, turn.ValidateResponse(frames.Next()));
                 dev.Disconnect();
             }
@@ -113,7 +113,9 @@ namespace WellaVan.Serial.Tests
             h.OnTouchPositionChanged += (s, p) => seen.Raise(p);
 
             h.Connect();
-            Assert.Equal(eDeviceStates.CONNECTED, seen.Next());
+            h.ReadDeviceParameter();
+            Assert.Equal(new object[] { eDeviceStates.CONNECTED, eDeviceStates.DEVICE_IDENTIFIED }, seen.Next(2));
+            Assert.Equal("000000000", h.GetTouchControlInfo().Serial);
             kt.X = 120; kt.Y = 45;
             h.ReadTouchPosition();
             Assert.Equal(true, seen.Next());
@@ -205,6 +207,7 @@ namespace WellaVan.Serial.Tests
             h.StopTestCycles();
             Assert.Equal("ack A1", seen.Next());
             Assert.False(rig.Running);
+            h.Disconnect();
         }
 
         [Fact]
@@ -218,7 +221,7 @@ namespace WellaVan.Serial.Tests
             h.CalibrationSetRotationMinAngle(-60);
             h.CalibrationSetRotationMaxAngle(60);
             h.CalibrationSetPushMinPositionPWMValue(20);
-            h.CalibrationSetPushMidPositionPWMValue(90);
+            h.CalibrationSetPushMidPositionPWMValue(3); // reply value 03 00
             h.CalibrationSetPushMaxPositionPWMValue(200);
             h.CalibrationSetPushPositonPWMValue(50);
             h.CalibrationWriteCalibrationSettings();
@@ -232,6 +235,8 @@ namespace WellaVan.Serial.Tests
             h.SetPosition(61);
             Assert.Equal("CommandNAK AA", seen.Next());
             Assert.Equal(0, rig.Angle);
+            h.SetPosition(60);
+            Assert.Equal(new[] { "ack AA", "angle 60" }, seen.Next(2));
         }
 
         [Fact]
@@ -297,7 +302,7 @@ namespace WellaVan.Serial.Tests
             Assert.Equal(new[] { "echo 91", "done 91", "button False", "position 0", "update 0 False" }, seen.Next(5));
         }
 
-        static (WinIoT_Uart_Tester_CommunicationHandler, Line<object>) Session(WinIoTTester iot)
+        static (WinIoT_Uart_Tester_CommunicationHandler, Line<object>) Session(WinIoTTester iot, Action<WinIoT_Uart_Tester_CommunicationHandler> queued = null)
         {
             // The handler's two tasks hold pool threads for the whole session; on a two-core machine
             // the pool grows too slowly for its reader task to wait before the first reply comes.
@@ -307,35 +312,33 @@ namespace WellaVan.Serial.Tests
             var seen = new Line<object>();
             h.OnDeviceStateChangedEvent += (s, e) => seen.Add(h.TargetStatus);
             dev.OnDataReceived += (s, e) => seen.Add(e.Data[0] == 0xBA ? "ack" : "nak");
+            queued?.Invoke(h);
             h.Connect();
             return (h, seen);
         }
 
         [Fact]
-        public void WinIoT_RunsTestSteps_ToDoneAndFailed_KeepsInfoBlock_AndALaterSessionReadsTheStatus()
+        public void WinIoT_RunsTestStepsSentBackToBack_BesideAnotherTester_KeepsInfoBlock_AndALaterSessionReadsTheStatus()
         {
             using var iot = new WinIoTTester();
-            var (h, seen) = Session(iot);
-            h.StartTest();
-            Assert.Equal("ack", seen.Next());
-            h.GetStatus();
-            Assert.Equal(new object[] { "ack", eWinIoT_UART_TargetStatus.Init_Done }, seen.Next(2));
+            using var other = new WinIoTTester();
+            var (beside, _) = Session(other);
+            // Queued before the port opens, all sent once it is open.
+            var (h, seen) = Session(iot, q => { q.StartTest(); q.SetDeviceInfoBlock("SN 4711 HW 2"); q.GetStatus(); });
+            Assert.Equal(new object[] { "ack", "ack", "ack", eWinIoT_UART_TargetStatus.Init_Done }, seen.Next(4));
+            Assert.Equal("SN 4711 HW 2", Encoding.ASCII.GetString(iot.InfoBlock));
             foreach (var (step, status) in new (Action, eWinIoT_UART_TargetStatus)[] {
                 (h.SetNextTestStep, (eWinIoT_UART_TargetStatus)2),
                 (h.SetTestDone, eWinIoT_UART_TargetStatus.Test_Passed),
                 (h.SetTestFailed, eWinIoT_UART_TargetStatus.Test_Failed) })
             {
                 step();
-                Assert.Equal("ack", seen.Next());
                 h.GetStatus();
-                Assert.Equal(new object[] { "ack", status }, seen.Next(2));
+                Assert.Equal(new object[] { "ack", "ack", status }, seen.Next(3));
             }
-            h.SetDeviceInfoBlock("SN 4711 HW 2");
-            Assert.Equal("ack", seen.Next());
-            Assert.Equal("SN 4711 HW 2", Encoding.ASCII.GetString(iot.InfoBlock));
             h.Disconnect();
+            beside.Disconnect();
 
-            // The first session's tasks have ended, so none of them takes the new session's signals.
             var (h2, seen2) = Session(iot);
             h2.GetStatus();
             Assert.Equal(new object[] { "ack", eWinIoT_UART_TargetStatus.Test_Failed }, seen2.Next(2));

@@ -41,9 +41,9 @@ namespace WellaVan.Interface.RS232
       try
       {
         _com = new SerialPort(_RS232Setting.Port, _RS232Setting.BaudRate, _RS232Setting.Parity, _RS232Setting.DataBits, _RS232Setting.StopBits);
-        // The DataReceived event fires only after at least MinInputFrameSize bytes are waiting, so
-        // smaller leftovers wait for more input.
-        _com.ReceivedBytesThreshold = (int) _RS232Setting.MinInputFrameSize;
+        // Without start and end bytes, the DataReceived event fires only after at least
+        // MinInputFrameSize bytes are waiting; with them on any byte, so the tail of a frame is read.
+        _com.ReceivedBytesThreshold = _RS232Setting.UseSTX_ETX_Byte ? 1 : (int) _RS232Setting.MinInputFrameSize;
         _com.Handshake = Handshake.None;
         _com.DataReceived += new SerialDataReceivedEventHandler(SerialDataReceived);
         _com.Open();
@@ -108,16 +108,21 @@ namespace WellaVan.Interface.RS232
           // the payload does not end the frame.
           while (_inBuffer.TryDequeue(out inByte))
           {
+            // An empty queue counts as a following 0x02.
             if (!_inBuffer.TryPeek(out nextByte))
-              nextByte = 0x00;
-            // A real 0x00 after 0x03 is treated the same as an empty queue and also ends the
-            // frame.
-            if (inByte == 0x03 && (nextByte == 0x02 || nextByte == 0x00))
+              nextByte = 0x02;
+            if (inByte == 0x03 && nextByte == 0x02)
               break;
             data.Add(inByte);            
           }
 
-          // If the queue ran dry before an end byte, the partial data is still raised as a frame.
+          // If the queue ran dry before an end byte (TryDequeue then gives 0x00), the unfinished
+          // frame is put back in front of the queue for the next read.
+          if (inByte != 0x03)
+          {
+            _inBuffer = new ConcurrentQueue<byte>(new byte[] { 0x02 }.Concat(data).Concat(_inBuffer));
+            return;
+          }
           if (OnDataReceived != null)
             OnDataReceived(this, new Device.Communication.DeviceEventArgs.DataEventArgs(data));
         }
@@ -142,7 +147,7 @@ namespace WellaVan.Interface.RS232
     {
       try
       {
-        _com.Close();
+        _com?.Close();
         _com = null;
       }
       catch (Exception ex)

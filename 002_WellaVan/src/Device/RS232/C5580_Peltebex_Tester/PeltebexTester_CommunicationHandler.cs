@@ -15,7 +15,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
     /// <summary>
     /// Sends tester commands over the serial device from a writer thread, paced by a 100 ms timer.
     /// A reader thread matches each reply against the oldest command still waiting for one. Failed
-    /// or timed-out commands are put back and sent again before any new command.
+    /// or timed-out commands are put back and sent again before any new command; refused (NAK) ones
+    /// are not.
     /// </summary>
     public class PeltebexTester_CommunicationHandler : CommunicationHandler_Base, IDisposable
     {
@@ -284,8 +285,9 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                             }
 
 
-                            //error so resend message
-                            _DeviceCommandStack.Push(ResponseCommand);
+                            //error so resend message, unless the device refused it
+                            if (error != eCommunicationErrors.CommandNAK)
+                                _DeviceCommandStack.Push(ResponseCommand);
                         }
                         else
                         {

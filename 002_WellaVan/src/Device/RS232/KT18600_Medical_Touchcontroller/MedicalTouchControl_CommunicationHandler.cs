@@ -275,9 +275,9 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
             Command_Base cmd;
 
 
-            // Drains every pending command in one pass, each taking up to its ResponseLength bytes
-            // from the frame buffer in send order.
-            while (_ResponseQueue.TryDequeue(out cmd))
+            // Takes pending commands in send order, each only once its ResponseLength bytes are in
+            // the frame buffer.
+            while (_ResponseQueue.TryPeek(out cmd) && _tmpFrameBuffer.Count >= cmd.ResponseLength && _ResponseQueue.TryDequeue(out cmd))
             {
                 if (OnDeviceStateChangedEvent != null) OnDeviceStateChangedEvent(this, eDeviceStates.READ_MODE);
 

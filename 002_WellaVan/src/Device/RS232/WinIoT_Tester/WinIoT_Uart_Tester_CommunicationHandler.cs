@@ -41,10 +41,10 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
     private ConcurrentQueue<DataEventArgs> _IOControllerResponseDataQueue;
 
     /// <summary>
-    /// Static events are shared by every handler instance in the process.
+    /// Each handler instance has its own trigger events.
     /// </summary>
-    private static AutoResetEvent DataOutTriggerEvent = new AutoResetEvent(false);
-    private static AutoResetEvent DataInTriggerEvent = new AutoResetEvent(false);
+    private AutoResetEvent DataOutTriggerEvent = new AutoResetEvent(false);
+    private AutoResetEvent DataInTriggerEvent = new AutoResetEvent(false);
 
     public WinIoT_Uart_Tester_CommunicationHandler(WellaVan.Interface.WelvonixDevice TargetDevcie)
     {
@@ -63,7 +63,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
       // started.
       _device.OnDataReceived += OnNewDataReceived;
 
-      // Each worker waits on its own trigger and handles at most one queue item per signal.
+      // Each worker waits on its own trigger and drains its queue on each signal.
       Task.Factory.StartNew(() => { DataOut_Handler(); });
       Task.Factory.StartNew(() => { DataIn_Handler(); });
     }
@@ -123,10 +123,10 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
       do
       {
         // AutoResetEvent signals do not count up: several enqueues between two waits release one
-        // pass, leaving the rest queued until the next Set.
+        // pass, so each pass sends everything queued.
         DataOutTriggerEvent.WaitOne();
         Command_Base cb;
-        if (_IOControllerCommandQueue.TryDequeue(out cb))
+        while (_IOControllerCommandQueue.TryDequeue(out cb))
         {
           cb.Send(_device);
           if (cb.ResponseExpected)
@@ -142,7 +142,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
         DataInTriggerEvent.WaitOne();
         Command_Base cmd;
         DataEventArgs data;
-        if (_IOControllerResponseDataQueue.TryDequeue(out data))
+        while (_IOControllerResponseDataQueue.TryDequeue(out data))
         {
           // A frame with no pending command is dropped, and so is a command whose reply fails
           // validation.
