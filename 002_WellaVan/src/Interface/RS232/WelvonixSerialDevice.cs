@@ -60,6 +60,9 @@ namespace WellaVan.Interface.RS232
       var p = (SerialPort)sender;
       if (p.IsOpen)
       {
+        // DataReceived can be raised on another thread before this call ends; the lock keeps the
+        // bytes and the frames cut from them in order.
+        lock (p)
         try
         {
           _isBusy = true;
