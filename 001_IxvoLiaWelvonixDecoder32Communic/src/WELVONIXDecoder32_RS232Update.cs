@@ -47,7 +47,7 @@ IxvoLia
         const int timeOut_ms = 1000;                    //Communication timeout in ms
 
         /// <summary>
-        /// Set by DataReceiveHandler after each chunk it reads.
+        /// Set by DataReceiveHandler on each call.
         /// </summary>
         public AutoResetEvent DataReceivedEvent = new AutoResetEvent(false); //Event which is raised whenever data is received
 
@@ -112,13 +112,22 @@ IxvoLia
 
 
         /// <summary>
-        /// Waits up to timeout_ms for a reply, polling BytesToRead as Read and Write do, and hands
-        /// what is pending to DataReceiveHandler.
+        /// Waits up to timeout_ms until count bytes are pending, polling BytesToRead as Read and
+        /// Write do; false if they are not there in time.
+        /// </summary>
+        bool WaitForBytes(int count, int timeout_ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
+            while ((serialPort.BytesToRead < count) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
+            return serialPort.BytesToRead >= count;
+        }
+
+        /// <summary>
+        /// Waits up to timeout_ms for a reply and hands what is pending to DataReceiveHandler.
         /// </summary>
         void ReceiveResponse(int timeout_ms)
         {
-            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while ((serialPort.BytesToRead < expectedResponseLen) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
+            WaitForBytes(expectedResponseLen, timeout_ms);
             DataReceiveHandler(serialPort, null);
         }
 
@@ -142,9 +151,7 @@ IxvoLia
             {
                 serialPort.Write(sendData, 0, 1); //Send the StartBootLoader command
                 //Wait for a response
-                DateTime end = DateTime.Now.AddMilliseconds(timeOut_ms);
-                while ((serialPort.BytesToRead < expectedLen) && (DateTime.Now < end)) { System.Threading.Thread.Sleep(1); }
-                if (serialPort.BytesToRead < expectedLen) { failedCount++; continue; }
+                if (!WaitForBytes(expectedLen, timeOut_ms)) { failedCount++; continue; }
                 //Read the data from the serial buffer
                 byte[] recBuffer = new byte[expectedLen];
                 serialPort.Read(recBuffer, 0, expectedLen); //Data is fetched from the interface driver

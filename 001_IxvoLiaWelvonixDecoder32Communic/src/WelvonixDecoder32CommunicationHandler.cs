@@ -160,9 +160,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         private STM32TargetInfo _TargetInfoSet = null;
         /// <summary>
         /// The two top bits of a command word give its kind. 0x8000 marks the device answering one
-        /// of our requests and 0x4000 is ignored. With neither bit set, the device is sending data
-        /// of its own. Masking with ~0xC000 leaves the plain command, so 0x8000 | CMD_DataFrame
-        /// masks back to CMD_DataFrame.
+        /// of our requests and 0x4000 a refusal (ICMD retires the refused request, CONF ignores it).
+        /// With neither bit set, the device is sending data of its own. Masking with ~0xC000 leaves
+        /// the plain command, so 0x8000 | CMD_DataFrame masks back to CMD_DataFrame.
         /// </summary>
         private const UInt16 CommandIdentifier = 0xC000;
 
@@ -883,9 +883,11 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             // Confirm frames can sit at the head of the response queue ahead of the real request.
             // Entries are taken while they are confirm frames and more remain. The last one taken
-            // stands in as the request being answered; when the reply is the confirm's own echo
-            // (0x8CDF), the confirm itself does.
-            if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame) && ReceivedFrameHeader.Command != (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
+            // stands in as the request being answered. The confirm's own echo (0x8CDF) only
+            // retires the confirm.
+            if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
+                return;
+            if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
             {
                //drop ack frames
                 STM32_Command_Base  d;
@@ -2177,8 +2179,6 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         parameter = new Command_Interface.C7507_DeviceSettings();
 
                         break;
-                    // C7374 asks with the same command 1 as CMD_C7083_GetDeviceSettings.
-                    case eCommandInterfaceType.C7374_JALVOTRO:
                     case eCommandInterfaceType.C7083_Wolf:
                         parameter = new Command_Interface.C7083_DeviceSettings();
                         break;
@@ -2214,7 +2214,6 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                     case eCommandInterfaceType.C7083_Wolf:
                     case eCommandInterfaceType.C7507_Wolf:
-                    case eCommandInterfaceType.C7374_JALVOTRO:
                         parameter = new Command_Interface.C7083_DeviceState();
                         break;
                     case eCommandInterfaceType.C7483_Alvira:
@@ -2231,6 +2230,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                     case eCommandInterfaceType.WELVONIX_OptSwitch:
 
                         parameter = new Command_Interface.WELVONIX_OptSwitch_DeviceState();
+
+                        break;
+                    case eCommandInterfaceType.C7374_JALVOTRO:
 
                         break;
 

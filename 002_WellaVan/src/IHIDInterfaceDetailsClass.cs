@@ -6,7 +6,6 @@ namespace WellaVan
     /// <summary>
     /// COM view of HIDInterfaceDetails: the details of one attached USB HID device.
     /// </summary>
-    [Guid("2E0C4B7A-5D31-4F6E-9A82-7C14D3B95E60")]
     [ComVisible(true)]
     public interface IHIDInterfaceDetailsClass
     {

@@ -4,8 +4,7 @@
 // command, the value (the data written, as long as GetResponseLength leaves room for) and CRC-8.
 // It keeps what is written: rotation angle 0xAA (refused outside the calibrated min/max angle
 // 0x63/0x64), push position 0xAB, test angles 0x9D-0x9F (0xAD-0xAF move there), cycle count 0x91,
-// cycle parameters 0x92, test cycles run 0xA0 / stop 0xA1, calibration 0x60-0x6D (push min/mid/max
-// PWM 0x6B-0x6D move the push down/middle/up), saved by 0x6F. It answers after 20 ms (Latency);
+// cycle parameters 0x92, test cycles run 0xA0 / stop 0xA1, calibration 0x60-0x6D, saved by 0x6F. It answers after 20 ms (Latency);
 // with Split set, the first Split bytes of a reply go out alone and the rest one Latency later.
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -18,7 +18,6 @@ namespace WellaVan.Simulation.Usb
             SerialNumber = serialNumber;
             Manufacturer = manufacturer;
             Product = product;
-            Configuration = "";
             Instance = Interlocked.Increment(ref instances);
             foreach (SimulatedHidInterface hid in interfaces) hid.Device = this;
             Interfaces = interfaces.ToList().AsReadOnly();
@@ -29,7 +28,6 @@ namespace WellaVan.Simulation.Usb
         public String SerialNumber { get; private set; }
         public String Manufacturer { get; private set; }
         public String Product { get; private set; }
-        public String Configuration { get; set; }
         public UInt16 VersionNumber { get; set; }
         public IList<SimulatedHidInterface> Interfaces { get; private set; }
 
@@ -63,7 +61,6 @@ namespace WellaVan.Simulation.Usb
                 serialNumber = SerialNumber,
                 manufacturer = Manufacturer,
                 product = Product,
-                configuration = Configuration,
                 versionNumber = VersionNumber,
                 interfacePaths = Interfaces.Select(hid => hid.Path).ToList()
             };

@@ -28,9 +28,9 @@ namespace IxdaVel.KeyMapping
             _ColumnCount        = ColumnCount;
             _LevelCount         = LevelCount;
             _LevelOffset        = LevelOffset;
-            // One column holds every level back to back, and one row holds all sixteen columns.
-            // With LevelCount 4 and LevelOffset 2, ColumnOffset is 8 and RowOffset is 128, so the
-            // two rows fill bytes 0 to 255.
+            // One column holds every level back to back, and one row holds all columns. In
+            // IODeviceMap's grid of sixteen columns, with LevelCount 4 and LevelOffset 2, ColumnOffset
+            // is 8 and RowOffset is 128, so the two rows fill bytes 0 to 255.
             _ColumnOffset       = _LevelCount * _LevelOffset;
             _RowOffset          = _ColumnCount * _ColumnOffset;
 

@@ -26,7 +26,7 @@ namespace WellaVan.Device.Communication
         public abstract byte TargetAddr { get; }
 
         /// <summary>
-        /// Rejected replies so far; a handler resends a command that has failed before ahead of new ones.
+        /// Rejected replies so far; the tester's reader matches a resent command that has failed before first.
         /// </summary>
         public int ErrorCount { get; protected set; }
     }

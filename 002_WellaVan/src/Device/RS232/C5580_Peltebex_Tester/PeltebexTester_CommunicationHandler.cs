@@ -50,7 +50,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
         /// </summary>
         private ConcurrentQueue<Command_Base> _ResponseQueue;
         /// <summary>
-        /// Resent commands that wait for a reply. The reader checks these before _ResponseQueue.
+        /// Resent commands, and the command the reader waits on, that wait for a reply. The reader
+        /// checks these before _ResponseQueue.
         /// </summary>
         private ConcurrentStack<Command_Base> _ResponseStack;
         private ConcurrentQueue<Command_Base> _RequestQueue;
@@ -220,7 +221,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                         return;
 
                     // The reply timer stops on every pass. The writer starts it again after its
-                    // next send.
+                    // next send, and the reader while it waits for a reply.
                     _AsyncCommunicationTimer.Stop();
                     _AsyncCommunicationTimer.Enabled = false;
 

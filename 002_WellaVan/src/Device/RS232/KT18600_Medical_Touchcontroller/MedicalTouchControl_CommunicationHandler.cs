@@ -297,8 +297,8 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                             bytes = new List<byte>(cmd.ResponseLength);
                             for (int b = 0; b < cmd.ResponseLength; b++)
                             {
-                                // A short buffer ends the copy early, and ValidateResponse then
-                                // gets fewer bytes than expected and can reject the frame.
+                                // The loop above takes a command only once its ResponseLength
+                                // bytes are buffered, so the copy is not cut short.
                                 if (!_tmpFrameBuffer.TryDequeue(out bRet)) break;
                                 else bytes.Add(bRet);
                             }
