@@ -344,7 +344,7 @@ namespace WellaVan.Serial.Tests
         }
 
         [Fact]
-        public void WinIoT_RefusedStatusReply_LeavesTheStatus()
+        public void WinIoT_RefusedStatusReply_LeavesTheStatus_AndAnAbortedTestRefusesItUntilTheNextStart()
         {
             using var iot = new WinIoTTester();
             var (h, seen) = Session(iot);
@@ -358,6 +358,12 @@ namespace WellaVan.Serial.Tests
             Assert.Equal("ack", seen.Next());
             h.GetStatus();
             Assert.Equal(new object[] { "ack", (eWinIoT_UART_TargetStatus)2 }, seen.Next(2));
+            h.AbortTest();
+            h.GetStatus(); // refused: the test is aborted
+            Assert.Equal(new object[] { "ack", "nak" }, seen.Next(2));
+            h.StartTest();
+            h.GetStatus();
+            Assert.Equal(new object[] { "ack", "ack", eWinIoT_UART_TargetStatus.Init_Done }, seen.Next(3));
             h.Disconnect();
         }
     }

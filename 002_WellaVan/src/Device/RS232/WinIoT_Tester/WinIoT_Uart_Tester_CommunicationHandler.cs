@@ -198,6 +198,9 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
 
     public void AbortTest()
     {
+      CMD_IoT_RS232_Disconnect cmd = new CMD_IoT_RS232_Disconnect();
+      _IOControllerCommandQueue.Enqueue(cmd);
+      DataOutTriggerEvent.Set();
     }
 
     public void GetStatus()

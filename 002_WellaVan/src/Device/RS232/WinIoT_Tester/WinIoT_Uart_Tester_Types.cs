@@ -1,7 +1,7 @@
 namespace WellaVan.Device.RS232.WinIoT_Tester
 {
     /// <summary>
-    /// Command bytes of the WinIoT tester, as its CMD classes send them. No class sends
+    /// Command bytes of the WinIoT tester, as its CMD classes send them; AbortTest sends
     /// Disconnect.
     /// </summary>
     public enum eWinIoT_UART_Commands : byte
