@@ -52,6 +52,10 @@ namespace WellaVan.Serial.Tests
     {
         internal static WelvonixSerialDevice Port(PtyDevice device, uint frame, bool stx)
         {
+            // Handlers' tasks and the port's DataReceived calls take pool threads; on a two-core
+            // machine the pool grows too slowly for them, and for the reply timers, before the
+            // first reply comes.
+            ThreadPool.SetMinThreads(16, 16);
             return new WelvonixSerialDevice(new WelvonixSerialDeviceDescriptor
             {
                 Port = device.PortName, BaudRate = 115200, Parity = Parity.None, DataBits = 8, StopBits = StopBits.One,
@@ -302,9 +306,6 @@ namespace WellaVan.Serial.Tests
 
         static (WinIoT_Uart_Tester_CommunicationHandler, Line<object>) Session(WinIoTTester iot, Action<WinIoT_Uart_Tester_CommunicationHandler> queued = null)
         {
-            // The handler's two tasks hold pool threads for the whole session; on a two-core machine
-            // the pool grows too slowly for its reader task to wait before the first reply comes.
-            ThreadPool.SetMinThreads(16, 16);
             var dev = Port(iot, 64, false);
             var h = new WinIoT_Uart_Tester_CommunicationHandler(dev);
             var seen = new Line<object>();
