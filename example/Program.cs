@@ -16,7 +16,6 @@ class Program
 {
     static void Main()
     {
-        Reporting.ExceptionReport.InitExceptionReport(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "OptiSetExample"));
         var device = new SimulatedOpticalSwitch("OS-EXAMPLE01");
         // What the switch holds, as if set before: the example reads it back through the handler.
         device[SimulatedDecoder32.Config, 0] = new WELVONIX_OptSwitch_DeviceConfig_V2 { TriggerOn_mm = 40, TriggerOff_mm = 60, TimerOn_10ms = 50 }.GetBytes();

@@ -58,8 +58,7 @@ IxvoLia
         int expectedResponseLen = 1;
 
         /// <summary>
-        /// Filled by DataReceiveHandler and drained by Erase and LeaveBootLoader, hence a
-        /// concurrent queue.
+        /// Filled by DataReceiveHandler and drained by Erase and LeaveBootLoader.
         /// </summary>
         ConcurrentQueue<DeviceRawData> inBuffer;
 

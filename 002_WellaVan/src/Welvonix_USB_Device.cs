@@ -151,8 +151,7 @@ namespace WellaVan
                         }
                         break;
 
-                    // An interface type without a case here, such as WELVONIX_Decoder, is never
-                    // reported as available.
+                    // An interface type without a case here is never reported as available.
                     default:
                         return false;
                 }

@@ -14,6 +14,5 @@ namespace WellaVan
         IF_LED_Control,
         IF_ButtonControl,
         IF_LED_Status,
-        WELVONIX_Decoder,
     }
 }

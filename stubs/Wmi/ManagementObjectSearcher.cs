@@ -1,5 +1,5 @@
 // Stand-in for System.Management's object query (WMI), which does not run off Windows: answers
-// "SELECT * FROM Win32_PnPEntity [WHERE DeviceID LIKE "..."]" with one entry per device attached to
+// "SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE "..."" with one entry per device attached to
 // the SimulatedUsbBus (DeviceID and PNPDeviceID like USB\VID_2225&PID_3212\<serial>, Description).
 using System;
 using System.Collections.Generic;
@@ -57,11 +57,10 @@ namespace System.Management
         /// </summary>
         public ManagementObjectCollection Get()
         {
-            Match m = Regex.Match(queryString, @"FROM\s+Win32_PnPEntity(\s+WHERE\s+DeviceID\s+LIKE\s+""([^""]*)"")?\s*$", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(queryString, @"FROM\s+Win32_PnPEntity\s+WHERE\s+DeviceID\s+LIKE\s+""([^""]*)""\s*$", RegexOptions.IgnoreCase);
             if (!m.Success) throw new NotSupportedException("Not simulated: " + queryString);
 
-            String like = m.Groups[2].Success ? m.Groups[2].Value : "%";
-            Regex deviceID = new Regex("^" + Regex.Escape(like).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase);
+            Regex deviceID = new Regex("^" + Regex.Escape(m.Groups[1].Value).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase);
 
             return new ManagementObjectCollection(SimulatedUsbBus.Devices
                 .Where(d => deviceID.IsMatch(d.PnpDeviceID))

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using IxdaVel.HID;
 using IxdaVel.IODeviceMapping;
-using IxdaVel.KeyMapping;
 using Xunit;
 
 namespace OptiSet.Tests

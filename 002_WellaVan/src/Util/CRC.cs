@@ -23,7 +23,7 @@ namespace WellaVan.Util
 
         public static bool isCRCValid(byte[] Data)
         {
-            return Data.Length > 0 && Data[Data.Length - 1] == GetCRC(Data.Take(Data.Length - 1).ToList());
+            return Data[Data.Length - 1] == GetCRC(Data.Take(Data.Length - 1).ToList());
         }
     }
 }

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 namespace IxdaVel.Util
 {
     /// <summary>
-    /// Pairs of two keys, looked up from either side. A second key may repeat; its reverse lookup
-    /// keeps the first pair added.
+    /// Pairs of two keys, looked up by the second key. A second key may repeat; its lookup keeps
+    /// the first pair added.
     /// </summary>
     public class BiDirectionalDictionary<TKey1, TKey2>
     {
-        private Dictionary<TKey1, TKey2> _byKey1;
         private Dictionary<TKey2, TKey1> _byKey2;
 
         /// <summary>
@@ -16,13 +15,11 @@ namespace IxdaVel.Util
         /// </summary>
         public BiDirectionalDictionary(IEqualityComparer<TKey1> Key1Comparer, IEqualityComparer<TKey2> Key2Comparer)
         {
-            _byKey1 = new Dictionary<TKey1, TKey2>(Key1Comparer);
             _byKey2 = new Dictionary<TKey2, TKey1>(Key2Comparer);
         }
 
         public void Add(TKey1 Key1, TKey2 Key2)
         {
-            _byKey1.Add(Key1, Key2);
             if (!_byKey2.ContainsKey(Key2))
                 _byKey2.Add(Key2, Key1);
         }

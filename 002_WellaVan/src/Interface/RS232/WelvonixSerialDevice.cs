@@ -41,9 +41,9 @@ namespace WellaVan.Interface.RS232
       try
       {
         _com = new SerialPort(_RS232Setting.Port, _RS232Setting.BaudRate, _RS232Setting.Parity, _RS232Setting.DataBits, _RS232Setting.StopBits);
-        // Without start and end bytes, the DataReceived event fires only after at least
-        // MinInputFrameSize bytes are waiting; with them on any byte, so the tail of a frame is read.
-        _com.ReceivedBytesThreshold = _RS232Setting.UseSTX_ETX_Byte ? 1 : (int) _RS232Setting.MinInputFrameSize;
+        // DataReceived fires on any byte, so the tail of a frame whose head an earlier read left
+        // queued is read too; GetDataFrames waits until a whole frame is queued.
+        _com.ReceivedBytesThreshold = 1;
         _com.Handshake = Handshake.None;
         _com.DataReceived += new SerialDataReceivedEventHandler(SerialDataReceived);
         _com.Open();

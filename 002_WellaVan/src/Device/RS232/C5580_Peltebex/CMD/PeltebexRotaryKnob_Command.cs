@@ -38,8 +38,6 @@ namespace WellaVan.Device.RS232.C5580_Peltebex.CMD
 
         public override eCommunicationErrors ValidateResponse(byte[] ReceivedData)
         {
-            if (ReceivedData.Length < 1)
-                return eCommunicationErrors.InvalidFrameLength;
             _validationDone = true;
             if (ReceivedData[0] != _cmd)
             {
@@ -89,9 +87,6 @@ namespace WellaVan.Device.RS232.C5580_Peltebex.CMD
 
         public int Angle { get; private set; }
         public bool IsButtonPressed { get; private set; }
-
-        public override int ResponseLength { get { return 6; } }
-        public override bool ResponseExpected { get { return false; } }
 
         public override eCommunicationErrors ValidateResponse(byte[] ReceivedData)
         {
