@@ -494,6 +494,7 @@ IxvoLia
             uint dataLen = (uint)Data.Count();
             int expectedLen = 1;
             int dataOffset = 0;
+            int failedCount = 0;
             
             writeBlocks = dataLen / writeCount;               //Calculate the # of blocks to write
 
@@ -594,10 +595,12 @@ IxvoLia
                     if (dataRead[0] == 0x79)
                     {
                         // The offset and block count advance only on 0x79, so a rejected block is
-                        // sent again on the next pass, with no retry limit.
+                        // sent again on the next pass, until it has been rejected 20 times.
                         dataOffset += (int)writeCount;
                         writeBlocks--;
+                        failedCount = 0;
                     }
+                    else { failedCount++; }
 
                     //Send an event with the written data count, so the user may show the progress
                     if (OnRS232BootloaderDataBlockWrite != null)
@@ -605,7 +608,7 @@ IxvoLia
                         OnRS232BootloaderDataBlockWrite(this, dataOffset, (int)dataLen);
                     }
                     //Are there more blocks to write ?
-                    if (writeBlocks > 0)
+                    if ((writeBlocks > 0) && (failedCount < 20))
                     {
                         writeStep = eWriteSteps.SendCommand;
                     }

@@ -2,7 +2,7 @@
 // image and answers by the bootloader's serial protocol on a pty (see PtyDevice): 0x7F sync,
 // each command byte followed by its complement, ACK 0x79, NAK 0x1F; Read Memory 0x11,
 // Write Memory 0x31, Extended Erase 0x44, Go 0x21. With ReadProtected set, Read and Write NAK;
-// with WriteProtected set, the mass erase is NAKed after its code.
+// with WriteProtected set, the mass erase is NAKed after its code and a data block after its checksum.
 using System.Linq;
 
 namespace Stubs.Serial
@@ -72,7 +72,7 @@ namespace Stubs.Serial
             byte n = ReadByte(), check = n;
             var data = new byte[n + 1];
             for (int i = 0; i <= n; i++) check ^= data[i] = ReadByte();
-            if (check != ReadByte() || (n + 1) % 4 != 0) { Send(NAK); return; }
+            if (check != ReadByte() || (n + 1) % 4 != 0 || WriteProtected) { Send(NAK); return; }
             data.CopyTo(Flash, offset.Value);
             Send(ACK);
         }

@@ -81,6 +81,12 @@ namespace OptiSet.Tests
                 Assert.True(Task.Run(update.Erase).Wait(5000));
                 Assert.Equal(0, bootloader.MassErases);
                 Assert.Equal(new byte[] { 0x1F }, responses.Last());
+
+                // Readable now, but the write-protected flash still refuses each data block.
+                bootloader.ReadProtected = false;
+                Assert.True(Task.Run(() => update.Write(Stm32UartBootloader.FlashBase, new List<byte> { 1, 2, 3, 4 })).Wait(10000));
+                Assert.Equal(new byte[] { 0x1F }, responses.Last());
+                Assert.Equal(0xFF, bootloader.Flash[0]);
                 port.Close();
             }
         }
