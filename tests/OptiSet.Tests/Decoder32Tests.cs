@@ -192,6 +192,7 @@ namespace OptiSet.Tests
             var wolf = new C7083_DeviceConfig();
             wolf.Parse(new byte[0]);
             var c7374Leds = new C7374_LED_Config();
+            c7374Leds.Parse(new byte[60]); // parsed again below, as when the map is read anew
             c7374Leds.Parse(Enumerable.Range(0, 60).Select(i => (byte)i).ToArray());
             var c7374 = new SimulatedDecoder32(0x3202, 0x0100, "C7374-000001", "C7374", 0, 0, 0);
             var c7483 = new SimulatedDecoder32(0x3204, 0x0100, "C7483-000001", "C7483", 0, 0, 3);
@@ -235,6 +236,7 @@ namespace OptiSet.Tests
             }
 
             Assert.Equal(c7374Leds.GetBytes(), Next<C7374_LED_Config>().GetBytes());
+            Assert.Equal(Enumerable.Range(0, 60).Select(i => (byte)i), c7374[SimulatedDecoder32.LEDConfig, 0]);
             Assert.Equal(1, Next<C7483_DeviceState>().Status);
             Assert.Equal(2, c7483.CalibrationState);
             Assert.Equal(new byte[] { 10, 20, 30 }, c7483[SimulatedDecoder32.LEDConfig, 0]);
@@ -256,6 +258,11 @@ namespace OptiSet.Tests
             Assert.Equal(1, samples[2].Sigma);
             Assert.Equal(10.5, samples[19].Mean);
             Assert.Equal(Math.Round(Math.Sqrt(35), 5), samples[19].Sigma);
+
+            // A block ending in a part of a word: the whole words are still taken.
+            wolf[SimulatedDecoder32.Samples, 0] = BitConverter.GetBytes(300000).Concat(new byte[] { 1, 2 }).ToArray();
+            h.Command_Interface.GetSamples();
+            Assert.Equal(new[] { 3.0 }, Next<C7083_Samples>().Values.Select(v => v.Value));
         }
 
         [Fact]

@@ -120,12 +120,13 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
 
         public override bool ValidateResponse(byte[] Data)
         {
-            // Reads the frame number and count little-endian. Throws on fewer than 4 bytes.
-            _frameNr = (UInt16)((Data[1] << 8) | Data[0]);
-            _frameCount = (UInt16)((Data[3] << 8) | Data[2]);
-            // At most PayloadLength minus 4 bytes are kept after the 4-byte prefix. The length is
-            // then reset to the number of bytes actually received.
-            _payload = Data.Skip(4).Take(_payloadLength - 4).ToList();
+            // The reply is the whole report: the 8-byte header, then the frame number and count
+            // little-endian at 8 and 10. Throws on fewer than 12 bytes.
+            _frameNr = (UInt16)((Data[9] << 8) | Data[8]);
+            _frameCount = (UInt16)((Data[11] << 8) | Data[10]);
+            // At most PayloadLength bytes are kept after the 12-byte prefix, as many as the reply's
+            // Length declares. The length is then reset to the number of bytes actually received.
+            _payload = Data.Skip(12).Take(Math.Min(_payloadLength, ((Data[7] << 8) | Data[6]) - 12)).ToList();
             _payloadLength = (UInt16)(_payload.Count);
             return true;
         }

@@ -59,11 +59,13 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             if (Data == null) return;
             try
             {
-                // The unmanaged buffer is sized from the received data, so input shorter than the
-                // structure can make PtrToStructure read past what was copied.
-                IntPtr ptr = Marshal.AllocHGlobal(Data.Length);
+                // Input shorter than the structure is padded with zeros up to its size, so
+                // PtrToStructure never reads past what was copied and missing fields read as 0.
+                byte[] buffer = new byte[Math.Max(Marshal.SizeOf(typeof(tC7083_DeviceSettings)), Data.Length)];
+                Array.Copy(Data, buffer, Data.Length);
+                IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
                 //copy received bytes into moemory
-                Marshal.Copy(Data, 0, ptr, Data.Length);
+                Marshal.Copy(buffer, 0, ptr, buffer.Length);
                 //Convert all the bytes from memory into a structure
                 Settings = (tC7083_DeviceSettings)Marshal.PtrToStructure(ptr, typeof(tC7083_DeviceSettings));
                 //Free allocated memory

@@ -80,9 +80,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             try
             {
                 int i = 0;
-                // Parse appends to the existing list without clearing it, so parsing twice doubles
-                // the map. A trailing part of fewer than 4 bytes throws, the empty catch swallows
-                // it, and that partial element is dropped.
+                // Parse replaces the map instead of appending to it. A trailing part of fewer than
+                // 4 bytes throws, the empty catch swallows it, and that partial element is dropped.
+                ledConfig.Clear();
                 while (i < Data.Count())
                 {
                     tC7374_LEDMapElement_Raw v = new tC7374_LEDMapElement_Raw();

@@ -58,11 +58,13 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             if (Data == null) return;
             try
             {
-                // The allocation is sized to the received data and not to the structure, so a
-                // short buffer is not padded up to the structure size.
-                IntPtr ptr = Marshal.AllocHGlobal(Data.Length);
+                // A short buffer is padded with zeros up to the structure size, so PtrToStructure
+                // never reads past what was copied and missing fields read as 0.
+                byte[] buffer = new byte[Math.Max(Marshal.SizeOf(typeof(tC7507_DeviceSettings)), Data.Length)];
+                Array.Copy(Data, buffer, Data.Length);
+                IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
                 //copy received bytes into moemory
-                Marshal.Copy(Data, 0, ptr, Data.Length);
+                Marshal.Copy(buffer, 0, ptr, buffer.Length);
                 //Convert all the bytes from memory into a structure
                 Settings = (tC7507_DeviceSettings)Marshal.PtrToStructure(ptr, typeof(tC7507_DeviceSettings));
                 //Free allocated memory

@@ -62,10 +62,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 
             try
             {
-                // The struct is read from however many bytes arrived; Data must cover the struct's
-                // marshalled size.
-                IntPtr ptr = Marshal.AllocHGlobal(Data.Length);
-                Marshal.Copy(Data, 0, ptr, Data.Length);
+                // Fewer bytes than the struct's marshalled size are padded with zeros up to it, so
+                // the struct is never read past what was copied.
+                byte[] buffer = new byte[Math.Max(Marshal.SizeOf(typeof(tWELVONIX_Touchpad_GetDeviceSettingsParameter)), Data.Length)];
+                Array.Copy(Data, buffer, Data.Length);
+                IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
+                Marshal.Copy(buffer, 0, ptr, buffer.Length);
                 Settings = (tWELVONIX_Touchpad_GetDeviceSettingsParameter)Marshal.PtrToStructure(ptr, typeof(tWELVONIX_Touchpad_GetDeviceSettingsParameter));
                 Marshal.FreeHGlobal(ptr);
 

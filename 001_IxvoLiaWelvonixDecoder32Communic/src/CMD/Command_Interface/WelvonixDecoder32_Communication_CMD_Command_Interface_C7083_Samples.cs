@@ -77,11 +77,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             if (RawData == null) return;
             try
             {
-                // Whole 4-byte words only. With 10 bytes, 2 values are made, and then BlockCopy
-                // throws because it copies all 10 bytes into 8. The empty catch then leaves the
-                // lists partly rebuilt.
+                // Whole 4-byte words only. With 10 bytes, 2 values are made from the first 8 and
+                // the 2 trailing bytes are ignored.
                 Int32[] ValueBuffer = new Int32[RawData.Count() / 4];
-                Buffer.BlockCopy(RawData, 0, ValueBuffer, 0, RawData.Count());
+                Buffer.BlockCopy(RawData, 0, ValueBuffer, 0, ValueBuffer.Length * 4);
                 _values = new List<double>();
                 _sigma = new List<double>();
                 _mean = new List<double>();
@@ -162,7 +161,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
                 // precision.
                 RawData = Data;
                 Int32[] ValueBuffer = new Int32[RawData.Count() / 4];
-                Buffer.BlockCopy(RawData, 0, ValueBuffer, 0, RawData.Count());
+                Buffer.BlockCopy(RawData, 0, ValueBuffer, 0, ValueBuffer.Length * 4);
                 _values = new List<double>();
                 _sigma = new List<double>();
                 _mean = new List<double>();
