@@ -404,14 +404,15 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         /// Worker loop. Each pass sends at most one request. If that request expects a reply, the
         /// pass waits for the reply or its timeout before the next pass. The idle wait has no
         /// timeout; once _exitCommunicationControlThread is set it is skipped and the loop ends. Any
-        /// exception ends the loop and the thread without being rethrown. A ThreadAbortException
-        /// from Disconnect is caught here and raised again by the runtime at the end of the catch.
+        /// exception, such as a failed Write, ends only its pass and is not rethrown. A
+        /// ThreadAbortException from Disconnect is caught here and raised again by the runtime at
+        /// the end of the catch, which ends the thread.
         /// </summary>
         private void TransmitCommand()
         {
-            try
+            do
             {
-                do
+                try
                 {
                     Trace.WriteLine("TransmitCommand: Next Cycle..");
                     STM32_Command_Base d = null;
@@ -491,7 +492,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     //retransmission
                                     if (_commandResponseQueue.TryDequeue(out d))
                                     {
+                                        // What waits behind it, such as its own data frames, is
+                                        // moved behind it again, so it goes out first.
+                                        int waiting = _commandRequestQueue.Count;
                                         _commandRequestQueue.Enqueue(d);
+                                        while (waiting-- > 0 && _commandRequestQueue.TryDequeue(out d))
+                                            _commandRequestQueue.Enqueue(d);
                                     }
                                 }
                                 else
@@ -533,12 +539,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
 
                 }
-                while (!_exitCommunicationControlThread);
-            }
-            catch (Exception ex)
-            {
+                catch (Exception ex)
+                {
 
+                }
             }
+            while (!_exitCommunicationControlThread);
         }
 
         /// <summary>
@@ -883,8 +889,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
         {
             // Confirm frames can sit at the head of the response queue ahead of the real request.
             // Entries are taken while they are confirm frames and more remain. The last one taken
-            // stands in as the request being answered. The confirm's own echo (0x8CDF) only
-            // retires the confirm.
+            // stands in as the request being answered; with none left, the confirm itself, which
+            // the read's next frame answers. The confirm's own echo (0x8CDF) only retires the
+            // confirm.
             if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
                 return;
             if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
@@ -898,7 +905,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                 while (_commandResponseQueue.TryDequeue(out d) && _commandResponseQueue.Count > 0 && d.GetType() == typeof(CMD_ICMD_ConfirmFrame));
 
-                LastCommand = d;
+                LastCommand = d ?? LastCommand;
             }
 
          

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using IxdaVel.KeyMapping;
 using IxdaVel.SoundMapping;
@@ -145,7 +146,14 @@ namespace OptiSet.Tests
             Assert.True(done.WaitOne(Timeout));
             h.Keymap = null;
             h.Sounds = null;
+            // A second switch is opened while the keymap's frames come in.
+            var reading = new ManualResetEvent(false);
+            var secondOpen = new ManualResetEvent(false);
+            h.OnTargetReceiving += (s, nr, count) => { if (nr == 1 && reading.Set()) secondOpen.WaitOne(Timeout); };
             h.Configuration_Interface.GetKeyMap();
+            Assert.True(reading.WaitOne(Timeout));
+            Open(new SimulatedOpticalSwitch("OS-MAPS-0002"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            secondOpen.Set();
             Assert.True(done.WaitOne(Timeout));
             h.Configuration_Interface.GetSounds();
             Assert.True(done.WaitOne(Timeout));
@@ -170,6 +178,23 @@ namespace OptiSet.Tests
 
             Assert.Equal(1, lost);
             Assert.False(h.IsConnected);
+        }
+
+        [Fact]
+        public void Request_ToASwitchThatLeftTheBus_ReportsTheLoss_AndTheHandlerGoesIdle()
+        {
+            var sw = new SimulatedOpticalSwitch("OS-GONE-0001");
+            var h = Open(sw, eCommandInterfaceType.WELVONIX_OptSwitch);
+            var lost = new ManualResetEvent(false);
+            h.OnConnectionLost += s => lost.Set();
+
+            SimulatedUsbBus.Detach(sw);
+            h.Command_Interface.GetStatus();
+
+            Assert.True(lost.WaitOne(Timeout));
+            var watch = Stopwatch.StartNew();
+            while (h.isBusy && watch.Elapsed < Timeout) Thread.Sleep(1);
+            Assert.False(h.isBusy);
         }
 
         [Fact]
@@ -241,6 +266,26 @@ namespace OptiSet.Tests
             Assert.Empty(failed);
         }
 
+        /// <summary>
+        /// A C7083 whose firmware answers the host's confirm of a read's frame with the next frame
+        /// under the read's own reply word (0x8000 | command), not as a data frame of its own.
+        /// </summary>
+        private class ReplyWordFrames : SimulatedDecoder32
+        {
+            private UInt16 read;
+
+            public ReplyWordFrames(String serialNumber) : base(0x3201, 0x0100, serialNumber, "C7083", 24, 0, 0) { }
+
+            protected override void OnCommandReport(byte[] report)
+            {
+                UInt16 command = BitConverter.ToUInt16(report, 5), nr = (UInt16)(BitConverter.ToUInt16(report, 9) + 1), count = BitConverter.ToUInt16(report, 11);
+                if (command != 0x8CDF) read = command;
+                if (command != 0x8CDF || nr == count) { base.OnCommandReport(report); return; }
+                byte[] payload = this[read, 0].Skip(nr * 52).Take(52).ToArray();
+                Command.SendInputReport(new byte[] { 0 }.Concat(Encoding.ASCII.GetBytes("ICMD")).Concat(new[] { (UInt16)(0x8000 | read), (UInt16)(12 + payload.Length), nr, count }.SelectMany(BitConverter.GetBytes)).Concat(payload).ToArray());
+            }
+        }
+
         [Fact]
         public void C7083Samples_ComeScaledWithMeanAndSigma()
         {
@@ -256,6 +301,12 @@ namespace OptiSet.Tests
             Assert.Equal(1, samples[2].Sigma);
             Assert.Equal(10.5, samples[19].Mean);
             Assert.Equal(Math.Round(Math.Sqrt(35), 5), samples[19].Sigma);
+
+            // The same samples from a firmware that sends the later frames under the read's reply word.
+            var words = new ReplyWordFrames("C7083-WORDS1");
+            words[SimulatedDecoder32.Samples, 0] = wolf[SimulatedDecoder32.Samples, 0];
+            Open(words, eCommandInterfaceType.C7083_Wolf).Command_Interface.GetSamples();
+            Assert.Equal(samples.Select(v => v.Value), Next<C7083_Samples>().Values.Select(v => v.Value));
         }
 
         [Fact]
@@ -357,6 +408,18 @@ namespace OptiSet.Tests
                 Assert.Equal(2, sw.Reports);
                 if (lose) Assert.InRange(watch.ElapsedMilliseconds, 190, 5000);
             }
+
+            // An upload whose command is lost goes out again ahead of its data frames.
+            var up = new FirstReportFault("OS-LOST-0002", true);
+            var hu = Open(up, eCommandInterfaceType.WELVONIX_OptSwitch);
+            var sent = new AutoResetEvent(false);
+            hu.OnTargetConfigTransmitDone += s => sent.Set();
+            byte[] sounds = Enumerable.Range(0, 100).Select(i => (byte)(i * 3)).ToArray();
+            hu.Sounds = new SoundMapping(sounds.Length);
+            hu.Sounds.ParseData(sounds.ToList());
+            hu.Configuration_Interface.SetSounds();
+            Assert.True(sent.WaitOne(Timeout));
+            Assert.Equal(sounds, up[SimulatedDecoder32.ConfParameter, 4]);
         }
 
         /// <summary>

@@ -28,8 +28,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         }
 
         /// <summary>
-        /// Every call clears the buffer, so calling it just to reach the instance discards any
-        /// payload collected so far. The lazy creation takes no lock.
+        /// Leaves the payload collected so far as it is. The lazy creation takes no lock.
         /// </summary>
         public static PayloadBuffer GetInstance()
         {
@@ -38,26 +37,24 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
                 _instance = new PayloadBuffer();                
             }
 
-            _instance.Reset();
             return _instance;
         }
 
         /// <summary>
-        /// Calls GetInstance, which resets the shared instance, and then assigns to this object;
-        /// the two are the same object only when this is the singleton. A single frame is expected.
+        /// Resets the buffer; a single frame is expected.
         /// </summary>
         public void InitPayloadBuffer(STM32_Command_Base Command)
         {
             if (Command != null)
             {
-                GetInstance();
+                this.Reset();
                 this.PayloadBufferCommand = (eSTM32Commands)(Command.Header.Command);
                 this.PayloadBufferCommandObject = Command;
                 _ExpectedPayloadFrames = 1;
             }
             else
             {
-                GetInstance();
+                this.Reset();
             }
         }
 
@@ -80,16 +77,18 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         }
 
         /// <summary>
-        /// This method takes none of the locks, so it can race with AddPayload on another thread.
+        /// Takes the buffer's lock, as AddPayload does.
         /// </summary>
         public void Reset() 
         {
-            _LastPayloadFramesNr = 0;
-            _ExpectedPayloadFrames = 0;
-            _rawPayloadDataBuffer.Clear();
-            _payloadBufferCommand = eSTM32Commands.Unknown;
-            _payloadBufferCommandObject = null;
-
+            lock (_payloadBufferLock)
+            {
+                _LastPayloadFramesNr = 0;
+                _ExpectedPayloadFrames = 0;
+                _rawPayloadDataBuffer.Clear();
+                _payloadBufferCommand = eSTM32Commands.Unknown;
+                _payloadBufferCommandObject = null;
+            }
         }
 
         public void AddPayload(IEnumerable<byte> Data)
