@@ -8,6 +8,7 @@ using System.Threading;
 using Stubs.Serial;
 using WellaVan.Descriptor;
 using WellaVan.Device.Communication;
+using WellaVan.Device.Communication.DeviceEventArgs;
 using WellaVan.Device.RS232.C5580_Peltebex;
 using WellaVan.Device.RS232.C5580_Peltebex_Tester;
 using WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD;
@@ -266,7 +267,8 @@ namespace WellaVan.Serial.Tests
         public void RotaryKnob_ZeroPosition_RequestData_AutoDataOnAndOff()
         {
             using var knob = new PeltebexRotaryKnob { Angle = 1000 };
-            using var h = new PeltebexRotaryKnob_CommunicationHandler(Port(knob, 1, false));
+            var dev = Port(knob, 1, false);
+            using var h = new PeltebexRotaryKnob_CommunicationHandler(dev);
             var seen = Watch(h);
             h.SetZeroPosition();
             Assert.Equal("done 92", seen.Next());
@@ -288,6 +290,18 @@ namespace WellaVan.Serial.Tests
             h.RequestData();
             Assert.Equal(new[] { "done 91", "button False", "position 0", "update 0 False" }, seen.Next(4));
             Assert.False(seen.TryTake(out _, 200));
+
+            // Frame bytes read four at a time: each frame is taken once its sixth byte is in.
+            h.OnNewDataReceived(dev, new DataEventArgs(new byte[] { 0x96, 0, 0, 0 }));
+            h.OnNewDataReceived(dev, new DataEventArgs(new byte[] { 7, 1, 0x96, 0 }));
+            h.OnNewDataReceived(dev, new DataEventArgs(new byte[] { 0, 0, 9, 0 }));
+            Assert.Equal(new[] { "button True", "position 7", "update 7 True", "button False", "position 9", "update 9 False" }, seen.Next(6));
+
+            // SetZeroPosition queued while the writer sends RequestData goes out at once, and
+            // RequestData's frame leaves it waiting for its own echo.
+            h.OnMessageSendEvent += (s, e) => { seen.Add("send " + e.Command.ToString("X2")); if (e.Command == 0x91) h.SetZeroPosition(); };
+            h.RequestData();
+            Assert.Equal(new[] { "send 91", "send 92", "done 91", "button False", "position 0", "update 0 False", "done 92" }, seen.Next(7));
         }
 
         [Fact]
@@ -302,6 +316,13 @@ namespace WellaVan.Serial.Tests
             knob.Latency = 20;
             h.RequestData();
             Assert.Equal(new[] { "echo 91", "done 91", "button False", "position 0", "update 0 False" }, seen.Next(5));
+
+            // Also after a reconnect.
+            knob.Latency = 250;
+            h.Disconnect();
+            h.Connect();
+            h.SetZeroPosition();
+            Assert.Equal(new[] { "echo 92", "done 92", "echo 92" }, seen.Next(3));
         }
 
         static (WinIoT_Uart_Tester_CommunicationHandler, Line<object>) Session(WinIoTTester iot, Action<WinIoT_Uart_Tester_CommunicationHandler> queued = null)

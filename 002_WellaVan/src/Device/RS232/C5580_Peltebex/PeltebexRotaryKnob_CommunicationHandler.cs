@@ -128,9 +128,9 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
             {
                 foreach (var b in ReceivedData.Data)
                     _DataFrameBuffer.Enqueue(b);
-                // A frame is cut only when the buffered count is a multiple of six. For example, 4
-                // buffered bytes plus a 2-byte chunk gives 6, so one frame is emitted.
-                if (_DataFrameBuffer.Count % 6 == 0)
+                // A frame is cut whenever six bytes are buffered. For example, 4 buffered bytes
+                // plus a 4-byte chunk gives 8, so one frame is emitted and 2 bytes stay buffered.
+                while (_DataFrameBuffer.Count >= 6)
                 {
                     // If the buffer runs short, the remaining bytes of the frame stay zero.
                     byte[] data = new byte[6];
@@ -291,11 +291,15 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
             if (TargetState == eDeviceStates.DISCONNECTED)
             {
                 _DeviceReaderThread.IsBackground = true;
-                // Thread objects can be started only once. Calling Connect again after Disconnect
-                // would make Start throw ThreadStateException.
-                _DeviceReaderThread.Start();
+                // Thread objects can be started only once. After Disconnect both threads still
+                // run, so Connect again only hooks the timeout that Disconnect unhooked.
+                if (_DeviceReaderThread.IsAlive)
+                    _AsyncCommunicationTimer.Elapsed += AsyncCommunicationTimeOutOccured;
+                else
+                    _DeviceReaderThread.Start();
                 _DeviceWriterThread.IsBackground = true;
-                _DeviceWriterThread.Start();
+                if (!_DeviceWriterThread.IsAlive)
+                    _DeviceWriterThread.Start();
                 _device.Connect();
                 TargetState = eDeviceStates.CONNECTED;
             }
@@ -370,9 +374,14 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                             return;
 
                         // Each received item takes the oldest command still awaiting a response,
-                        // whatever its type. Pairing therefore depends on responses arriving in
-                        // the order the commands were sent.
-                        _ResponseQueue.TryDequeue(out command);
+                        // but a data frame takes it only when it is AutoDataOn, so another
+                        // command waits for its echo. Pairing therefore depends on responses
+                        // arriving in the order the commands were sent.
+                        if (ReceivedData.Data[0] != (byte)ePeltebexRotaryKnobCommands.FrameStart
+                            || (_ResponseQueue.TryPeek(out command) && command.Command == (byte)ePeltebexRotaryKnobCommands.AutoDataOn))
+                            _ResponseQueue.TryDequeue(out command);
+                        else
+                            command = null;
 
                         // The first byte selects the branch. Values not listed in the switch fall
                         // through to the pulse below, and the command dequeued for them is
@@ -395,8 +404,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                                         OnRotaryKnobUpdate(this, receivedFrame.Angle, receivedFrame.IsButtonPressed, ePeltebexRotaryKnobErrors.ErrorNone);
                                 }
 
-                                // Any frame consumes a pending command, but only AutoDataOn is
-                                // reported as completed from a frame.
+                                // Only a pending AutoDataOn is taken and completed by a frame.
                                 if (command != null)
                                 {
                                     if (OnMessageReceivedEvent != null)
@@ -456,8 +464,9 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                     //queue is empty. now we sleep.
                     lock (_ReadLock)
                     {
-                        //wait for newly incoming data or commands.
-                        Monitor.Wait(_ReadLock);
+                        //wait for newly incoming data or commands, unless data came meanwhile.
+                        if (_ReceivedDataQueue.IsEmpty)
+                            Monitor.Wait(_ReadLock);
                     }
                 }
 
@@ -508,8 +517,10 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                     //queue is empty. now we sleep.
                     lock (_WriteLock)
                     {
-                        //wait for new commands
-                        Monitor.Wait(_WriteLock);
+                        //wait for new commands, unless one is still to be sent (its pulse may have
+                        //come while this thread was sending).
+                        if (_DeviceCommandStack.IsEmpty && _CommandQueue.IsEmpty)
+                            Monitor.Wait(_WriteLock);
                     }
                 }
                 catch (Exception ex)
