@@ -183,7 +183,7 @@ namespace WellaVan.Serial.Tests
         }
 
         [Fact]
-        public void Tester_SetsRotationAndPushPositions_TestAngles_AndRunsConfiguredTestCycles()
+        public void Tester_SetsRotationAndPushPositions_TestAngles_RunsConfiguredTestCycles_AndAgainAfterReconnect()
         {
             using var rig = new PeltebexTester();
             using var h = Connect(rig, out Line<object> seen);
@@ -196,6 +196,8 @@ namespace WellaVan.Serial.Tests
             h.SetMidPosition();
             Assert.Equal(new[] { "ack AA", "angle -20", "ack AB", "push Up", "ack 9D", "ack 9E", "ack 9F", "ack AD", "angle -30", "ack AE" }, seen.Next(10));
             Assert.Equal(5, rig.Angle);
+            // A one-byte frame (02 00 03) is no push-position reply.
+            Assert.Equal(eCommunicationErrors.InvalidFrame, new CMD_Test_SetPushPosition(ePeltebexTesterPush.Up).ValidateResponse(new byte[] { 0x00 }));
             h.SetMaxPosition();
             Assert.Equal(new[] { "ack AF", "angle 40" }, seen.Next(2));
 
@@ -210,6 +212,9 @@ namespace WellaVan.Serial.Tests
             Assert.Equal("ack A1", seen.Next());
             Assert.False(rig.Running);
             h.Disconnect();
+            h.Connect();
+            h.SetPosition(7);
+            Assert.Equal(new[] { "ack AA", "angle 7" }, seen.Next(2));
         }
 
         [Fact]

@@ -150,9 +150,17 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
             // the running threads alone.
             if (TargetState == eDeviceStates.DISCONNECTED)
             {
+                // A Thread can be started only once, so after a Disconnect has ended them new
+                // threads take the place of the old ones.
+                if (_exitReaderThread)
+                {
+                    _DeviceReaderThread.Join();
+                    _DeviceWriterThread.Join();
+                    _exitReaderThread = _exitWriterThread = false;
+                    _DeviceReaderThread = new Thread(ReadData) { Name = _DeviceReaderThread.Name };
+                    _DeviceWriterThread = new Thread(WriteData) { Name = _DeviceWriterThread.Name };
+                }
                 _DeviceReaderThread.IsBackground = true;
-                // A Thread can be started only once. A second Start throws, so this branch can run
-                // once per instance.
                 _DeviceReaderThread.Start();
                 _DeviceWriterThread.IsBackground = true;
                 _DeviceWriterThread.Start();
@@ -264,7 +272,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                             _AsyncCommunicationTimer.Start();
                             lock (_ReadLock)
                             {
-                                if (_ReceivedDataQueue.IsEmpty)
+                                if (_ReceivedDataQueue.IsEmpty && !_exitReaderThread)
                                     Monitor.Wait(_ReadLock);
                             }
                             continue;
@@ -347,7 +355,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                         // Nothing is awaited, so sleep until new data or an exit pulse.
                         lock (_ReadLock)
                         {
-                            Monitor.Wait(_ReadLock);
+                            if (!_exitReaderThread)
+                                Monitor.Wait(_ReadLock);
                         }
                     }
                 }
@@ -406,7 +415,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                     // tick or an exit pulse.
                     lock (_WriteLock)
                     {
-                        Monitor.Wait(_WriteLock);
+                        if (!_exitWriterThread)
+                            Monitor.Wait(_WriteLock);
                     }
                 }
             }
@@ -462,6 +472,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
                     {
                         Monitor.Pulse(_WriteLock);
                     }
+                    _SendTimer.Stop();
+                    _AsyncCommunicationTimer.Stop();
                 }
 
                 // Runs from the finalizer as well.

@@ -44,7 +44,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester
             {
                 // Changes only when the stored busy flag equals the requested ready value, e.g.
                 // busy=true with ready=true means the device became ready.
-                if (_deviceBusy == (!value))
+                if (_deviceBusy != (!value))
                 {
                     _deviceBusy = !value;
                     _deviceStateChanged = true;

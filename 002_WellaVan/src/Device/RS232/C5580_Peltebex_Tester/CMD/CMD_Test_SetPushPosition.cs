@@ -93,6 +93,12 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
                 return eCommunicationErrors.CommandNAK;
             }
 
+            if (ReceivedData.Length < 3)
+            {
+                ErrorCount++;
+                return eCommunicationErrors.InvalidFrame;
+            }
+
             if (ReceivedData[1] != Command)
             {
                 ErrorCount++;
