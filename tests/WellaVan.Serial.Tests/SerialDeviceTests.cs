@@ -106,7 +106,7 @@ namespace WellaVan.Serial.Tests
         }
 
         [Fact]
-        public void Kt18600_IdentifiesReadsTouchSetsCalibrationPoints_AndReadsBackTheWrittenSet()
+        public void Kt18600_IdentifiesReadsTouchSetsCalibrationPoints_ReadsBackTheWrittenSet_AndConnectsAgain()
         {
             using var kt = new Kt18600TouchController();
             var h = Connect(kt, out _, out Settled seen);
@@ -151,6 +151,22 @@ namespace WellaVan.Serial.Tests
                 info.CalibrationPoint_Middle_X, info.CalibrationPoint_Middle_Y, info.CalibrationPoint_Bottom_X, info.CalibrationPoint_Bottom_Y });
             Assert.Equal("KT1860042", info.Serial);
             h.Disconnect();
+
+            var again = new Line<object>();
+            h.OnDeviceStateChangedEvent += (s, e) => { if (e == eDeviceStates.CONNECTED) again.Add(e); };
+            h.Connect();
+            Assert.Equal(eDeviceStates.CONNECTED, again.Next());
+            h.Disconnect();
+
+            // On a port that cuts 4-byte chunks, the identify and touch replies come in one chunk.
+            var h4 = new MedicalTouchControl_CommunicationHandler(Port(kt, 4, false));
+            var both = new Line<object>();
+            h4.OnDeviceStateChangedEvent += (s, e) => { if (e == eDeviceStates.CONNECTED) both.Add(e); };
+            h4.OnTouchPositionChanged += (s, p) => both.Add(p);
+            h4.Connect();
+            h4.ReadTouchPosition();
+            Assert.Equal(new object[] { eDeviceStates.CONNECTED, new Point(240, 250) }, both.Next(2));
+            h4.Disconnect();
         }
 
         [Fact]
@@ -326,6 +342,8 @@ namespace WellaVan.Serial.Tests
             var (h, seen) = Session(iot, q => { q.StartTest(); q.SetDeviceInfoBlock("SN 4711 HW 2"); q.GetStatus(); });
             Assert.Equal(new object[] { "ack", "ack", "ack", eWinIoT_UART_TargetStatus.Init_Done }, seen.Next(4));
             Assert.Equal("SN 4711 HW 2", Encoding.ASCII.GetString(iot.InfoBlock));
+            // A block longer than one frame's 61 bytes is refused to the caller; the sender goes on.
+            Assert.Throws<ArgumentOutOfRangeException>(() => h.SetDeviceInfoBlock(new string('x', 62)));
             foreach (var (step, status) in new (Action, eWinIoT_UART_TargetStatus)[] {
                 (h.SetNextTestStep, (eWinIoT_UART_TargetStatus)2),
                 (h.SetTestDone, eWinIoT_UART_TargetStatus.Test_Passed),

@@ -45,6 +45,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
         private readonly object _WriteLock = new object();
 
         private Timer _AsyncCommunicationTimer;
+        private bool _detached = false;
 
         /// <summary>
         /// Used as the interval of the response timer, which Connect arms without enabling.
@@ -78,6 +79,9 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
             _AsyncCommunicationTimer.AutoReset = false;
             _AsyncCommunicationTimer.Enabled = false;
 
+            // The constructor attaches the receive handler; after a Disconnect it is attached again.
+            if (_detached) _device.OnDataReceived += OnNewDataReceived;
+            _detached = false;
             _device.Connect();
             // Identification is sent right after the port opens; CONNECTED is raised only later,
             // once a valid reply arrives.
@@ -90,8 +94,9 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
         {
             _AsyncCommunicationTimer.Enabled = false;
             // Unsubscribing before closing the port stops late data from reaching the handler
-            // during or after Disconnect.
+            // during or after Disconnect, until the next Connect.
             _device.OnDataReceived -= OnNewDataReceived;
+            _detached = true;
             _device.Disconnect();
 
             if (OnDeviceStateChangedEvent != null) OnDeviceStateChangedEvent(this, eDeviceStates.DISCONNECTED);
@@ -111,13 +116,12 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                 if (_ResponseQueue.TryPeek(out response))
                 {
 
-                    // On a fresh frame only an exact length match triggers decoding; a longer
-                    // first chunk waits for more data, and the branch below then takes any count
-                    // at or above the expected length.
+                    // Decoding starts once at least the expected length is buffered, on a fresh
+                    // frame as when filling up one, so a chunk holding several replies is decoded.
                     if (_tmpFrameBuffer.Count == 0) //first frame
                     {
                         foreach (byte b in data.Data) _tmpFrameBuffer.Enqueue(b);
-                        if (_tmpFrameBuffer.Count == response.ResponseLength) ReadData();
+                        if (_tmpFrameBuffer.Count >= response.ResponseLength) ReadData();
                     }
                     else
                     {
@@ -262,10 +266,10 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
             {
                 if (OnMessageSendEvent != null) OnMessageSendEvent(this, new MessageEventArgs(cmd.Command, cmd.Length, cmd.RawData));
 
-                // The command is added to the response queue only after Send, so a reply can be
-                // matched to a command that is already in flight.
-                cmd.Send(this._device);
+                // The command is added to the response queue before Send, so a quick reply finds
+                // it waiting.
                 _ResponseQueue.Enqueue(cmd);
+                cmd.Send(this._device);
                 
             }
         }

@@ -27,14 +27,15 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
         #region properties
 
         /// <summary>
-        /// Reading this clears the device-info flag, so a second read can return false even though
-        /// nothing new happened.
+        /// Reading this clears the change flag and the device-info flag; the touch flag stays until
+        /// the next position is set.
         /// </summary>
         public override bool DeviceStateChanged
         {
             get 
             { 
                 var stateChanged =( _deviceStateChanged || TouchPositionChanged || DeviceInfoChanged );
+                _deviceStateChanged = false;
                 _deviceInfoChanged = false;
                 return stateChanged;
             }
@@ -45,14 +46,13 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
             get { return _deviceConnected; }
             set
             {
-                // Every setter here overwrites the shared change flag, so only the most recent
-                // assignment decides whether DeviceStateChanged reports a change.
+                // Every setter here only sets the shared change flag; reading DeviceStateChanged
+                // clears it, so an unchanged assignment does not hide an earlier change.
                 if (_deviceConnected != value)
                 {
                     _deviceConnected = value;
                     _deviceStateChanged = true;
                 }
-                else _deviceStateChanged = false;
             }
         }
 
@@ -71,7 +71,6 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                     _deviceBusy = !value;
                     _deviceStateChanged = true;
                 }
-                else _deviceStateChanged = false;
             }
         }
 
@@ -86,7 +85,6 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                     _deviceBusy = value;
                     _deviceStateChanged = true;
                 }
-                else _deviceStateChanged = false;
             }
         }
 
@@ -103,7 +101,6 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                     _DrawingMode = !value;
                     _deviceStateChanged = true;
                 }
-                else _deviceStateChanged = false;
             }
         }
 
@@ -118,7 +115,6 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                     _CalibrationMode = !value;
                     _deviceStateChanged = true;
                 }
-                else _deviceStateChanged = false;
             }
         }
 
@@ -162,7 +158,6 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                 else
                 {
                     _deviceInfoChanged = false;
-                    _deviceStateChanged = false;
                 }
             }
         }

@@ -115,8 +115,8 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
     }
 
     /// <summary>
-    /// Commands expecting a reply are queued for matching after they are sent, so replies must
-    /// arrive in send order.
+    /// Commands expecting a reply are queued for matching before they are sent, so even a quick
+    /// reply finds its command; replies must arrive in send order.
     /// </summary>
     private void DataOut_Handler()
     {
@@ -128,9 +128,9 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
         Command_Base cb;
         while (_IOControllerCommandQueue.TryDequeue(out cb))
         {
-          cb.Send(_device);
           if (cb.ResponseExpected)
             _IOControllerResponseQueue.Enqueue(cb);
+          cb.Send(_device);
         }
       } while (!closeConnection);
     }

@@ -28,7 +28,8 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
             _Serial = Serial;
             // The date is taken from local time when the object is built, not when it is sent, as
             // yyyyMMdd; for example, 15 January 2024 gives "20240115".
-            _TimeStamp = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
+            DateTime now = DateTime.Now;
+            _TimeStamp = now.Year.ToString() + now.Month.ToString("00") + now.Day.ToString("00");
 
         }
 

@@ -33,12 +33,13 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
 
         public CMD_IoT_RS232_SetParameter(List<byte> ParameterData)
         {
+            // One frame holds at most 61 payload bytes; a longer block is refused here, to the caller.
+            if (ParameterData.Count > _maxDataFramePayload) throw new ArgumentOutOfRangeException("ParameterData");
             // Frame is sized before _len is recomputed; the list still always holds 64 bytes.
             _cmdData = new List<byte>(_len);
             for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
 
-            // Length counts overhead plus payload, e.g. 5 parameter bytes give 3 + 5 = 8; the cast
-            // wraps past 255.
+            // Length counts overhead plus payload, e.g. 5 parameter bytes give 3 + 5 = 8.
             _len = (byte)((0 + _overhead) + ParameterData.Count());
             _frameNr = 0;
             _FrameCount = 1;
