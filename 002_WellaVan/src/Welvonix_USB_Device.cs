@@ -62,7 +62,7 @@ namespace WellaVan
                         {
                             if (tCaps.UsagePage == 1 && tCaps.Usage == 0 && tCaps.InputReportByteLength == 8 && tCaps.OutputReportByteLength == 8 && tCaps.NumberInputDataIndices == 448)
                             {
-                                Regex vidPIDRegex = new Regex(@"vid_2225\&pid_\w{4}\&mi_\d{2}", RegexOptions.IgnoreCase);
+                                Regex vidPIDRegex = new Regex(matchString, RegexOptions.IgnoreCase);
                                 Match matchVPR = vidPIDRegex.Match(devicePath);
 
                                 if (matchVPR.Success)
@@ -1045,6 +1045,10 @@ namespace WellaVan
             SetBusy(true);
             try
             {
+                // Two callers may both have seen the flag clear; the lock keeps their transfers
+                // apart.
+                lock (deviceReadWriteLock)
+                {
                     // Short data is zero-padded to OutputReportByteLength - 1. Example:
                     // OutputReportByteLength 65 turns a 3-byte array into 64 bytes with 61
                     // trailing zeros. Longer data is passed unchanged.
@@ -1058,6 +1062,7 @@ namespace WellaVan
                     {
                         _device.write(Data);
                     }
+                }
             }
             catch (Exception lostE)
             {
@@ -1091,7 +1096,10 @@ namespace WellaVan
 
             try
             {
+                lock (deviceReadWriteLock)
+                {
                     data = _device.read();
+                }
             }
             catch (Exception lostE)
             {

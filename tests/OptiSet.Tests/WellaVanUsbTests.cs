@@ -42,11 +42,14 @@ namespace OptiSet.Tests
         {
             var sw = Attach(new SimulatedOpticalSwitch("OS-AVAIL-001"));
             var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-AVAIL"));
+            var generic = Attach(new SimulatedUsbDevice(0x2225, 0x3230, "GEN-AVAIL", "WELVONIX", "Generic", new SimulatedHidInterface(0, 1, 0, 8, 8, 448)));
 
             Assert.True(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_GameControl));
             Assert.True(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_Command));
             Assert.False(Welvonix_USB_Device.isInterfaceAvailable(Listed(sw), eWELVONIX_USB_Device_TargetInterface.IF_LED_Status));
             Assert.False(Welvonix_USB_Device.isInterfaceAvailable(Listed(spw), eWELVONIX_USB_Device_TargetInterface.IF_Command));
+            // A single-interface device's path has no "&mi_NN".
+            Assert.True(Welvonix_USB_Device.isInterfaceAvailable(Listed(generic), eWELVONIX_USB_Device_TargetInterface.IF_Generic_Report));
         }
 
         [Fact]
@@ -126,6 +129,8 @@ namespace OptiSet.Tests
                 string Next() => events.TryTake(out string e, Timeout) ? e : "nothing";
 
                 var spw = Attach(SimulatedLicensedDevices.SpinWarrior("SPW-OBS"));
+                Attach(SimulatedLicensedDevices.IODevice("IO-OBS"));
+                var tester = Attach(new SimulatedTouchTester("KC-OBS"));
                 var sw = Attach(new SimulatedOpticalSwitch("OS-OBS-00001"));
                 Assert.True(events.TryTake(out string e1, Timeout));
                 Assert.Equal("attached 2225 3212", e1);
@@ -147,6 +152,20 @@ namespace OptiSet.Tests
                 Assert.Equal(new[] { "detached 2225 3204", "detached 2225 3212" }, new[] { Next(), Next() }.OrderBy(e => e));
                 Assert.Equal(0, observer.ConnectedDeviceCount(0x2225, 0x3212));
                 Assert.Empty(events);
+
+                // With a second observer alive, each still takes its own signals; unwatching one
+                // device keeps the others' state; counting needs no watched devices.
+                observer.AddObservedDevice(0x2225, 0x3220);
+                Assert.Equal("attached 2225 3220", Next());
+                using (var other = new USB_Observer())
+                {
+                    observer.AddObservedDevice(0x0EEF);
+                    Assert.Equal("attached 0EEF 0001", Next());
+                    observer.RemoveObservedDevice(0x2225, 0x3220);
+                    SimulatedUsbBus.Detach(tester);
+                    Assert.Equal("detached 0EEF 0001", Next());
+                    Assert.Equal(1, other.ConnectedDeviceCount(0x2225, 0x3220));
+                }
             }
         }
 
@@ -182,6 +201,10 @@ namespace OptiSet.Tests
             {
                 dev.Disconnect();
             }
+
+            // Another device of the tester's vendor is refused.
+            HIDInterfaceDetails other = Listed(Attach(new SimulatedUsbDevice(0x0EEF, 0x0002, "EG-0002", "eGalax", "Touch", new SimulatedHidInterface(0, 0x0D, 4, 8, 0, 0))));
+            Assert.Equal("Unknown Device", Assert.ThrowsAny<Exception>(() => new Welvonix_USB_TouchTester_KC20600(ref other)).Message);
         }
     }
 }

@@ -62,10 +62,10 @@ namespace WellaVan.Interface.USB
         private ConcurrentDictionary<string, USBDeviceInfo> ObservedDevicesDictionary;
         private List<string> observationDeviceIDList;
         /// <summary>
-        /// Static, so all instances share one event. A Set from any instance wakes one waiting
-        /// observer thread, and several Sets before the wait collapse into a single pass.
+        /// One per instance, so a Set wakes this instance's observer thread, and several Sets
+        /// before the wait collapse into a single pass.
         /// </summary>
-        public  static AutoResetEvent usbEventDetected = new AutoResetEvent(false);
+        public  AutoResetEvent usbEventDetected = new AutoResetEvent(false);
         private bool disposed = false;
 
 
@@ -151,7 +151,7 @@ namespace WellaVan.Interface.USB
                 // Setting the event starts a pass right away. The stored state is compared with
                 // the bus, so changes made while stopped are reported now.
                 UsbObservationActive = true;
-                USB_Observer.usbEventDetected.Set() ;
+                usbEventDetected.Set() ;
             }
         }
         public void StopUSBObservation() 
@@ -216,7 +216,7 @@ namespace WellaVan.Interface.USB
             }
             // Signals so the new entry is checked against connected devices without waiting for a
             // device change.
-            USB_Observer.usbEventDetected.Set();
+            usbEventDetected.Set();
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace WellaVan.Interface.USB
 
                 if (!b) this.observationDeviceIDList.Add(s);
             }
-            USB_Observer.usbEventDetected.Set();
+            usbEventDetected.Set();
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace WellaVan.Interface.USB
 
                 }
             }
-            USB_Observer.usbEventDetected.Set();
+            usbEventDetected.Set();
         }
 
         /// <summary>
@@ -286,13 +286,13 @@ namespace WellaVan.Interface.USB
             lock (observationListLock)
             {
                 string s = "VID_" + (VID.ToString("X4")) + "&PID_" + (PID.ToString("X4"));
-                this.observationDeviceIDList.Remove(s);
+                // Only the unwatched device is forgotten; the other watched devices keep their
+                // state, so they get no second Attached event and their Detached still comes.
+                if (this.observationDeviceIDList.Remove(s))
+                    foreach (KeyValuePair<string, USBDeviceInfo> m in ObservedDevicesDictionary)
+                        if (m.Value.VID == VID && m.Value.PID == PID) ObservedDevicesDictionary.TryRemove(m.Key, out USBDeviceInfo d);
             }
-            // Clearing forgets every known device, so the next pass adds each still-connected
-            // watched device again and raises OnObservedDeviceAttached for it again, while removed
-            // devices get no Detached event.
-            ObservedDevicesDictionary.Clear();
-            USB_Observer.usbEventDetected.Set();  // trigger event immediately in order to cause updating action as soon as possible
+            usbEventDetected.Set();  // trigger event immediately in order to cause updating action as soon as possible
         }
 
         /// <summary>
@@ -308,11 +308,12 @@ namespace WellaVan.Interface.USB
                 for (int n = MinPID; n <= MaxPID; n++)
                 {
                     string s = "VID_" + (VID.ToString("X4")) + "&PID_" + (n.ToString("X4"));
-                    this.observationDeviceIDList.Remove(s);
+                    if (this.observationDeviceIDList.Remove(s))
+                        foreach (KeyValuePair<string, USBDeviceInfo> m in ObservedDevicesDictionary)
+                            if (m.Value.VID == VID && m.Value.PID == n) ObservedDevicesDictionary.TryRemove(m.Key, out USBDeviceInfo d);
                 }
             }
-            ObservedDevicesDictionary.Clear();
-            USB_Observer.usbEventDetected.Set();
+            usbEventDetected.Set();
         }
 
         /// <summary>
@@ -356,18 +357,12 @@ namespace WellaVan.Interface.USB
             // Counting connected devices with specified VID and PID
             foreach (var device in collection)
             {
-                // The match sits inside the list loop, so the result is 0 while the observation
-                // list is empty. The break counts each device at most once.
-                foreach (string item in observationDeviceIDList)
+                System.Text.RegularExpressions.Match M = System.Text.RegularExpressions.Regex.Match((string)device.GetPropertyValue("DeviceID"), @"vid_\w{4}\&pid_\w{4}", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (M.Success && M.Groups.Count == 1)
                 {
-                    System.Text.RegularExpressions.Match M = System.Text.RegularExpressions.Regex.Match((string)device.GetPropertyValue("DeviceID"), @"vid_\w{4}\&pid_\w{4}", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    if (M.Success && M.Groups.Count == 1)
+                    if(M.Groups[0].Value.ToUpper().Contains(objectValueString) || M.Groups[0].Value.ToLower().Contains(objectValueString))
                     {
-                        if(M.Groups[0].Value.ToUpper().Contains(objectValueString) || M.Groups[0].Value.ToLower().Contains(objectValueString))
-                        {
-                            n++;
-                            break;
-                        }
+                        n++;
                     }
                 }
             }
@@ -394,18 +389,14 @@ namespace WellaVan.Interface.USB
             // Counting connected devices with specified VID
             foreach (var device in collection)
             {
-                foreach (string item in observationDeviceIDList)
+                // Requires "&MI_01", so only the interface-01 entry of a composite device is
+                // counted, e.g. "...&MI_01\..." counts and "...&MI_00\..." does not.
+                System.Text.RegularExpressions.Match M = System.Text.RegularExpressions.Regex.Match((string)device.GetPropertyValue("DeviceID"), @"VID_\w{4}\&PID_\w{4}\&MI_01", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (M.Success && M.Groups.Count == 1)
                 {
-                    // Requires "&MI_01", so only the interface-01 entry of a composite device is
-                    // counted, e.g. "...&MI_01\..." counts and "...&MI_00\..." does not.
-                    System.Text.RegularExpressions.Match M = System.Text.RegularExpressions.Regex.Match((string)device.GetPropertyValue("DeviceID"), @"VID_\w{4}\&PID_\w{4}\&MI_01", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    if (M.Success && M.Groups.Count == 1)
+                    if (M.Groups[0].Value.ToUpper().Contains(objectValueString) || M.Groups[0].Value.ToLower().Contains(objectValueString))
                     {
-                        if (M.Groups[0].Value.ToUpper().Contains(objectValueString) || M.Groups[0].Value.ToLower().Contains(objectValueString))
-                        {
-                            n++;
-                            break;
-                        }
+                        n++;
                     }
                 }
             }

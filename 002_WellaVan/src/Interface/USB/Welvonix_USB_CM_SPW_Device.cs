@@ -150,12 +150,12 @@ namespace WellaVan.Interface.USB
                         }
                     }
 
-                    // If the write or a handler throws, IsBusy stays true.
                     _isBusy = false;
                 }
             }
             catch (Exception ex)
             {
+                _isBusy = false;
                 throw ex;
             }
         }
@@ -182,6 +182,7 @@ namespace WellaVan.Interface.USB
             }
             catch (Exception ex)
             {
+                _isBusy = false;
                 throw ex;
             }
         }

@@ -147,12 +147,12 @@ namespace WellaVan.Interface.USB
                         }
                     }
 
-                    // If the write or a handler throws, IsBusy stays true.
                     _isBusy = false;
                 }
             }
             catch (Exception ex)
             {
+                _isBusy = false;
                 throw ex;
             }
         }
@@ -179,6 +179,7 @@ namespace WellaVan.Interface.USB
             }
             catch (Exception ex)
             {
+                _isBusy = false;
                 throw ex;
             }
         }

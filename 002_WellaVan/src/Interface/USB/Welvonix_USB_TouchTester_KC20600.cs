@@ -34,8 +34,8 @@ namespace WellaVan.Interface.USB
         /// <param name="USBInterface"></param>
         public Welvonix_USB_TouchTester_KC20600(ref WellaVan.HIDInterfaceDetails USBInterface)
         {
-            // The condition uses OR, so a device matching either the VID or the PID is accepted.
-            if (USBInterface.VID == 0x0EEF || USBInterface.PID == 0x01)
+            // Only a device matching both the VID and the PID is accepted.
+            if (USBInterface.VID == 0x0EEF && USBInterface.PID == 0x01)
                 _devicePath = GetDeviceIOInterface(USBInterface);
             else
                 throw new System.Exception("Unknown Device");
@@ -96,17 +96,22 @@ namespace WellaVan.Interface.USB
         public override void Write(List<byte> Data)
         {
             _isBusy = true;
-            // Pads with zeros up to OutputReportByteLength minus one. The caller's list is
-            // changed.
-            for (int i = Data.Count; i < _device.capabilities.OutputReportByteLength - 1; i++)
-                Data.Add(0x00);
+            try
+            {
+                // Pads with zeros up to OutputReportByteLength minus one. The caller's list is
+                // changed.
+                for (int i = Data.Count; i < _device.capabilities.OutputReportByteLength - 1; i++)
+                    Data.Add(0x00);
 
-            _device.write(Data.ToArray());
+                _device.write(Data.ToArray());
 
-            if (OnDataSend != null)
-                OnDataSend(this, new WellaVan.Device.Communication.DeviceEventArgs.DataEventArgs(Data.ToArray()));
-            // If the write or a handler throws, IsBusy stays true.
-            _isBusy = false;
+                if (OnDataSend != null)
+                    OnDataSend(this, new WellaVan.Device.Communication.DeviceEventArgs.DataEventArgs(Data.ToArray()));
+            }
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         /// <summary>
@@ -116,8 +121,15 @@ namespace WellaVan.Interface.USB
         public override List<byte> Read()
         {
             _isBusy = true;
-            byte[] _RecData = _device.read();
-            _isBusy = false;
+            byte[] _RecData;
+            try
+            {
+                _RecData = _device.read();
+            }
+            finally
+            {
+                _isBusy = false;
+            }
 
             return _RecData.ToList<byte>();
         }
