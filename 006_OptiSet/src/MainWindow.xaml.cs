@@ -750,9 +750,8 @@ namespace OptiSet
                     // ShowDialog returns false on cancel, and then nothing is exported.
                     if (result == true)
                     {
-                        // EndsWith is case-sensitive, so a name ending in .OCFG gets .ocfg
-                        // appended.
-                        if (!dlg.FileName.EndsWith(".ocfg"))
+                        // Any case counts, so a name ending in .OCFG gets no second extension.
+                        if (!dlg.FileName.EndsWith(".ocfg", StringComparison.OrdinalIgnoreCase))
                         {
                             dlg.FileName += ".ocfg";
                         }

@@ -79,11 +79,12 @@ namespace OptiSet.Tests
         }
 
         [Fact]
-        public void Config_BytesToConfigToBytes_KeepsFieldOrderAndWritesMatchingHCRC()
+        public void Config_BytesToConfigToBytes_KeepsFieldOrderAndWritesMatchingHCRC_AndIgnoresAShortRead()
         {
             var data = Enumerable.Range(0, 110).Select(i => (byte)(i < 108 ? i * 7 + 1 : 0)).ToList();
             var config = new ATMEL_AT42QT1244_Config();
             config.Parse(data);
+            config.Parse(data.Skip(1).Take(20).ToList());
 
             Assert.Equal(data[3], config.Threshold[3].Value);
             Assert.Equal(data[24], config.DetectIntegrator[0].Value);

@@ -36,11 +36,11 @@ namespace OptiSet.UIElements
         public SolidColorBrush SelectedBrush
         {
             get { return (SolidColorBrush)GetValue(SelectedBrushProperty); }
-            // Brushes are compared by Color only, so a new brush with the same colour is ignored
-            // and raises no event.
+            // Brushes are compared by Color only, so a new brush with the same colour (or null for
+            // null) is ignored and raises no event.
             set
             {
-                if (value.Color != this.SelectedBrush.Color)
+                if (value?.Color != this.SelectedBrush?.Color)
                 {
                     SetValue(SelectedBrushProperty, value);
                     UpdateColorPreview();

@@ -364,12 +364,13 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         {
             get
             {
+                // GetBytes first copies the fields into _RawConfig and reallocates the four arrays
+                // that Clear drops, so the CRC covers the current configuration.
+                GetBytes();
                 int len = Marshal.SizeOf(_RawConfig);
                 byte[] Buffer = new byte[len];
                 IntPtr ptr = Marshal.AllocHGlobal(len);
                 List<byte> l = new List<byte>();
-                // Marshalling needs the four array fields to be non-null, since the constructor
-                // allocates them and Clear drops them.
                 Marshal.StructureToPtr(_RawConfig, ptr, true);
                 Marshal.Copy(ptr, Buffer, 0, len);
                 Marshal.FreeHGlobal(ptr);
@@ -474,10 +475,10 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 lock (ATMEL_AT42QT1244_Config._object)
                 {
                     bool MustParse = true;
-                    if (Data.Count > 0)
+                    if (Data.Count > 25)
                     {
                         // If bytes 22-25 are identical, the whole block is treated as unparseable.
-                        // Any non-empty list shorter than 26 bytes throws here.
+                        // A shorter list is ignored, as is any list shorter than the struct.
                         if ((Data[23] == Data[24]) && (Data[22] == Data[25]) && (Data[23] == Data[25]))
                         {
                             MustParse = false;
@@ -665,6 +666,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             ATMEL_AT42QT1244_Config Conf = new ATMEL_AT42QT1244_Config();
             // The clone's change event fires during Parse, but it has no subscribers yet.
             Conf.Parse(((byte[])GetBytes().Clone()).ToList<byte>(), false);
+            Conf.I2C_Addr = I2C_Addr;
             return Conf;
         }
         

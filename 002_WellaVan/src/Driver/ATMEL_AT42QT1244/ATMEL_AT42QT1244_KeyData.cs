@@ -39,9 +39,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             set
             {
                 _value[0] = (byte)(value & 0xFF);
-                // This clears DI_Count, because the whole high byte is replaced by the top 4 bits
-                // of the signal.
-                _value[1] = (byte)((value >> 8) & 0x0F);
+                // Only the low nibble takes the top 4 bits of the signal; DI_Count keeps the high
+                // nibble.
+                _value[1] = (byte)((_value[1] & 0xF0) | ((value >> 8) & 0x0F));
             }
         }
 
@@ -69,8 +69,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             set
             {
                 _value[2] = (byte)(value & 0xFF);
-                // Replacing _value[3] also clears the LSL and FMEA failure flags in bits 4 and 5.
-                _value[3] = (byte)((value >> 8) & 0x0F);
+                // Only the low nibble is replaced, so the LSL and FMEA failure flags in bits 4 and 5
+                // stay.
+                _value[3] = (byte)((_value[3] & 0xF0) | ((value >> 8) & 0x0F));
             }
         }
 
