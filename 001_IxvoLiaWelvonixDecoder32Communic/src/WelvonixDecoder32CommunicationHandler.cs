@@ -492,9 +492,11 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     //retransmission
                                     if (_commandResponseQueue.TryDequeue(out d))
                                     {
-                                        // What waits behind it, such as its own data frames, is
-                                        // moved behind it again, so it goes out first.
-                                        int waiting = _commandRequestQueue.Count;
+                                        // When data frames wait at the head (its own upload's, or
+                                        // the later frames of a lost one), what waits is moved
+                                        // behind it again, so it goes out first. Any other request
+                                        // goes to the back of the queue.
+                                        int waiting = _commandRequestQueue.TryPeek(out STM32_Command_Base next) && (next is CMD_ICMD_DataFrame || next is CMD_Config_DataFrame) ? _commandRequestQueue.Count : 0;
                                         _commandRequestQueue.Enqueue(d);
                                         while (waiting-- > 0 && _commandRequestQueue.TryDequeue(out d))
                                             _commandRequestQueue.Enqueue(d);

@@ -427,6 +427,11 @@ namespace OptiSet.Tests
             hu.Configuration_Interface.SetSounds();
             Assert.True(sent.WaitOne(Timeout));
             Assert.Equal(sounds, up[SimulatedDecoder32.ConfParameter, 4]);
+
+            // A request the device never answers (another PID's) does not hold back the one behind it.
+            var hn = Open(new SimulatedOpticalSwitch("OS-NEVER-001"), eCommandInterfaceType.WELVONIX_OptSwitch);
+            hn.Bootloader_Interface.GetTargetInfo(0x3205);
+            Run(hn.Command_Interface.GetStatus, eSTM32Commands.ICMD_GetDeviceState);
         }
 
         /// <summary>
