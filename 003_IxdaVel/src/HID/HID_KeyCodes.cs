@@ -547,16 +547,16 @@ namespace IxdaVel.HID
             try
             {
                 // Zero is only a start value; it is overwritten whenever the lookup succeeds.
-                byte HID_Key = 0x00;
+                byte HID_Code = 0x00;
 
                 // Windows key to device code is a two-step lookup: first the Windows key to a code
                 // through the lookup table, then that code to its key cap through HIDKeyMap. A
                 // Windows key missing from the table, or a code with no HIDKeyMap entry, both end
                 // in an empty HID_Key, so callers cannot tell the two cases apart.
-                if (WinHIDLookupTable.TryGetValueByKey2(WindowsKey, out HID_Key) == true)
+                if (WinHIDLookupTable.TryGetValueByKey2(WindowsKey, out HID_Code) == true)
                 {
                     HID_Key key;
-                    if (HIDKeyMap.TryGetValue(HID_Key, out key) == true)
+                    if (HIDKeyMap.TryGetValue(HID_Code, out key) == true)
                     {
                         return key;
                     }

@@ -225,7 +225,7 @@ namespace IxdaVel.IODeviceMapping
             // The output is always a fixed 1024-byte buffer of zeros. Sections that are not
             // written stay zero.
             for (int id = 0; id < 1024; ++id)
-                IOMapBytes.Add((byte)0);
+                IOMapBytes.Add(0);
 
             // With no parsed keys, the first 256 bytes stay zero. Light settings are still written
             // from 256.

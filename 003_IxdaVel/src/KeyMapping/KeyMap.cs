@@ -78,7 +78,7 @@ namespace IxdaVel.KeyMapping
 
             // With no parsed keys, the map stays all zeros.
             for (int id = 0; id < _RowCount * _RowOffset; ++id)
-                KeyMapBytes.Add((byte)0);
+                KeyMapBytes.Add(0);
 
             if (_KeyMap != null && _KeyMap.Count > 0)
             {
