@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace RenbeRen.Device
 {
     /// <summary>
-    /// Rohdaten, wie sie von einem Gerät empfangen wurden, mit dem Zeitpunkt des Empfangs.
+    /// Raw data as received from a device, with the time it was received.
     /// </summary>
     public class DeviceRawData
     {

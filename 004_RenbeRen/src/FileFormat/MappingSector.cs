@@ -1,7 +1,7 @@
 namespace RenbeRen.FileFormat
 {
     /// <summary>
-    /// Ein Speicherbereich eines Firmware-Abbilds; nur als Elementtyp von IxvoLia.IFirmwareUpdate.RawData genannt.
+    /// A memory sector of a firmware image; named only as the element type of IxvoLia.IFirmwareUpdate.RawData.
     /// </summary>
     public class MappingSector
     {

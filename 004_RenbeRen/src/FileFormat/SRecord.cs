@@ -1,7 +1,7 @@
 namespace RenbeRen.FileFormat
 {
     /// <summary>
-    /// Firmware-Abbild im S-Record-Format; nur als Parametertyp von IxvoLia.IFirmwareUpdate genannt.
+    /// A firmware image in S-record format; named only as a parameter type of IxvoLia.IFirmwareUpdate.
     /// </summary>
     public class SRecord
     {
