@@ -8,7 +8,6 @@ using IxvoLia;
 using IxvoLia.WelvonixDecoder32_Communication;
 using IxvoLia.WelvonixDecoder32_Communication.CMD;
 using WellaVan;
-using WellaVan;
 using WellaVan.Device.Communication;
 using WellaVan.Device.Communication.DeviceEventArgs;
 using System.Security.Cryptography;
