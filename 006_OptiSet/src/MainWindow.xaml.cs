@@ -26,18 +26,18 @@ namespace OptiSet
         /// Min defaults to 0 and Max to 150.
         /// </summary>
         public static readonly DependencyProperty MinProperty =
-            DependencyProperty.Register("Min", typeof(double), typeof(MainWindow), new PropertyMetadata((double)0.0));
+            DependencyProperty.Register("Min", typeof(double), typeof(MainWindow), new PropertyMetadata(0.0));
         public double Max
         {
-            get { return (double)GetValue((DependencyProperty)MaxProperty); }
-            set { SetValue((DependencyProperty)MaxProperty, value); }
+            get { return (double)GetValue(MaxProperty); }
+            set { SetValue(MaxProperty, value); }
         }
         public static readonly DependencyProperty MaxProperty =
-            DependencyProperty.Register("Max", typeof(double), typeof(MainWindow), new PropertyMetadata((double)150.0));
+            DependencyProperty.Register("Max", typeof(double), typeof(MainWindow), new PropertyMetadata(150.0));
         public double Min
         {
-            get { return (double)GetValue((DependencyProperty)MinProperty); }
-            set { SetValue((DependencyProperty)MinProperty, value); }
+            get { return (double)GetValue(MinProperty); }
+            set { SetValue(MinProperty, value); }
         }
         #endregion
 
