@@ -458,7 +458,7 @@ namespace OptiSet
             try
             {
                 List<byte> byteData = new List<byte>();
-                Color[] colors = new Color[5];
+                Color[] colors = new Color[WELVONIX_OptSwitch_LED_Config.ColorCount];
                 // Colours are read back through the brush's string form. SolidColorBrush.ToString
                 // gives a hex colour that ColorConverter parses; alpha is parsed but never sent.
                 colors[0] = (Color)ColorConverter.ConvertFromString(Colors.IdleColor.ToString());
@@ -704,8 +704,8 @@ namespace OptiSet
                     // them with the picker colours through UpdateTargetConfig, so after either of
                     // those this restores the colours last written or exported.
                     WELVONIX_OptSwitch_LED_Config newConfig = targetDevice.Config.LEDConfig;
-                    RGBColor[] newColors = new RGBColor[5];
-                    for (int i = 0; i < 5; i++)
+                    RGBColor[] newColors = new RGBColor[WELVONIX_OptSwitch_LED_Config.ColorCount];
+                    for (int i = 0; i < WELVONIX_OptSwitch_LED_Config.ColorCount; i++)
                     {
                         newColors[i] = newConfig.GetColor(i);
                     }
