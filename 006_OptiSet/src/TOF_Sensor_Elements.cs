@@ -278,10 +278,10 @@ namespace OptiSet
         private double _TOF_Distance_mm = 0;
         private double _TOF_Lux = 0;
         private Boolean _TOF_ButtonState = false;
-        private System.Windows.Media.Brush _defaultBrush = Brushes.LightGray;
+        private System.Windows.Media.Brush _LEDColor = Brushes.LightGray;
         private bool _TOF_Connected = false;
         private string _TOF_StatusString = OptiSet.Language.Resources.status_lbl_connection_not_connected;
-        private Brush _default_StatusColor = Brushes.LightGray;
+        private Brush _StatusColor = Brushes.LightGray;
 
         public bool Target_Connected
         {
@@ -331,13 +331,13 @@ namespace OptiSet
         }
         public Brush StatusColor 
         { 
-            get => _default_StatusColor;
+            get => _StatusColor;
             set 
             { 
-                if (_default_StatusColor != value)
+                if (_StatusColor != value)
                 {
-                    _default_StatusColor = value;
-                    _default_StatusColor.Freeze();
+                    _StatusColor = value;
+                    _StatusColor.Freeze();
                     OnPropertyChanged("StatusColor"); 
                 } 
             }
@@ -389,12 +389,12 @@ namespace OptiSet
         {
             get
             {
-                return _defaultBrush;
+                return _LEDColor;
             }
             set
             {
-                _defaultBrush = value;
-                _defaultBrush.Freeze();
+                _LEDColor = value;
+                _LEDColor.Freeze();
                 OnPropertyChanged("LEDColor");
             }
         }
