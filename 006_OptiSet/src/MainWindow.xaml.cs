@@ -413,11 +413,11 @@ namespace OptiSet
 
         private void TargetDevice_OnStatusChangedEvent(object sender)
         {
-            var b = sender as OptDeviceHandler;
-            if (b != null)
+            var handler = sender as OptDeviceHandler;
+            if (handler != null)
             {
                 // Events from a sender that is not an OptDeviceHandler are ignored.
-                Sensor.Target_Connected = b.isConnected;
+                Sensor.Target_Connected = handler.isConnected;
             }
         }
 
@@ -454,7 +454,7 @@ namespace OptiSet
 
         private WELVONIX_OptSwitch_LED_Config GetCurrentColorSettings()
         {
-            WELVONIX_OptSwitch_LED_Config temp = new WELVONIX_OptSwitch_LED_Config();
+            WELVONIX_OptSwitch_LED_Config ledConfig = new WELVONIX_OptSwitch_LED_Config();
             try
             {
                 List<byte> byteData = new List<byte>();
@@ -476,7 +476,7 @@ namespace OptiSet
                     byteData.Add(item.G);
                     byteData.Add(item.B);
                 }
-                temp.Parse(byteData.ToArray());
+                ledConfig.Parse(byteData.ToArray());
             }
             catch (Exception ex)
             {
@@ -484,7 +484,7 @@ namespace OptiSet
             }
             // On failure the message box is shown and the config is returned as constructed,
             // without Parse. Callers still send or store it.
-            return temp;
+            return ledConfig;
         }
 
         private void colorPicker_OnSelectionChanged(object sender, SolidColorBrush newColor)
@@ -642,22 +642,22 @@ namespace OptiSet
         public static void SetLanguage(string language)
 
         {
-            string langDE = "";
+            string cultureName = "";
             // Any language other than de-DE falls back to en-US.
             switch (language)
             {
                 case "de-DE":
-                    langDE = "de-DE";
+                    cultureName = "de-DE";
                     break;
                 default:
-                    langDE = "en-US";
+                    cultureName = "en-US";
                     break;
             }
             try
             {
-                OptiSet.Language.Resources.Culture = new CultureInfo(langDE);
-                var numberFormat = CultureInfo.CreateSpecificCulture(langDE).NumberFormat;
-                var culture = new CultureInfo(langDE) { NumberFormat = numberFormat };
+                OptiSet.Language.Resources.Culture = new CultureInfo(cultureName);
+                var numberFormat = CultureInfo.CreateSpecificCulture(cultureName).NumberFormat;
+                var culture = new CultureInfo(cultureName) { NumberFormat = numberFormat };
                 // The date format is forced to dd/MM/yyyy with '/' whatever culture was chosen.
                 culture.DateTimeFormat.DateSeparator = "/";
                 culture.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
