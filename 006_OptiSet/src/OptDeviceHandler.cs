@@ -51,15 +51,15 @@ namespace OptiSet
         /// game-control interface can still be configured. The public command methods expect the
         /// command interface to exist.
         /// </summary>
-        public OptDeviceHandler(HIDInterfaceDetails TargetDviceIF)
+        public OptDeviceHandler(HIDInterfaceDetails TargetDeviceIF)
         {
-            if (Welvonix_USB_Device.isInterfaceAvailable(TargetDviceIF, eWELVONIX_USB_Device_TargetInterface.IF_GameControl))
+            if (Welvonix_USB_Device.isInterfaceAvailable(TargetDeviceIF, eWELVONIX_USB_Device_TargetInterface.IF_GameControl))
             {
-                InitGameControlInterface(TargetDviceIF);
+                InitGameControlInterface(TargetDeviceIF);
             }
-            if (Welvonix_USB_Device.isInterfaceAvailable(TargetDviceIF, eWELVONIX_USB_Device_TargetInterface.IF_Command))
+            if (Welvonix_USB_Device.isInterfaceAvailable(TargetDeviceIF, eWELVONIX_USB_Device_TargetInterface.IF_Command))
             {
-                InitCommandInterface(TargetDviceIF);
+                InitCommandInterface(TargetDeviceIF);
             }
         }
 
