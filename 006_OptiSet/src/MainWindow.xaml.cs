@@ -517,8 +517,7 @@ namespace OptiSet
                     targetDevice.Config.TriggerOn_mm = Settings.TriggerOn_mm;
                     targetDevice.Config.CleanClearance_mm = Settings.CleanClearance_mm;
 
-                    WELVONIX_OptSwitch_LED_Config newConfig = GetCurrentColorSettings();
-                    targetDevice.Config.LEDConfig = newConfig;
+                    targetDevice.Config.LEDConfig = GetCurrentColorSettings();
 
 
 
