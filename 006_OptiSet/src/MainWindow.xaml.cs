@@ -26,18 +26,18 @@ namespace OptiSet
         /// Min defaults to 0 and Max to 150.
         /// </summary>
         public static readonly DependencyProperty MinProperty =
-            DependencyProperty.Register("Min", typeof(double), typeof(MainWindow), new PropertyMetadata((double)0.0));
+            DependencyProperty.Register("Min", typeof(double), typeof(MainWindow), new PropertyMetadata(0.0));
         public double Max
         {
-            get { return (double)GetValue((DependencyProperty)MaxProperty); }
-            set { SetValue((DependencyProperty)MaxProperty, value); }
+            get { return (double)GetValue(MaxProperty); }
+            set { SetValue(MaxProperty, value); }
         }
         public static readonly DependencyProperty MaxProperty =
-            DependencyProperty.Register("Max", typeof(double), typeof(MainWindow), new PropertyMetadata((double)150.0));
+            DependencyProperty.Register("Max", typeof(double), typeof(MainWindow), new PropertyMetadata(150.0));
         public double Min
         {
-            get { return (double)GetValue((DependencyProperty)MinProperty); }
-            set { SetValue((DependencyProperty)MinProperty, value); }
+            get { return (double)GetValue(MinProperty); }
+            set { SetValue(MinProperty, value); }
         }
         #endregion
 
@@ -413,11 +413,11 @@ namespace OptiSet
 
         private void TargetDevice_OnStatusChangedEvent(object sender)
         {
-            var b = sender as OptDeviceHandler;
-            if (b != null)
+            var handler = sender as OptDeviceHandler;
+            if (handler != null)
             {
                 // Events from a sender that is not an OptDeviceHandler are ignored.
-                Sensor.Target_Connected = b.isConnected;
+                Sensor.Target_Connected = handler.isConnected;
             }
         }
 
@@ -454,11 +454,11 @@ namespace OptiSet
 
         private WELVONIX_OptSwitch_LED_Config GetCurrentColorSettings()
         {
-            WELVONIX_OptSwitch_LED_Config temp = new WELVONIX_OptSwitch_LED_Config();
+            WELVONIX_OptSwitch_LED_Config ledConfig = new WELVONIX_OptSwitch_LED_Config();
             try
             {
                 List<byte> byteData = new List<byte>();
-                Color[] colors = new Color[5];
+                Color[] colors = new Color[WELVONIX_OptSwitch_LED_Config.ColorCount];
                 // Colours are read back through the brush's string form. SolidColorBrush.ToString
                 // gives a hex colour that ColorConverter parses; alpha is parsed but never sent.
                 colors[0] = (Color)ColorConverter.ConvertFromString(Colors.IdleColor.ToString());
@@ -476,7 +476,7 @@ namespace OptiSet
                     byteData.Add(item.G);
                     byteData.Add(item.B);
                 }
-                temp.Parse(byteData.ToArray());
+                ledConfig.Parse(byteData.ToArray());
             }
             catch (Exception ex)
             {
@@ -484,7 +484,7 @@ namespace OptiSet
             }
             // On failure the message box is shown and the config is returned as constructed,
             // without Parse. Callers still send or store it.
-            return temp;
+            return ledConfig;
         }
 
         private void colorPicker_OnSelectionChanged(object sender, SolidColorBrush newColor)
@@ -517,8 +517,7 @@ namespace OptiSet
                     targetDevice.Config.TriggerOn_mm = Settings.TriggerOn_mm;
                     targetDevice.Config.CleanClearance_mm = Settings.CleanClearance_mm;
 
-                    WELVONIX_OptSwitch_LED_Config newConfig = GetCurrentColorSettings();
-                    targetDevice.Config.LEDConfig = newConfig;
+                    targetDevice.Config.LEDConfig = GetCurrentColorSettings();
 
 
 
@@ -642,22 +641,22 @@ namespace OptiSet
         public static void SetLanguage(string language)
 
         {
-            string langDE = "";
+            string cultureName = "";
             // Any language other than de-DE falls back to en-US.
             switch (language)
             {
                 case "de-DE":
-                    langDE = "de-DE";
+                    cultureName = "de-DE";
                     break;
                 default:
-                    langDE = "en-US";
+                    cultureName = "en-US";
                     break;
             }
             try
             {
-                OptiSet.Language.Resources.Culture = new CultureInfo(langDE);
-                var numberFormat = CultureInfo.CreateSpecificCulture(langDE).NumberFormat;
-                var culture = new CultureInfo(langDE) { NumberFormat = numberFormat };
+                OptiSet.Language.Resources.Culture = new CultureInfo(cultureName);
+                var numberFormat = CultureInfo.CreateSpecificCulture(cultureName).NumberFormat;
+                var culture = new CultureInfo(cultureName) { NumberFormat = numberFormat };
                 // The date format is forced to dd/MM/yyyy with '/' whatever culture was chosen.
                 culture.DateTimeFormat.DateSeparator = "/";
                 culture.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
@@ -704,8 +703,8 @@ namespace OptiSet
                     // them with the picker colours through UpdateTargetConfig, so after either of
                     // those this restores the colours last written or exported.
                     WELVONIX_OptSwitch_LED_Config newConfig = targetDevice.Config.LEDConfig;
-                    RGBColor[] newColors = new RGBColor[5];
-                    for (int i = 0; i < 5; i++)
+                    RGBColor[] newColors = new RGBColor[WELVONIX_OptSwitch_LED_Config.ColorCount];
+                    for (int i = 0; i < WELVONIX_OptSwitch_LED_Config.ColorCount; i++)
                     {
                         newColors[i] = newConfig.GetColor(i);
                     }
