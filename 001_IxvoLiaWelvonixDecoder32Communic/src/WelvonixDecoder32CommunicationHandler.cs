@@ -1193,9 +1193,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             else
             {
 
-                // A rejected reply queues the same request again, except for command word 3295,
+                // A rejected reply queues the same request again, except for a data frame,
                 // which is dropped. Nothing limits how often a request is requeued.
-                if (LastCommand.Header.Command != 3295)
+                if (LastCommand.Header.Command != (UInt16)eSTM32Commands.CMD_DataFrame)
                 {
                     Trace.WriteLine("Retry ..");
                     this._commandRequestQueue.Enqueue(LastCommand);

@@ -17,7 +17,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_Boot_GetTargetInfoSet(UInt16 PID): base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("BOOT"), 0);
-            _header.Command = 0xD1F0;
+            _header.Command = (ushort)eSTM32Commands.BOOT_GetDeviceInfos;
             _header.Length =  0x000A; // 10 byte total
             _TargetPID = PID;
         }

@@ -22,7 +22,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         public CMD_Boot_StartBootloader(UInt16 PID):base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("BOOT"), 0);
-            _header.Command = 0xC0DE;
+            _header.Command = (ushort)eSTM32Commands.BOOT_StartBootLoader;
             _header.Length =  0x0012; // 18 byte total
             _TargetPID = PID;
         }

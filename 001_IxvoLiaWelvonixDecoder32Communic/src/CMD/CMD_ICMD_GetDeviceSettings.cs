@@ -48,7 +48,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
             : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = (ushort)0x0001;
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceSettings;
             _header.Length = 0x000C; // 12 byte total
         }
 

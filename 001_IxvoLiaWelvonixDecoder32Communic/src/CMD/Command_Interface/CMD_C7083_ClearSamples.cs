@@ -23,7 +23,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             // The four ASCII bytes are read into a uint on a little-endian host, so the shifts
             // below send them out again in the order I, C, M, D.
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 6;
+            _header.Command = (ushort)eSTM32Commands.ICMD_ClearSamples;
             _header.Length = 12;
         }
 

@@ -21,7 +21,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 3; //GetDeviceConfig command id is 3
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceConfig;
             _header.Length = 12;
         }
 

@@ -20,7 +20,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 1; 
+            _header.Command = (ushort)eSTM32Commands.ICMD_GetDeviceSettings;
             _header.Length = 12;
         }
 

@@ -24,7 +24,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 2;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetDeviceSettings;
             _header.Length = 12;
             _settings_C7083 = Settings;
         }
@@ -33,7 +33,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             : base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 2;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetDeviceSettings;
             _header.Length = 12;
             _settings_C7507 = Settings;
         }

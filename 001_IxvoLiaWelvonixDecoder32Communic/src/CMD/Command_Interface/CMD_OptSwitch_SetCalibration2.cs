@@ -160,7 +160,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             // BitConverter reads the four ASCII bytes in machine order, so on little-endian hosts
             // GetBytes puts them back on the wire in text order.
             _header.Header = BitConverter.ToUInt32(ASCIIEncoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 18;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetCalibration_2;
             _header.Length = 12; 
         }
 

@@ -162,7 +162,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
             _deviceConfig = DeviceConfig;
 
             _header.Header = BitConverter.ToUInt32(ASCIIEncoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 4;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetDeviceConfig;
             _header.Length = 12;
             // Total length is header plus payload, for example 12 + 40 = 52 for a 40-byte
             // configuration; it must stay under 65536 to fit the ushort.

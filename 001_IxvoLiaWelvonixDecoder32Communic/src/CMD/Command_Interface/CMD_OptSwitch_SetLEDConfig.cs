@@ -170,7 +170,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD.Command_Interface
 
 
             _header.Header = BitConverter.ToUInt32(ASCIIEncoding.ASCII.GetBytes("ICMD"), 0);
-            _header.Command = 13;
+            _header.Command = (ushort)eSTM32Commands.ICMD_SetLEDConfig;
             _header.Length = (ushort)(12 + LED_Values.Length);
 
 
