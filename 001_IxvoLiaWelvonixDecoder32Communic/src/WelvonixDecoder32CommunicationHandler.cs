@@ -611,9 +611,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                             // For CONF, 0x8000 answers one of our requests, and the branches below
                             // pair it with the oldest outstanding request.
-                            if ((ResponseHeader.Command & CommandIdentifier) == 0x8000)
+                            if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.ACK)
                             {
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     // A write was acknowledged. The request is retired; the next
                                     // pass sends what waits behind it, normally its first data
@@ -631,7 +631,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     case eSTM32Commands.CONF_GetParameter:
 
                                         //retransmission last request due to timeout from device
-                                        if ((UInt16)_Payload.PayloadBufferCommand != (UInt16)(ResponseHeader.Command & ~0xC000) || _Payload.ExpectedPayloadFrames != 0)
+                                        if ((UInt16)_Payload.PayloadBufferCommand != (UInt16)(ResponseHeader.Command & ~CommandIdentifier) || _Payload.ExpectedPayloadFrames != 0)
                                             continue;
 
                                         //dequeue associated response from 
@@ -683,7 +683,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         continue;
                                 }
                             }
-                            else if ((ResponseHeader.Command & CommandIdentifier) == 0x4000)
+                            else if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.NAK)
                             {
                                 // 0x4000 words are ignored and no request is retired for them.
                                 continue;
@@ -692,7 +692,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             {
                                 // With neither top bit set, the device is sending on its own, here
                                 // the frames of a configuration we asked for.
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CONF_GetParameter:
 
@@ -751,7 +751,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         TriggerReceivingEvent(FrmNr + 1, FrmCnt);
 
                                         //send configuration data frame accepted message
-                                        _commandRequestQueue.Enqueue(new CMD_Config_ConfirmDataFrame(FrmNr, FrmCnt, (ushort)0x8000));
+                                        _commandRequestQueue.Enqueue(new CMD_Config_ConfirmDataFrame(FrmNr, FrmCnt, (ushort)eCommandIdentifier.ACK));
 
                                         // ParseResponse runs on the worker itself, so the queued
                                         // confirmation goes out on the worker's next pass, right
@@ -771,7 +771,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         {
                             // An ICMD answer to one of our requests, paired with the oldest
                             // outstanding one.
-                            if ((ResponseHeader.Command & CommandIdentifier) == 0x8000)
+                            if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.ACK)
                             {
                                 //device response received                            
                                 if (_commandResponseQueue.TryDequeue(out lastRequest))
@@ -784,7 +784,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     // a request that ClearInQueues dropped, is reported as a
                                     // failure of its command.
                                     if (OnCommandFailed != null)
-                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000)));
+                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier)));
                                 }
 
 
@@ -795,7 +795,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 UInt16 FrmNr = 0;
                                 UInt16 FrmCnt = 0;
 
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CMD_DataFrame:
                                         // This frame answers the confirm sent for the one before,
@@ -826,7 +826,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                                         // Queued after the parse, so the last frame is
                                         // acknowledged only once ParsePayloadBuffer has returned.
-                                        CMD_ICMD_ConfirmFrame Response = new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCnt, (ushort)0x8000);
+                                        CMD_ICMD_ConfirmFrame Response = new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCnt, (ushort)eCommandIdentifier.ACK);
                                         _commandRequestQueue.Enqueue(Response);
 
                                         lock (_SendControlLock)
@@ -840,10 +840,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         // A refusal (0x4000) retires the request it refuses. It,
                                         // like any other device-initiated ICMD command, is
                                         // reported as failed.
-                                        if ((ResponseHeader.Command & CommandIdentifier) == 0x4000)
+                                        if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.NAK)
                                             _commandResponseQueue.TryDequeue(out lastRequest);
                                         if (OnCommandFailed != null)
-                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000)));
+                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier)));
 
                                         break;
                                 }
@@ -894,7 +894,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             // stands in as the request being answered; with none left, the confirm itself, which
             // the read's next frame answers. The confirm's own echo (0x8CDF) only retires the
             // confirm.
-            if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
+            if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == ((UInt16)eCommandIdentifier.ACK | (UInt16)eSTM32Commands.CMD_DataFrame))
                 return;
             if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
             {
@@ -934,10 +934,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                 // parsed. Cases that call TriggerCommandExecuted, directly or through
                 // ParsePayloadBuffer, raise it a second time for the same command.
                 if (commandExecuted != null)
-                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000)));
+                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier)));
 
 
-                eSTM32Commands command = (eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000);
+                eSTM32Commands command = (eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier);
                               
                 switch (command)
                 {
@@ -998,7 +998,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             ParsePayloadBuffer();
                         }
 
-                        _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                        _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
 
 
                         lock (_SendControlLock)
@@ -1035,7 +1035,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         }
 
                         if (FrmCount > 1)
-                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
 
 
                         lock (_SendControlLock)
@@ -1143,7 +1143,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                         if (FrmCount > 1)
                         {
-                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
                         }
 
 
@@ -1175,7 +1175,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         {
                             List<Task> waitHandels = new List<Task>();
 
-                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000));
+                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier));
                             foreach (Command_Interface_CommandEventHandler yourEvent in OnCommandExecuted.GetInvocationList().Cast<Command_Interface_CommandEventHandler>())
                             {
                                 waitHandels.Add(Task.Factory.StartNew(() =>
