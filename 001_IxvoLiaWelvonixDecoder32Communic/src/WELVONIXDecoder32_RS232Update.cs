@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.IO.Ports;
 using Reporting;
 using RenbeRen.Device;
+using IxvoLia.RS232_Bootloader.CMD;
 
 namespace 
 IxvoLia
@@ -143,7 +144,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x7F };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.EnterBootloaderMode };
             
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
             do
@@ -156,11 +157,11 @@ IxvoLia
                 serialPort.Read(recBuffer, 0, expectedLen); //Data is fetched from the interface driver
                 // Either reply byte ends the loop. The state becomes Bootloader_State only when
                 // fewer than 20 failures occurred.
-                if (recBuffer[0] == 0x79)
+                if (recBuffer[0] == (byte)eRS232_BootloaderCommands.ACK)
                 {
                     wait = false;
                 }
-                else if (recBuffer[0] == 0x1F)
+                else if (recBuffer[0] == (byte)eRS232_BootloaderCommands.NAK)
                 {
                     wait = false;
                 }
@@ -193,7 +194,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x44, 0xBB };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.ExtErase, 0xBB };
             
             //Mass erase
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Erase_State;
@@ -214,7 +215,7 @@ IxvoLia
                     {
                         // Only the first byte of a queued chunk is examined. Any further bytes in
                         // that chunk are dropped.
-                        if (recBuffer.RawData[0] == 0x79)
+                        if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send erase code
                             int temp = (int)0xFFFF;
@@ -230,14 +231,14 @@ IxvoLia
                             // failure is counted and the command is sent again.
                             if (inBuffer.TryDequeue(out recBuffer))
                             {
-                                if (recBuffer.RawData[0] == 0x79)
+                                if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                                 {
                                     wait = false;
                                 }
                             }
                             if (wait) { failedCount++; }
                         }
-                        else if (recBuffer.RawData[0] == 0x1F)
+                        else if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.NAK)
                         {
                             wait = false;
                         }
@@ -274,7 +275,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x21, 0xDE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.Go, 0xDE };
 
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
 
@@ -292,7 +293,7 @@ IxvoLia
 
                     if (inBuffer.TryDequeue(out recBuffer))
                     {
-                        if (recBuffer.RawData[0] == 0x79)
+                        if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send the jump address
                             uint temp = 0x08000000; //Start of flash memory (0x0800_0000)
@@ -311,7 +312,7 @@ IxvoLia
                                 ReceiveResponse(100);
                                 if (inBuffer.TryDequeue(out recBuffer))
                                 {
-                                    if (recBuffer.RawData[0] == 0x79)
+                                    if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                                     {
                                         wait = false;
                                         // Reset here so that, once the address is acknowledged,
@@ -362,7 +363,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x11, 0xEE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.ReadMemory, 0xEE };
             byte[] sendAddr = new byte[5];
             byte[] sendLen = new byte[2];
 
@@ -433,12 +434,12 @@ IxvoLia
                 if (readStep < eReadSteps.ReadBlock)
                 {
 
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         //Goto next step
                         readStep = readStep + 1;
                     }
-                    else if (dataRead[0] == 0x1F)
+                    else if (dataRead[0] == (byte)eRS232_BootloaderCommands.NAK)
                     {
                         readStep = eReadSteps.ReadExit;
                     }
@@ -503,7 +504,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x31, 0xCE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.WriteMemory, 0xCE };
             byte[] sendAddr = new byte[5];
 
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.WriteMemory_State;
@@ -581,18 +582,18 @@ IxvoLia
 
                 if (writeStep < eWriteSteps.WriteBlock)
                 {
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         writeStep = writeStep + 1;
                     }
-                    else if (dataRead[0] == 0x1F)
+                    else if (dataRead[0] == (byte)eRS232_BootloaderCommands.NAK)
                     {
                         writeStep = eWriteSteps.WriteExit;
                     }
                 }
                 else
                 {
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         // The offset and block count advance only on 0x79, so a rejected block is
                         // sent again on the next pass, until it has been rejected 20 times.
