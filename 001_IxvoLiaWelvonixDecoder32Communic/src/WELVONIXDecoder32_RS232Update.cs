@@ -218,11 +218,11 @@ IxvoLia
                         if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send erase code
-                            int temp = (int)0xFFFF;
+                            int massEraseCode = (int)0xFFFF;
                             byte[] eraseData = new byte[3];
-                            eraseData[0] = (byte)(temp >> 8);
+                            eraseData[0] = (byte)(massEraseCode >> 8);
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[0]);
-                            eraseData[1] = (byte)((int)temp);
+                            eraseData[1] = (byte)((int)massEraseCode);
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[1]);
                             serialPort.Write(eraseData, 0, eraseData.Count()); //Send the erase code
 
@@ -296,15 +296,15 @@ IxvoLia
                         if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send the jump address
-                            uint temp = 0x08000000; //Start of flash memory (0x0800_0000)
+                            uint jumpAddress = 0x08000000; //Start of flash memory (0x0800_0000)
                             byte[] commandData = new byte[5];
-                            commandData[0] = (byte)(temp >> 24);
+                            commandData[0] = (byte)(jumpAddress >> 24);
                             commandData[4] = (byte)(commandData[4] ^ commandData[0]);
-                            commandData[1] = (byte)(temp >> 16);
+                            commandData[1] = (byte)(jumpAddress >> 16);
                             commandData[4] = (byte)(commandData[4] ^ commandData[1]);
-                            commandData[2] = (byte)(temp >> 8);
+                            commandData[2] = (byte)(jumpAddress >> 8);
                             commandData[4] = (byte)(commandData[4] ^ commandData[2]);
-                            commandData[3] = (byte)(temp);
+                            commandData[3] = (byte)(jumpAddress);
                             commandData[4] = (byte)(commandData[4] ^ commandData[3]);
                             do
                             {
@@ -346,8 +346,7 @@ IxvoLia
         {
             eReadSteps readStep = eReadSteps.SendCommand;
             uint readCount = (uint)256;                         //Read count can maximum be 256 bytes
-            uint startAddress1 = 0;
-            uint StartAddr2 = StartAddr;
+            uint blockAddress = 0;
             uint readBlocks = 0;
             int expectedLen = 1;
 
@@ -381,7 +380,7 @@ IxvoLia
                         sendAddr[0] = sendAddr[1] = sendAddr[2] = sendAddr[3] = sendAddr[4] = 0;
                         // Advancing by the buffer length is correct only while each block appends
                         // exactly readCount bytes. A NAK added to the buffer also shifts this offset.
-                        startAddress1 = StartAddr2 + (uint)DataBuffer.Count;     //Calculate the start address with the current offset
+                        blockAddress = StartAddr + (uint)DataBuffer.Count;     //Calculate the start address with the current offset
                         //Make sure not to try to read more than the requested count
                         if (readBlocks == 1)
                         {
@@ -393,13 +392,13 @@ IxvoLia
                             }
                         }
                         //Set the address to read from
-                        sendAddr[0] = (byte)((startAddress1 >> 24) & 0xFF);
+                        sendAddr[0] = (byte)((blockAddress >> 24) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[0]);
-                        sendAddr[1] = (byte)((startAddress1 >> 16) & 0xFF);
+                        sendAddr[1] = (byte)((blockAddress >> 16) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[1]);
-                        sendAddr[2] = (byte)((startAddress1 >> 8) & 0xFF);
+                        sendAddr[2] = (byte)((blockAddress >> 8) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[2]);
-                        sendAddr[3] = (byte)((startAddress1));
+                        sendAddr[3] = (byte)((blockAddress));
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[3]);
                         expectedLen = 1;
                         serialPort.Write(sendAddr, 0, sendAddr.Count()); //Send the address
@@ -489,8 +488,7 @@ IxvoLia
         {
             eWriteSteps writeStep = eWriteSteps.SendCommand;
             uint writeCount = (uint)256;                         //Write count can maximum be 256 bytes
-            uint startAddress1 = 0;
-            uint StartAddr2 = StartAddr;
+            uint blockAddress = 0;
             uint writeBlocks = 0;
             uint dataLen = (uint)Data.Count();
             int expectedLen = 1;
@@ -519,7 +517,7 @@ IxvoLia
                         break;
                     case eWriteSteps.SetAddr: //<ADDR0>,<ADDR1>,<ADDR2>,<ADDR3>,<XOR>
                         sendAddr[0] = sendAddr[1] = sendAddr[2] = sendAddr[3] = sendAddr[4] = 0;
-                        startAddress1 = StartAddr2 + (uint)dataOffset;     //Calculate the start address with the current offset
+                        blockAddress = StartAddr + (uint)dataOffset;     //Calculate the start address with the current offset
                         //Make sure not to try to write more than the requested count
                         if (writeBlocks == 1)
                         {
@@ -531,13 +529,13 @@ IxvoLia
                             }
                         }
                         //Set the address to write to
-                        sendAddr[0] = (byte)((startAddress1 >> 24) & 0xFF);
+                        sendAddr[0] = (byte)((blockAddress >> 24) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[0]);
-                        sendAddr[1] = (byte)((startAddress1 >> 16) & 0xFF);
+                        sendAddr[1] = (byte)((blockAddress >> 16) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[1]);
-                        sendAddr[2] = (byte)((startAddress1 >> 8) & 0xFF);
+                        sendAddr[2] = (byte)((blockAddress >> 8) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[2]);
-                        sendAddr[3] = (byte)((startAddress1));
+                        sendAddr[3] = (byte)((blockAddress));
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[3]);
                         expectedLen = 1;
                         serialPort.Write(sendAddr, 0, sendAddr.Count()); //Send the address
