@@ -8,8 +8,7 @@ using Reporting;
 using RenbeRen.Device;
 using IxvoLia.RS232_Bootloader.CMD;
 
-namespace 
-IxvoLia
+namespace IxvoLia
 {
     /// <summary>
     /// Talks to the serial bootloader over a caller-owned port: each command is sent with its
@@ -70,7 +69,6 @@ IxvoLia
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
             serialPort = COMPort;
             inBuffer = new ConcurrentQueue<DeviceRawData>();
-            currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
         }
 
  
@@ -105,7 +103,7 @@ IxvoLia
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReport.LogException(this.GetType().FullName.ToString(), false, ex);
+                    ExceptionReport.LogException(this.GetType().FullName, false, ex);
                 }
             }
         }
@@ -218,11 +216,11 @@ IxvoLia
                         if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send erase code
-                            int massEraseCode = (int)0xFFFF;
+                            int massEraseCode = 0xFFFF;
                             byte[] eraseData = new byte[3];
                             eraseData[0] = (byte)(massEraseCode >> 8);
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[0]);
-                            eraseData[1] = (byte)((int)massEraseCode);
+                            eraseData[1] = (byte)massEraseCode;
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[1]);
                             serialPort.Write(eraseData, 0, eraseData.Count()); //Send the erase code
 
@@ -345,7 +343,7 @@ IxvoLia
         public void Read(uint StartAddr, uint ByteCount)
         {
             eReadSteps readStep = eReadSteps.SendCommand;
-            uint readCount = (uint)256;                         //Read count can maximum be 256 bytes
+            uint readCount = 256;                         //Read count can maximum be 256 bytes
             uint blockAddress = 0;
             uint readBlocks = 0;
             int expectedLen = 1;
@@ -487,7 +485,7 @@ IxvoLia
         public void Write(uint StartAddr, List<byte> Data)
         {
             eWriteSteps writeStep = eWriteSteps.SendCommand;
-            uint writeCount = (uint)256;                         //Write count can maximum be 256 bytes
+            uint writeCount = 256;                         //Write count can maximum be 256 bytes
             uint blockAddress = 0;
             uint writeBlocks = 0;
             uint dataLen = (uint)Data.Count();
