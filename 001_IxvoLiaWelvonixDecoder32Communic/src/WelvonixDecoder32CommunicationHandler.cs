@@ -593,8 +593,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 // Device info fills the rest of the report: 64 - 8 = 56 bytes.
                                 segm = response.Data.Skip(d).Take(64 - d).ToArray();
 
-                                STM32TargetInfo ir = new STM32TargetInfo(segm);
-                                this.TargetInfo = ir;
+                                this.TargetInfo = new STM32TargetInfo(segm);
 
                                 // The request is retired only after TargetInfo is set and its
                                 // handlers have returned.
@@ -613,7 +612,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             // pair it with the oldest outstanding request.
                             if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.ACK)
                             {
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     // A write was acknowledged. The request is retired; the next
                                     // pass sends what waits behind it, normally its first data
@@ -692,7 +691,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             {
                                 // With neither top bit set, the device is sending on its own, here
                                 // the frames of a configuration we asked for.
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CONF_GetParameter:
 
@@ -784,7 +783,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     // a request that ClearInQueues dropped, is reported as a
                                     // failure of its command.
                                     if (OnCommandFailed != null)
-                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier)));
+                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier)));
                                 }
 
 
@@ -795,7 +794,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 UInt16 FrmNr = 0;
                                 UInt16 FrmCnt = 0;
 
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CMD_DataFrame:
                                         // This frame answers the confirm sent for the one before,
@@ -843,7 +842,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.NAK)
                                             _commandResponseQueue.TryDequeue(out lastRequest);
                                         if (OnCommandFailed != null)
-                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~CommandIdentifier)));
+                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier)));
 
                                         break;
                                 }
@@ -934,10 +933,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                 // parsed. Cases that call TriggerCommandExecuted, directly or through
                 // ParsePayloadBuffer, raise it a second time for the same command.
                 if (commandExecuted != null)
-                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier)));
+                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier)));
 
 
-                eSTM32Commands command = (eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier);
+                eSTM32Commands command = (eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier);
                               
                 switch (command)
                 {
@@ -1175,7 +1174,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         {
                             List<Task> waitHandels = new List<Task>();
 
-                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~CommandIdentifier));
+                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier));
                             foreach (Command_Interface_CommandEventHandler yourEvent in OnCommandExecuted.GetInvocationList().Cast<Command_Interface_CommandEventHandler>())
                             {
                                 waitHandels.Add(Task.Factory.StartNew(() =>
@@ -1640,7 +1639,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                     case eCommandInterfaceType.C7083_Wolf:
                     case eCommandInterfaceType.C7507_Wolf:
                         Frame = new Command_Interface.CMD_C7083_SetDeviceConfig();
-                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(Config.GetBytes().ToArray());
+                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(Config.GetBytes());
                         break;
 
                     case eCommandInterfaceType.WELVONIX_OptSwitch:
@@ -1894,7 +1893,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                     case eCommandInterfaceType.C7374_JALVOTRO:
                         Frame = new Command_Interface.CMD_C7374_SetLEDConfig();
-                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes().ToArray());
+                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes());
                         break;
 
                     case eCommandInterfaceType.WELVONIX_Decoder:
@@ -1902,7 +1901,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         if (ldconfig != null)
                         {
                             Frame = new CMD_ICMD_SetLEDConfig(ldconfig.ConfigurationIndex);
-                            UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes().ToArray());
+                            UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes());
                         }
                         break;
 

@@ -12,7 +12,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         private STM32CommandHeader _header;
         private const int _defaultTimeout_ms = 200; // ms
 
-        private UInt16 _TargetPID = (UInt16)0x00;
+        private UInt16 _TargetPID = 0x00;
 
         public CMD_Boot_GetTargetInfoSet(UInt16 PID): base()
         {
@@ -24,7 +24,6 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
 
 		public override byte[] GetBytes()
         {
-            List<byte>  UartPayload = new List<byte>();
             // The header struct is marshalled as 8 bytes into a buffer sized to the full frame
             // length. The last two bytes are then overwritten with the PID.
             byte[] buffer = new byte[_header.Length];

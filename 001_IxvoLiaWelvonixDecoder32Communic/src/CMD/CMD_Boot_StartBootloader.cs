@@ -29,7 +29,6 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
 
 		public override byte[] GetBytes()
         {
-            List<byte>  UartPayload = new List<byte>();
             byte[] buffer = new byte[_header.Length];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
             System.Runtime.InteropServices.Marshal.StructureToPtr(_header, ptr, true);
