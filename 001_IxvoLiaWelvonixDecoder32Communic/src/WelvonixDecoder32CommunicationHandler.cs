@@ -179,7 +179,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
         private Welvonix_USB_Device _USB_Device = null;
         /// <summary>
-        /// Reassembly buffer for ICMD replies. PayloadBufferCommand and PayloadBufferCommandOject
+        /// Reassembly buffer for ICMD replies. PayloadBufferCommand and PayloadBufferCommandObject
         /// record the request it belongs to and pick the parser in ParsePayloadBuffer. CONF replies
         /// are collected in _Payload instead.
         /// </summary>
@@ -359,7 +359,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             }
         }
 
-        private STM32_Command_Base PayloadBufferCommandOject
+        private STM32_Command_Base PayloadBufferCommandObject
         {
             get
             {
@@ -388,12 +388,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             if (Command != null)
             {
                 this.PayloadBufferCommand = (eSTM32Commands)Command.Header.Command;
-                PayloadBufferCommandOject = Command;
+                PayloadBufferCommandObject = Command;
             }
             else
             {
                 this.PayloadBufferCommand = eSTM32Commands.Unknown;
-                PayloadBufferCommandOject = null;
+                PayloadBufferCommandObject = null;
             }
             this.PayloadBuff.Clear();
 
@@ -2126,31 +2126,31 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                 
                 case eSTM32Commands.ICMD_GetDeviceConfig:
-                    Parse_ICMD_Config_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Config_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 case eSTM32Commands.ICMD_GetSamples:
-                    Parse_ICMD_Samples_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Samples_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
 
                     break;
 
                 case eSTM32Commands.ICMD_GetLEDConfig:
-                    Parse_ICMD_LED_Config_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_LED_Config_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 case eSTM32Commands.ICMD_GetLEDState:
                 case eSTM32Commands.ICMD_SetLEDState:
                     // LED state replies carry no bytes to parse, so null is passed and the state
                     // comes from the request.
-                    Parse_ICMD_LED_Status_Data(PayloadBufferCommandOject, null);
+                    Parse_ICMD_LED_Status_Data(PayloadBufferCommandObject, null);
                     break;
 
                 case eSTM32Commands.ICMD_GetDeviceSettings:
-                    Parse_ICMD_Settings_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Settings_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
           
                 case eSTM32Commands.ICMD_GetDeviceState:
-                    Parse_ICMD_Status_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Status_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 default:
