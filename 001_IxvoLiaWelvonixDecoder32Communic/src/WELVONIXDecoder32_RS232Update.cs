@@ -6,9 +6,9 @@ using System.Collections.Concurrent;
 using System.IO.Ports;
 using Reporting;
 using RenbeRen.Device;
+using IxvoLia.RS232_Bootloader.CMD;
 
-namespace 
-IxvoLia
+namespace IxvoLia
 {
     /// <summary>
     /// Talks to the serial bootloader over a caller-owned port: each command is sent with its
@@ -69,7 +69,6 @@ IxvoLia
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
             serialPort = COMPort;
             inBuffer = new ConcurrentQueue<DeviceRawData>();
-            currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
         }
 
  
@@ -104,7 +103,7 @@ IxvoLia
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReport.LogException(this.GetType().FullName.ToString(), false, ex);
+                    ExceptionReport.LogException(this.GetType().FullName, false, ex);
                 }
             }
         }
@@ -143,7 +142,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x7F };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.EnterBootloaderMode };
             
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
             do
@@ -156,11 +155,11 @@ IxvoLia
                 serialPort.Read(recBuffer, 0, expectedLen); //Data is fetched from the interface driver
                 // Either reply byte ends the loop. The state becomes Bootloader_State only when
                 // fewer than 20 failures occurred.
-                if (recBuffer[0] == 0x79)
+                if (recBuffer[0] == (byte)eRS232_BootloaderCommands.ACK)
                 {
                     wait = false;
                 }
-                else if (recBuffer[0] == 0x1F)
+                else if (recBuffer[0] == (byte)eRS232_BootloaderCommands.NAK)
                 {
                     wait = false;
                 }
@@ -193,7 +192,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x44, 0xBB };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.ExtErase, 0xBB };
             
             //Mass erase
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Erase_State;
@@ -214,14 +213,14 @@ IxvoLia
                     {
                         // Only the first byte of a queued chunk is examined. Any further bytes in
                         // that chunk are dropped.
-                        if (recBuffer.RawData[0] == 0x79)
+                        if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send erase code
-                            int temp = (int)0xFFFF;
+                            int massEraseCode = 0xFFFF;
                             byte[] eraseData = new byte[3];
-                            eraseData[0] = (byte)(temp >> 8);
+                            eraseData[0] = (byte)(massEraseCode >> 8);
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[0]);
-                            eraseData[1] = (byte)((int)temp);
+                            eraseData[1] = (byte)massEraseCode;
                             eraseData[2] = (byte)(eraseData[2] ^ eraseData[1]);
                             serialPort.Write(eraseData, 0, eraseData.Count()); //Send the erase code
 
@@ -230,14 +229,14 @@ IxvoLia
                             // failure is counted and the command is sent again.
                             if (inBuffer.TryDequeue(out recBuffer))
                             {
-                                if (recBuffer.RawData[0] == 0x79)
+                                if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                                 {
                                     wait = false;
                                 }
                             }
                             if (wait) { failedCount++; }
                         }
-                        else if (recBuffer.RawData[0] == 0x1F)
+                        else if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.NAK)
                         {
                             wait = false;
                         }
@@ -274,7 +273,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x21, 0xDE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.Go, 0xDE };
 
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.Default_State;
 
@@ -292,18 +291,18 @@ IxvoLia
 
                     if (inBuffer.TryDequeue(out recBuffer))
                     {
-                        if (recBuffer.RawData[0] == 0x79)
+                        if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                         {
                             //Send the jump address
-                            uint temp = 0x08000000; //Start of flash memory (0x0800_0000)
+                            uint jumpAddress = 0x08000000; //Start of flash memory (0x0800_0000)
                             byte[] commandData = new byte[5];
-                            commandData[0] = (byte)(temp >> 24);
+                            commandData[0] = (byte)(jumpAddress >> 24);
                             commandData[4] = (byte)(commandData[4] ^ commandData[0]);
-                            commandData[1] = (byte)(temp >> 16);
+                            commandData[1] = (byte)(jumpAddress >> 16);
                             commandData[4] = (byte)(commandData[4] ^ commandData[1]);
-                            commandData[2] = (byte)(temp >> 8);
+                            commandData[2] = (byte)(jumpAddress >> 8);
                             commandData[4] = (byte)(commandData[4] ^ commandData[2]);
-                            commandData[3] = (byte)(temp);
+                            commandData[3] = (byte)(jumpAddress);
                             commandData[4] = (byte)(commandData[4] ^ commandData[3]);
                             do
                             {
@@ -311,7 +310,7 @@ IxvoLia
                                 ReceiveResponse(100);
                                 if (inBuffer.TryDequeue(out recBuffer))
                                 {
-                                    if (recBuffer.RawData[0] == 0x79)
+                                    if (recBuffer.RawData[0] == (byte)eRS232_BootloaderCommands.ACK)
                                     {
                                         wait = false;
                                         // Reset here so that, once the address is acknowledged,
@@ -344,9 +343,8 @@ IxvoLia
         public void Read(uint StartAddr, uint ByteCount)
         {
             eReadSteps readStep = eReadSteps.SendCommand;
-            uint readCount = (uint)256;                         //Read count can maximum be 256 bytes
-            uint startAddress1 = 0;
-            uint StartAddr2 = StartAddr;
+            uint readCount = 256;                         //Read count can maximum be 256 bytes
+            uint blockAddress = 0;
             uint readBlocks = 0;
             int expectedLen = 1;
 
@@ -362,7 +360,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x11, 0xEE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.ReadMemory, 0xEE };
             byte[] sendAddr = new byte[5];
             byte[] sendLen = new byte[2];
 
@@ -380,7 +378,7 @@ IxvoLia
                         sendAddr[0] = sendAddr[1] = sendAddr[2] = sendAddr[3] = sendAddr[4] = 0;
                         // Advancing by the buffer length is correct only while each block appends
                         // exactly readCount bytes. A NAK added to the buffer also shifts this offset.
-                        startAddress1 = StartAddr2 + (uint)DataBuffer.Count;     //Calculate the start address with the current offset
+                        blockAddress = StartAddr + (uint)DataBuffer.Count;     //Calculate the start address with the current offset
                         //Make sure not to try to read more than the requested count
                         if (readBlocks == 1)
                         {
@@ -392,13 +390,13 @@ IxvoLia
                             }
                         }
                         //Set the address to read from
-                        sendAddr[0] = (byte)((startAddress1 >> 24) & 0xFF);
+                        sendAddr[0] = (byte)((blockAddress >> 24) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[0]);
-                        sendAddr[1] = (byte)((startAddress1 >> 16) & 0xFF);
+                        sendAddr[1] = (byte)((blockAddress >> 16) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[1]);
-                        sendAddr[2] = (byte)((startAddress1 >> 8) & 0xFF);
+                        sendAddr[2] = (byte)((blockAddress >> 8) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[2]);
-                        sendAddr[3] = (byte)((startAddress1));
+                        sendAddr[3] = (byte)((blockAddress));
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[3]);
                         expectedLen = 1;
                         serialPort.Write(sendAddr, 0, sendAddr.Count()); //Send the address
@@ -433,12 +431,12 @@ IxvoLia
                 if (readStep < eReadSteps.ReadBlock)
                 {
 
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         //Goto next step
                         readStep = readStep + 1;
                     }
-                    else if (dataRead[0] == 0x1F)
+                    else if (dataRead[0] == (byte)eRS232_BootloaderCommands.NAK)
                     {
                         readStep = eReadSteps.ReadExit;
                     }
@@ -487,9 +485,8 @@ IxvoLia
         public void Write(uint StartAddr, List<byte> Data)
         {
             eWriteSteps writeStep = eWriteSteps.SendCommand;
-            uint writeCount = (uint)256;                         //Write count can maximum be 256 bytes
-            uint startAddress1 = 0;
-            uint StartAddr2 = StartAddr;
+            uint writeCount = 256;                         //Write count can maximum be 256 bytes
+            uint blockAddress = 0;
             uint writeBlocks = 0;
             uint dataLen = (uint)Data.Count();
             int expectedLen = 1;
@@ -503,7 +500,7 @@ IxvoLia
             //Make sure the Interface is open
             if (!serialPort.IsOpen) { serialPort.Open(); }
 
-            byte[] sendData = new byte[] { 0x31, 0xCE };
+            byte[] sendData = new byte[] { (byte)eRS232_BootloaderCommands.WriteMemory, 0xCE };
             byte[] sendAddr = new byte[5];
 
             currentState = RS232_Bootloader.CMD.eRS232_BootloaderStates.WriteMemory_State;
@@ -518,7 +515,7 @@ IxvoLia
                         break;
                     case eWriteSteps.SetAddr: //<ADDR0>,<ADDR1>,<ADDR2>,<ADDR3>,<XOR>
                         sendAddr[0] = sendAddr[1] = sendAddr[2] = sendAddr[3] = sendAddr[4] = 0;
-                        startAddress1 = StartAddr2 + (uint)dataOffset;     //Calculate the start address with the current offset
+                        blockAddress = StartAddr + (uint)dataOffset;     //Calculate the start address with the current offset
                         //Make sure not to try to write more than the requested count
                         if (writeBlocks == 1)
                         {
@@ -530,13 +527,13 @@ IxvoLia
                             }
                         }
                         //Set the address to write to
-                        sendAddr[0] = (byte)((startAddress1 >> 24) & 0xFF);
+                        sendAddr[0] = (byte)((blockAddress >> 24) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[0]);
-                        sendAddr[1] = (byte)((startAddress1 >> 16) & 0xFF);
+                        sendAddr[1] = (byte)((blockAddress >> 16) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[1]);
-                        sendAddr[2] = (byte)((startAddress1 >> 8) & 0xFF);
+                        sendAddr[2] = (byte)((blockAddress >> 8) & 0xFF);
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[2]);
-                        sendAddr[3] = (byte)((startAddress1));
+                        sendAddr[3] = (byte)((blockAddress));
                         sendAddr[4] = (byte)(sendAddr[4] ^ sendAddr[3]);
                         expectedLen = 1;
                         serialPort.Write(sendAddr, 0, sendAddr.Count()); //Send the address
@@ -581,18 +578,18 @@ IxvoLia
 
                 if (writeStep < eWriteSteps.WriteBlock)
                 {
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         writeStep = writeStep + 1;
                     }
-                    else if (dataRead[0] == 0x1F)
+                    else if (dataRead[0] == (byte)eRS232_BootloaderCommands.NAK)
                     {
                         writeStep = eWriteSteps.WriteExit;
                     }
                 }
                 else
                 {
-                    if (dataRead[0] == 0x79)
+                    if (dataRead[0] == (byte)eRS232_BootloaderCommands.ACK)
                     {
                         // The offset and block count advance only on 0x79, so a rejected block is
                         // sent again on the next pass, until it has been rejected 20 times.

@@ -179,7 +179,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
         private Welvonix_USB_Device _USB_Device = null;
         /// <summary>
-        /// Reassembly buffer for ICMD replies. PayloadBufferCommand and PayloadBufferCommandOject
+        /// Reassembly buffer for ICMD replies. PayloadBufferCommand and PayloadBufferCommandObject
         /// record the request it belongs to and pick the parser in ParsePayloadBuffer. CONF replies
         /// are collected in _Payload instead.
         /// </summary>
@@ -359,7 +359,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             }
         }
 
-        private STM32_Command_Base PayloadBufferCommandOject
+        private STM32_Command_Base PayloadBufferCommandObject
         {
             get
             {
@@ -388,12 +388,12 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             if (Command != null)
             {
                 this.PayloadBufferCommand = (eSTM32Commands)Command.Header.Command;
-                PayloadBufferCommandOject = Command;
+                PayloadBufferCommandObject = Command;
             }
             else
             {
                 this.PayloadBufferCommand = eSTM32Commands.Unknown;
-                PayloadBufferCommandOject = null;
+                PayloadBufferCommandObject = null;
             }
             this.PayloadBuff.Clear();
 
@@ -593,8 +593,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 // Device info fills the rest of the report: 64 - 8 = 56 bytes.
                                 segm = response.Data.Skip(d).Take(64 - d).ToArray();
 
-                                STM32TargetInfo ir = new STM32TargetInfo(segm);
-                                this.TargetInfo = ir;
+                                this.TargetInfo = new STM32TargetInfo(segm);
 
                                 // The request is retired only after TargetInfo is set and its
                                 // handlers have returned.
@@ -611,9 +610,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                             // For CONF, 0x8000 answers one of our requests, and the branches below
                             // pair it with the oldest outstanding request.
-                            if ((ResponseHeader.Command & CommandIdentifier) == 0x8000)
+                            if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.ACK)
                             {
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     // A write was acknowledged. The request is retired; the next
                                     // pass sends what waits behind it, normally its first data
@@ -631,7 +630,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     case eSTM32Commands.CONF_GetParameter:
 
                                         //retransmission last request due to timeout from device
-                                        if ((UInt16)_Payload.PayloadBufferCommand != (UInt16)(ResponseHeader.Command & ~0xC000) || _Payload.ExpectedPayloadFrames != 0)
+                                        if ((UInt16)_Payload.PayloadBufferCommand != (UInt16)(ResponseHeader.Command & ~CommandIdentifier) || _Payload.ExpectedPayloadFrames != 0)
                                             continue;
 
                                         //dequeue associated response from 
@@ -683,7 +682,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         continue;
                                 }
                             }
-                            else if ((ResponseHeader.Command & CommandIdentifier) == 0x4000)
+                            else if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.NAK)
                             {
                                 // 0x4000 words are ignored and no request is retired for them.
                                 continue;
@@ -692,7 +691,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             {
                                 // With neither top bit set, the device is sending on its own, here
                                 // the frames of a configuration we asked for.
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CONF_GetParameter:
 
@@ -751,7 +750,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         TriggerReceivingEvent(FrmNr + 1, FrmCnt);
 
                                         //send configuration data frame accepted message
-                                        _commandRequestQueue.Enqueue(new CMD_Config_ConfirmDataFrame(FrmNr, FrmCnt, (ushort)0x8000));
+                                        _commandRequestQueue.Enqueue(new CMD_Config_ConfirmDataFrame(FrmNr, FrmCnt, (ushort)eCommandIdentifier.ACK));
 
                                         // ParseResponse runs on the worker itself, so the queued
                                         // confirmation goes out on the worker's next pass, right
@@ -771,7 +770,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         {
                             // An ICMD answer to one of our requests, paired with the oldest
                             // outstanding one.
-                            if ((ResponseHeader.Command & CommandIdentifier) == 0x8000)
+                            if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.ACK)
                             {
                                 //device response received                            
                                 if (_commandResponseQueue.TryDequeue(out lastRequest))
@@ -784,7 +783,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                     // a request that ClearInQueues dropped, is reported as a
                                     // failure of its command.
                                     if (OnCommandFailed != null)
-                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000)));
+                                        OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier)));
                                 }
 
 
@@ -795,7 +794,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                 UInt16 FrmNr = 0;
                                 UInt16 FrmCnt = 0;
 
-                                switch ((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000))
+                                switch ((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier))
                                 {
                                     case eSTM32Commands.CMD_DataFrame:
                                         // This frame answers the confirm sent for the one before,
@@ -826,7 +825,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                                         // Queued after the parse, so the last frame is
                                         // acknowledged only once ParsePayloadBuffer has returned.
-                                        CMD_ICMD_ConfirmFrame Response = new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCnt, (ushort)0x8000);
+                                        CMD_ICMD_ConfirmFrame Response = new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCnt, (ushort)eCommandIdentifier.ACK);
                                         _commandRequestQueue.Enqueue(Response);
 
                                         lock (_SendControlLock)
@@ -840,10 +839,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                                         // A refusal (0x4000) retires the request it refuses. It,
                                         // like any other device-initiated ICMD command, is
                                         // reported as failed.
-                                        if ((ResponseHeader.Command & CommandIdentifier) == 0x4000)
+                                        if ((ResponseHeader.Command & CommandIdentifier) == (UInt16)eCommandIdentifier.NAK)
                                             _commandResponseQueue.TryDequeue(out lastRequest);
                                         if (OnCommandFailed != null)
-                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ResponseHeader.Command & ~0xC000)));
+                                            OnCommandFailed(this, new Command_Interface_CommandArgs((eSTM32Commands)(ResponseHeader.Command & ~CommandIdentifier)));
 
                                         break;
                                 }
@@ -894,7 +893,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             // stands in as the request being answered; with none left, the confirm itself, which
             // the read's next frame answers. The confirm's own echo (0x8CDF) only retires the
             // confirm.
-            if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == (0x8000 | (UInt16)eSTM32Commands.CMD_DataFrame))
+            if (LastCommand is CMD_ICMD_ConfirmFrame && ReceivedFrameHeader.Command == ((UInt16)eCommandIdentifier.ACK | (UInt16)eSTM32Commands.CMD_DataFrame))
                 return;
             if(LastCommand.GetType() == typeof(CMD_ICMD_ConfirmFrame))
             {
@@ -934,10 +933,10 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                 // parsed. Cases that call TriggerCommandExecuted, directly or through
                 // ParsePayloadBuffer, raise it a second time for the same command.
                 if (commandExecuted != null)
-                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000)));
+                    commandExecuted(this, new Command_Interface_CommandArgs((eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier)));
 
 
-                eSTM32Commands command = (eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000);
+                eSTM32Commands command = (eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier);
                               
                 switch (command)
                 {
@@ -998,7 +997,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                             ParsePayloadBuffer();
                         }
 
-                        _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                        _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
 
 
                         lock (_SendControlLock)
@@ -1035,7 +1034,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         }
 
                         if (FrmCount > 1)
-                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
 
 
                         lock (_SendControlLock)
@@ -1143,7 +1142,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                         if (FrmCount > 1)
                         {
-                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)0x8000));
+                            _commandRequestQueue.Enqueue(new CMD_ICMD_ConfirmFrame(eSTM32Commands.CMD_DataFrame, FrmNr, FrmCount, (ushort)eCommandIdentifier.ACK));
                         }
 
 
@@ -1175,7 +1174,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         {
                             List<Task> waitHandels = new List<Task>();
 
-                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ushort)(ReceivedFrameHeader.Command & ~0xC000));
+                            Command_Interface_CommandArgs args = new Command_Interface_CommandArgs((eSTM32Commands)(ReceivedFrameHeader.Command & ~CommandIdentifier));
                             foreach (Command_Interface_CommandEventHandler yourEvent in OnCommandExecuted.GetInvocationList().Cast<Command_Interface_CommandEventHandler>())
                             {
                                 waitHandels.Add(Task.Factory.StartNew(() =>
@@ -1193,9 +1192,9 @@ namespace IxvoLia.WelvonixDecoder32_Communication
             else
             {
 
-                // A rejected reply queues the same request again, except for command word 3295,
+                // A rejected reply queues the same request again, except for a data frame,
                 // which is dropped. Nothing limits how often a request is requeued.
-                if (LastCommand.Header.Command != 3295)
+                if (LastCommand.Header.Command != (UInt16)eSTM32Commands.CMD_DataFrame)
                 {
                     Trace.WriteLine("Retry ..");
                     this._commandRequestQueue.Enqueue(LastCommand);
@@ -1640,7 +1639,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                     case eCommandInterfaceType.C7083_Wolf:
                     case eCommandInterfaceType.C7507_Wolf:
                         Frame = new Command_Interface.CMD_C7083_SetDeviceConfig();
-                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(Config.GetBytes().ToArray());
+                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(Config.GetBytes());
                         break;
 
                     case eCommandInterfaceType.WELVONIX_OptSwitch:
@@ -1894,7 +1893,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                     case eCommandInterfaceType.C7374_JALVOTRO:
                         Frame = new Command_Interface.CMD_C7374_SetLEDConfig();
-                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes().ToArray());
+                        UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes());
                         break;
 
                     case eCommandInterfaceType.WELVONIX_Decoder:
@@ -1902,7 +1901,7 @@ namespace IxvoLia.WelvonixDecoder32_Communication
                         if (ldconfig != null)
                         {
                             Frame = new CMD_ICMD_SetLEDConfig(ldconfig.ConfigurationIndex);
-                            UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes().ToArray());
+                            UploadDataFrames = CMD_ICMD_DataFrame.GenerateDataFrames(LEDConfig.GetBytes());
                         }
                         break;
 
@@ -2127,31 +2126,31 @@ namespace IxvoLia.WelvonixDecoder32_Communication
 
                 
                 case eSTM32Commands.ICMD_GetDeviceConfig:
-                    Parse_ICMD_Config_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Config_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 case eSTM32Commands.ICMD_GetSamples:
-                    Parse_ICMD_Samples_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Samples_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
 
                     break;
 
                 case eSTM32Commands.ICMD_GetLEDConfig:
-                    Parse_ICMD_LED_Config_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_LED_Config_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 case eSTM32Commands.ICMD_GetLEDState:
                 case eSTM32Commands.ICMD_SetLEDState:
                     // LED state replies carry no bytes to parse, so null is passed and the state
                     // comes from the request.
-                    Parse_ICMD_LED_Status_Data(PayloadBufferCommandOject, null);
+                    Parse_ICMD_LED_Status_Data(PayloadBufferCommandObject, null);
                     break;
 
                 case eSTM32Commands.ICMD_GetDeviceSettings:
-                    Parse_ICMD_Settings_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Settings_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
           
                 case eSTM32Commands.ICMD_GetDeviceState:
-                    Parse_ICMD_Status_Data(PayloadBufferCommandOject, PayloadBuff.ToArray());
+                    Parse_ICMD_Status_Data(PayloadBufferCommandObject, PayloadBuff.ToArray());
                     break;
 
                 default:

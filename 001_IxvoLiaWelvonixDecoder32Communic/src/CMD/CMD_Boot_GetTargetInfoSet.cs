@@ -12,19 +12,18 @@ namespace IxvoLia.WelvonixDecoder32_Communication.CMD
         private STM32CommandHeader _header;
         private const int _defaultTimeout_ms = 200; // ms
 
-        private UInt16 _TargetPID = (UInt16)0x00;
+        private UInt16 _TargetPID = 0x00;
 
         public CMD_Boot_GetTargetInfoSet(UInt16 PID): base()
         {
             _header.Header = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("BOOT"), 0);
-            _header.Command = 0xD1F0;
+            _header.Command = (ushort)eSTM32Commands.BOOT_GetDeviceInfos;
             _header.Length =  0x000A; // 10 byte total
             _TargetPID = PID;
         }
 
 		public override byte[] GetBytes()
         {
-            List<byte>  UartPayload = new List<byte>();
             // The header struct is marshalled as 8 bytes into a buffer sized to the full frame
             // length. The last two bytes are then overwritten with the PID.
             byte[] buffer = new byte[_header.Length];
