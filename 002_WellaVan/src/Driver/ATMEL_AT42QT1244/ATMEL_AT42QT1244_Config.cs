@@ -17,7 +17,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         /// <summary>
         /// Static lock, so Parse calls are serialised across all instances, not just one.
         /// </summary>
-        private static readonly object _object = new object();
+        private static readonly object _parseLock = new object();
 
         private ATMEL_AT42QT1244_RawConfig _RawConfig;
         private ThresholdParameter[] _Threshold;
@@ -472,7 +472,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         {
             try
             {
-                lock (ATMEL_AT42QT1244_Config._object)
+                lock (ATMEL_AT42QT1244_Config._parseLock)
                 {
                     bool MustParse = true;
                     if (Data.Count > 25)

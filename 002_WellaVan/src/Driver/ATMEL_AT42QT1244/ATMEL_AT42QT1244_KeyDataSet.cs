@@ -20,7 +20,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         /// <summary>
         /// This lock object is static, so every instance shares the one lock used by Parse.
         /// </summary>
-        private static readonly object _object = new object();
+        private static readonly object _parseLock = new object();
         #endregion
 
         private List<ATMEL_AT42QT1244_KeyData> _KeyDataSet;
@@ -74,7 +74,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             {
                 // Only a block of exactly 96 bytes is parsed. Any other length is ignored without
                 // a trace, and the previous data stays.
-                lock (_object)
+                lock (_parseLock)
                 {
                     //Data is 96
                     if (Data.Count == 96)
