@@ -151,13 +151,13 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
             }
             // 0xB9 marks a rejection and 0xBA an acknowledgement, each only when byte 1 echoes
             // this command.
-            if (ReceivedData[0] == 0xB9 && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK && ReceivedData[1] == Command)
             {
                 ErrorCount++;
                 return Communication.eCommunicationErrors.CommandNAK;
 
             }
-            if (ReceivedData[0] == 0xBA && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK && ReceivedData[1] == Command)
             {
                 // On acknowledgement only the cycle index is taken from the reply; angle, push and
                 // duration keep the values that were sent.

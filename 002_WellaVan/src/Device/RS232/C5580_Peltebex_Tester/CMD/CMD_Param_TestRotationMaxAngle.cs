@@ -104,13 +104,13 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
             }
             // Reply byte 0 is 0xB9 for a rejection and 0xBA for an acknowledgement; byte 1 must
             // equal this command for either to count.
-            if (ReceivedData[0] == 0xB9 && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK && ReceivedData[1] == Command)
             {
                 ErrorCount++;
                 return Communication.eCommunicationErrors.CommandNAK;
 
             }
-            if (ReceivedData[0] == 0xBA && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK && ReceivedData[1] == Command)
             {
                 // On acknowledgement the angle reported back by the rig replaces the value that
                 // was sent.

@@ -87,7 +87,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
 
             // A refusal is reported before the command byte is compared, so a NAK counts whatever
             // command it names.
-            if (ReceivedData[0] == 0xB9)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK)
             {
                 ErrorCount++;
                 return eCommunicationErrors.CommandNAK;
@@ -105,7 +105,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
                 return eCommunicationErrors.UnexpectedResponse;
             }
 
-            if (ReceivedData[0] == 0xBA) // command ACK
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK) // command ACK
             {
                 // The reply must confirm the requested position; Position is read now, so changing
                 // it after sending changes what counts as a match.

@@ -107,7 +107,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
                 return Communication.eCommunicationErrors.InvalidCRC;
             }
             // Any 0xB9 reply counts as a rejection here, whatever command byte 1 names.
-            if (ReceivedData[0] == 0xB9)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK)
             {
                 ErrorCount++;
                 return Communication.eCommunicationErrors.CommandNAK;
@@ -115,12 +115,12 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
             }
             // A reply that does not name this command is reported as an unexpected response rather
             // than as an invalid frame.
-            if (ReceivedData[1] != 0xAA)
+            if (ReceivedData[1] != Command)
             {
                 ErrorCount++;
                 return Communication.eCommunicationErrors.UnexpectedResponse;
             }
-            if (ReceivedData[0] == 0xBA)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK)
             {
                 // Reply byte 2 is read back as signed, matching how the angle was sent.
                 Angle = (sbyte)ReceivedData[2];

@@ -85,12 +85,12 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
             }
             // 0xB9 marks a rejection and 0xBA an acknowledgement, each only when byte 1 echoes
             // this command.
-            if (ReceivedData[0] == 0xB9 && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK && ReceivedData[1] == Command)
             {
                 ErrorCount++;
                 return eCommunicationErrors.CommandNAK;
             }
-            if (ReceivedData[0] == 0xBA && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK && ReceivedData[1] == Command)
             {
                 // Reply byte 2 is read as signed, so 0xFF becomes -1.
                 Angle = (sbyte)ReceivedData[2];

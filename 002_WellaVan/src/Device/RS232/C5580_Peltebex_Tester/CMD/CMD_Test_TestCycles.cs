@@ -51,12 +51,12 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
                 ErrorCount++;
                 return eCommunicationErrors.InvalidCRC;
             }
-            if (ReceivedData[0] == 0xB9 && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_NAK && ReceivedData[1] == Command)
             {
                 ErrorCount++;
                 return eCommunicationErrors.CommandNAK;
             }
-            if (ReceivedData[0] == 0xBA && ReceivedData[1] == Command)
+            if (ReceivedData[0] == (byte)PeltebexTestCommand.eCommunicationStatus.RESPONSE_ACK && ReceivedData[1] == Command)
                 return eCommunicationErrors.None;
 
             ErrorCount++;
