@@ -76,7 +76,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
                 List<byte> ret = new List<byte>(Length);
 
                 ret.Add(0x02);
-                ret.Add(0x53);
+                ret.Add(_cmd);
                 ret.Add(0x03);
 
                 return ret;

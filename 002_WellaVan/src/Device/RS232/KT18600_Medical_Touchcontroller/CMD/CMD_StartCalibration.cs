@@ -38,7 +38,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
 
         public override int ResponseLength
         {
-            get { return 4; }
+            get { return _responseLen; }
         }
 
         public override List<byte> RawData
@@ -48,7 +48,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
                 List<byte> ret = new List<byte>(Length);
 
                 ret.Add(0x02);
-                ret.Add(0x4E);
+                ret.Add(_cmd);
                 ret.Add(0x03);
                
                 return ret;
@@ -67,11 +67,11 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
             _validationDone = true;
 
             // The length check comes first so that reading indexes 0 to 3 stays in range.
-            if (ReceivedData.Length < 4)
+            if (ReceivedData.Length < _responseLen)
                 return eCommunicationErrors.InvalidFrameLength;
             else if (ReceivedData[0] != 0x02)
                 return eCommunicationErrors.InvalidFrame;
-            else if (ReceivedData[1] != 0x4E)
+            else if (ReceivedData[1] != _cmd)
                 return eCommunicationErrors.CommandNAK;
             else if (ReceivedData[2] != 0x06)
                 return eCommunicationErrors.InvalidFrame;

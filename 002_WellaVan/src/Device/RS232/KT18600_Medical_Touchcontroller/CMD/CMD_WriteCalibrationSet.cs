@@ -57,7 +57,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
 
         public override int ResponseLength
         {
-            get { return 4; }
+            get { return _responseLen; }
         }
 
         public string Serial
@@ -84,7 +84,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
                 List<byte> ret = new List<byte>(Length);
 
                 ret.Add(0x02);
-                ret.Add(0x57);
+                ret.Add(_cmd);
 
                 // Three '0' characters fill the firmware field, so a 9-character serial gives the
                 // same field layout as the 23-byte reply read back by CMD_ReadSignature.
@@ -111,11 +111,11 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller.CMD
             // Set before any check, so ValidationDone is true even when an error is returned.
             _validationDone = true;
 
-            if (ReceivedData.Length < 4)
+            if (ReceivedData.Length < _responseLen)
                 return eCommunicationErrors.InvalidFrameLength;
             else if (ReceivedData[0] != 0x02)
                 return eCommunicationErrors.InvalidFrame;
-            else if (ReceivedData[1] != 0x57)
+            else if (ReceivedData[1] != _cmd)
                 return eCommunicationErrors.CommandNAK;
             else if (ReceivedData[2] != 0x06)
                 return eCommunicationErrors.InvalidFrame;
