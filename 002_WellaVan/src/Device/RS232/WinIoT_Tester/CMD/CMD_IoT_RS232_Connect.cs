@@ -56,7 +56,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
             get
             {
                 // Byte order is command, length, CRC; the rest of the 64-byte frame stays zero.
-                _cmdData[0] = 0x71;
+                _cmdData[0] = _cmd;
                 _cmdData[1] = _len;
                 _cmdData[2] = _crc;
                 return _cmdData;

@@ -49,7 +49,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
         {
             get
             {
-                _cmdData[0] = 0x70;
+                _cmdData[0] = _cmd;
                 _cmdData[1] = _len;
                 _cmdData[2] = _crc;
                 return _cmdData;

@@ -56,7 +56,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
             get
             {             
                 // Frame is command, length 3, CRC, followed by zero padding up to 64 bytes.
-                _cmdData[0] = 0x72;
+                _cmdData[0] = _cmd;
                 _cmdData[1] = _len;
                 _cmdData[2] = _crc;
                 return _cmdData;
