@@ -124,7 +124,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
             // A chunk whose first byte is 150, or any chunk while a partial frame is still
             // buffered, is gathered into six-byte frames. Every other chunk is queued unchanged as
             // one item.
-            if (ReceivedData.Data[0] == 150 || _DataFrameBuffer.Count > 0)
+            if (ReceivedData.Data[0] == (byte)ePeltebexRotaryKnobCommands.FrameStart || _DataFrameBuffer.Count > 0)
             {
                 foreach (var b in ReceivedData.Data)
                     _DataFrameBuffer.Enqueue(b);
