@@ -100,7 +100,7 @@ namespace WellaVan.Interface.RS232
         {
           // Anything before the first 0x02 is dropped, so bytes of a partial frame received after
           // connecting are discarded.
-          while (inByte != 0x02)
+          while (inByte != (byte)eRS232Frame.Start)
           {
             if (!_inBuffer.TryDequeue(out inByte))
               return;
@@ -113,17 +113,17 @@ namespace WellaVan.Interface.RS232
           {
             // An empty queue counts as a following 0x02.
             if (!_inBuffer.TryPeek(out nextByte))
-              nextByte = 0x02;
-            if (inByte == 0x03 && nextByte == 0x02)
+              nextByte = (byte)eRS232Frame.Start;
+            if (inByte == (byte)eRS232Frame.End && nextByte == (byte)eRS232Frame.Start)
               break;
             data.Add(inByte);            
           }
 
           // If the queue ran dry before an end byte (TryDequeue then gives 0x00), the unfinished
           // frame is put back in front of the queue for the next read.
-          if (inByte != 0x03)
+          if (inByte != (byte)eRS232Frame.End)
           {
-            _inBuffer = new ConcurrentQueue<byte>(new byte[] { 0x02 }.Concat(data).Concat(_inBuffer));
+            _inBuffer = new ConcurrentQueue<byte>(new byte[] { (byte)eRS232Frame.Start }.Concat(data).Concat(_inBuffer));
             return;
           }
           if (OnDataReceived != null)
@@ -181,9 +181,9 @@ namespace WellaVan.Interface.RS232
       if (_RS232Setting.UseSTX_ETX_Byte)
       {
         List<byte> t = new List<byte>(Data.Count+2);
-        t.Add(0x02);
+        t.Add((byte)eRS232Frame.Start);
         t.AddRange(Data);
-        t.Add(0x03);
+        t.Add((byte)eRS232Frame.End);
         _com.Write(t.ToArray(), 0, t.Count);
       }
       else
