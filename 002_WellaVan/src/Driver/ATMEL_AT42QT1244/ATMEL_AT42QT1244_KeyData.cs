@@ -80,9 +80,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             get
             {
                 if ((_value[3] & 0x10) > 0)
-                    return (byte)0x01;
+                    return 0x01;
                 else
-                    return (byte)0x00;
+                    return 0x00;
             }
             set
             {
@@ -99,9 +99,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             get
             {
                 if ((_value[3] & 0x20) > 0)
-                    return (byte)0x01;
+                    return 0x01;
                 else
-                    return (byte)0x00;
+                    return 0x00;
             }
             set
             {

@@ -22,7 +22,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         {
             get 
             { 
-            return (byte)(_value & (byte)0x07);
+            return (byte)(_value & 0x07);
             }
             // Only the low 3 bits of value are kept; the other fields are preserved. For example,
             // with Value 0xFF, setting 9 stores 1 and leaves 0xF9.
@@ -31,7 +31,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 byte mask = (byte)0x00;
                 mask = (byte)0xF8;
                 _value &= mask;
-                _value |= (byte)(value & (byte)0x07);
+                _value |= (byte)(value & 0x07);
             }
         }
 

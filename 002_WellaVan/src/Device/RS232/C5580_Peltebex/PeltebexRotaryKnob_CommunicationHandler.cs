@@ -503,7 +503,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                     {
                         //send the command to the device
                         if (OnMessageSendEvent != null)
-                            OnMessageSendEvent(this, new MessageEventArgs(command.Command, (int)command.Length, command.RawData));
+                            OnMessageSendEvent(this, new MessageEventArgs(command.Command, command.Length, command.RawData));
                         command.Send(_device);
                         //if a response is expected we queue the command in our response queue
                         if (command.ResponseExpected)

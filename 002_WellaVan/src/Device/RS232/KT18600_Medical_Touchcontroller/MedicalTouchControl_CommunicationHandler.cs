@@ -107,7 +107,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
         {
             // Data from any other sender is ignored, so this handler only answers its own serial
             // device.
-            if (sender == (object)this._device)
+            if (sender == this._device)
             {
                 _AsyncCommunicationTimer.Stop();
                 Command_Base response;
@@ -309,7 +309,7 @@ namespace WellaVan.Device.RS232.KT18600_Medical_Touchcontroller
                             ret = cmd.ValidateResponse(bytes.ToArray());
                             if (ret == eCommunicationErrors.None)
                             {
-                                _DeviceState.CurrentTouchPosition = new Point((int)((CMD_ReadPosition)cmd).X, (int)((CMD_ReadPosition)cmd).Y);
+                                _DeviceState.CurrentTouchPosition = new Point(((CMD_ReadPosition)cmd).X, ((CMD_ReadPosition)cmd).Y);
                                 if (OnTouchDetected != null) 
                                 {
                                     // A touch counts only when both coordinates are non-zero; a

@@ -238,7 +238,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester
     {
       // The next step is the current status plus one, truncated to a byte: from 255 it wraps to 0.
       // It uses the last known status, which may not reflect commands still queued.
-      uint p = (uint)(byte)TargetStatus;
+      uint p = (byte)TargetStatus;
       p++;
       CMD_IoT_RS232_SetStatus cmd = new CMD_IoT_RS232_SetStatus((eWinIoT_UART_TargetStatus)((byte)p));
       _IOControllerCommandQueue.Enqueue(cmd);

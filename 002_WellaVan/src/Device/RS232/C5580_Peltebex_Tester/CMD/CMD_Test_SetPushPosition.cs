@@ -14,8 +14,8 @@ namespace WellaVan.Device.RS232.C5580_Peltebex_Tester.CMD
     {
         const byte _cmd = 0xAB; // 171
         List<Byte> _cmdData;
-        byte _len = (byte)PeltebexTestCommand.GetLength(_cmd);
-        byte _responseLen = (byte)PeltebexTestCommand.GetResponseLength(_cmd);
+        byte _len = PeltebexTestCommand.GetLength(_cmd);
+        byte _responseLen = PeltebexTestCommand.GetResponseLength(_cmd);
         bool _validationDone = false;
         ePeltebexTesterPush _position = ePeltebexTesterPush.Down;
 

@@ -32,7 +32,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
             // The list always holds exactly 64 bytes after this loop, so RawData can index
             // positions 0..2 and the write always sends a full frame.
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             _len = (0 + _overhead);
             _frameNr = 0;

@@ -26,7 +26,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
         public CMD_IoT_RS232_Disconnect()
         {
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             _len = (0 + _overhead);
             _frameNr = 0;

@@ -32,7 +32,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
         {
             // Filled to 64 zero bytes so the fixed indices in RawData always exist.
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             _len = (0 + _overhead);
             _frameNr = 0;

@@ -37,7 +37,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
             if (ParameterData.Count > _maxDataFramePayload) throw new ArgumentOutOfRangeException("ParameterData");
             // Frame is sized before _len is recomputed; the list still always holds 64 bytes.
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             // Length counts overhead plus payload, e.g. 5 parameter bytes give 3 + 5 = 8.
             _len = (byte)((0 + _overhead) + ParameterData.Count());

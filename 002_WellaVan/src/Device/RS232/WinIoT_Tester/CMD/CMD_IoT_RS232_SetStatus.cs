@@ -35,7 +35,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
         {
             // Filled to 64 zero bytes so indices 0..3 in RawData always exist.
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             _len = (0 + _overhead + 1);
             _frameNr = 0;
