@@ -370,7 +370,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 int len = Marshal.SizeOf(_RawConfig);
                 byte[] Buffer = new byte[len];
                 IntPtr ptr = Marshal.AllocHGlobal(len);
-                List<byte> l = new List<byte>();
                 Marshal.StructureToPtr(_RawConfig, ptr, true);
                 Marshal.Copy(ptr, Buffer, 0, len);
                 Marshal.FreeHGlobal(ptr);
@@ -634,7 +633,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 int len = Marshal.SizeOf(_RawConfig);
                 byte[] Buffer = new byte[len];
                 IntPtr ptr = Marshal.AllocHGlobal(len);
-                List<byte> l = new List<byte>();
                 Marshal.StructureToPtr(_RawConfig, ptr, true);
                 Marshal.Copy(ptr, Buffer, 0, len);
                 Marshal.FreeHGlobal(ptr);

@@ -9,7 +9,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
     /// </summary>
     public class ATMEL_AT42QT1244_KeyData
     {
-        private static readonly object _object = new object();
         private byte[] _value;
         
         /// <summary>

@@ -28,9 +28,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             // with Value 0xFF, setting 9 stores 1 and leaves 0xF9.
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0xF8;
-                _value &= mask;
+                _value &= 0xF8;
                 _value |= (byte)(value & 0x07);
             }
         }
@@ -43,9 +41,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             }
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0xC7;
-                _value &= mask;
+                _value &= 0xC7;
                 _value |= (byte)((value & 0x07) << 3);
             }
         }
@@ -61,9 +57,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             }
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0x3F;
-                _value &= mask;
+                _value &= 0x3F;
                 _value |= (byte)((value & 0x03) << 6);
             }
         }

@@ -539,7 +539,6 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
         private void AsyncCommunicationTimeOutOccured(object sender, ElapsedEventArgs e)
         {
             Command_Base command;
-            ConcurrentQueue<Command_Base> queue = new ConcurrentQueue<Command_Base>();
 
             // The oldest command still awaiting a response is moved to the retry stack, so it is
             // resent before any queued command.
