@@ -1054,9 +1054,9 @@ namespace WellaVan
                     // trailing zeros. Longer data is passed unchanged.
                     if (Data.Length < _device.capabilities.OutputReportByteLength - 1)
                     {
-                        Byte[] Data2 = new byte[_device.capabilities.OutputReportByteLength - 1];
-                        Array.Copy(Data, Data2, Data.Length);
-                        _device.write(Data2);
+                        Byte[] paddedData = new byte[_device.capabilities.OutputReportByteLength - 1];
+                        Array.Copy(Data, paddedData, Data.Length);
+                        _device.write(paddedData);
                     }
                     else
                     {
@@ -1156,11 +1156,11 @@ namespace WellaVan
                                         // Each handler gets its own copy, so one handler changing
                                         // its array cannot affect another. An empty report makes
                                         // the size -1 and throws here.
-                                        byte[] Data2 = new byte[Data.Length - 1];
-                                        Array.Copy(Data, 1, Data2, 0, Data.Length - 1);
+                                        byte[] payload = new byte[Data.Length - 1];
+                                        Array.Copy(Data, 1, payload, 0, Data.Length - 1);
 
                                         // Create new task to run in background
-                                        DataEventArgs EventArgs = new DataEventArgs(Data[0], Data2);
+                                        DataEventArgs EventArgs = new DataEventArgs(Data[0], payload);
                                         if (yourEvent != null)
                                         taskList.Add(Task.Factory.StartNew(() =>
                                             {
