@@ -17,7 +17,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         /// <summary>
         /// Static lock, so Parse calls are serialised across all instances, not just one.
         /// </summary>
-        private static readonly object _object = new object();
+        private static readonly object _parseLock = new object();
 
         private ATMEL_AT42QT1244_RawConfig _RawConfig;
         private ThresholdParameter[] _Threshold;
@@ -370,7 +370,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 int len = Marshal.SizeOf(_RawConfig);
                 byte[] Buffer = new byte[len];
                 IntPtr ptr = Marshal.AllocHGlobal(len);
-                List<byte> l = new List<byte>();
                 Marshal.StructureToPtr(_RawConfig, ptr, true);
                 Marshal.Copy(ptr, Buffer, 0, len);
                 Marshal.FreeHGlobal(ptr);
@@ -472,7 +471,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         {
             try
             {
-                lock (ATMEL_AT42QT1244_Config._object)
+                lock (ATMEL_AT42QT1244_Config._parseLock)
                 {
                     bool MustParse = true;
                     if (Data.Count > 25)
@@ -634,7 +633,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
                 int len = Marshal.SizeOf(_RawConfig);
                 byte[] Buffer = new byte[len];
                 IntPtr ptr = Marshal.AllocHGlobal(len);
-                List<byte> l = new List<byte>();
                 Marshal.StructureToPtr(_RawConfig, ptr, true);
                 Marshal.Copy(ptr, Buffer, 0, len);
                 Marshal.FreeHGlobal(ptr);

@@ -9,7 +9,6 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
     /// </summary>
     public class ATMEL_AT42QT1244_KeyData
     {
-        private static readonly object _object = new object();
         private byte[] _value;
         
         /// <summary>
@@ -80,9 +79,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             get
             {
                 if ((_value[3] & 0x10) > 0)
-                    return (byte)0x01;
+                    return 0x01;
                 else
-                    return (byte)0x00;
+                    return 0x00;
             }
             set
             {
@@ -99,9 +98,9 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             get
             {
                 if ((_value[3] & 0x20) > 0)
-                    return (byte)0x01;
+                    return 0x01;
                 else
-                    return (byte)0x00;
+                    return 0x00;
             }
             set
             {

@@ -22,16 +22,14 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
         {
             get 
             { 
-            return (byte)(_value & (byte)0x07);
+            return (byte)(_value & 0x07);
             }
             // Only the low 3 bits of value are kept; the other fields are preserved. For example,
             // with Value 0xFF, setting 9 stores 1 and leaves 0xF9.
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0xF8;
-                _value &= mask;
-                _value |= (byte)(value & (byte)0x07);
+                _value &= 0xF8;
+                _value |= (byte)(value & 0x07);
             }
         }
 
@@ -43,9 +41,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             }
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0xC7;
-                _value &= mask;
+                _value &= 0xC7;
                 _value |= (byte)((value & 0x07) << 3);
             }
         }
@@ -61,9 +57,7 @@ namespace WellaVan.Driver.ATMEL_AT42QT1244
             }
             set
             {
-                byte mask = (byte)0x00;
-                mask = (byte)0x3F;
-                _value &= mask;
+                _value &= 0x3F;
                 _value |= (byte)((value & 0x03) << 6);
             }
         }

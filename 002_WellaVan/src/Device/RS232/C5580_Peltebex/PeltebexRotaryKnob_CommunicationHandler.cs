@@ -124,7 +124,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
             // A chunk whose first byte is 150, or any chunk while a partial frame is still
             // buffered, is gathered into six-byte frames. Every other chunk is queued unchanged as
             // one item.
-            if (ReceivedData.Data[0] == 150 || _DataFrameBuffer.Count > 0)
+            if (ReceivedData.Data[0] == (byte)ePeltebexRotaryKnobCommands.FrameStart || _DataFrameBuffer.Count > 0)
             {
                 foreach (var b in ReceivedData.Data)
                     _DataFrameBuffer.Enqueue(b);
@@ -503,7 +503,7 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
                     {
                         //send the command to the device
                         if (OnMessageSendEvent != null)
-                            OnMessageSendEvent(this, new MessageEventArgs(command.Command, (int)command.Length, command.RawData));
+                            OnMessageSendEvent(this, new MessageEventArgs(command.Command, command.Length, command.RawData));
                         command.Send(_device);
                         //if a response is expected we queue the command in our response queue
                         if (command.ResponseExpected)
@@ -539,7 +539,6 @@ namespace WellaVan.Device.RS232.C5580_Peltebex
         private void AsyncCommunicationTimeOutOccured(object sender, ElapsedEventArgs e)
         {
             Command_Base command;
-            ConcurrentQueue<Command_Base> queue = new ConcurrentQueue<Command_Base>();
 
             // The oldest command still awaiting a response is moved to the retry stack, so it is
             // resent before any queued command.

@@ -32,7 +32,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
         {
             // Filled to 64 zero bytes so the fixed indices in RawData always exist.
             _cmdData = new List<byte>(_len);
-            for (int i = 0; i < _frameSize; i++) _cmdData.Add((byte)0x00);
+            for (int i = 0; i < _frameSize; i++) _cmdData.Add(0x00);
 
             _len = (0 + _overhead);
             _frameNr = 0;
@@ -56,7 +56,7 @@ namespace WellaVan.Device.RS232.WinIoT_Tester.CMD
             get
             {             
                 // Frame is command, length 3, CRC, followed by zero padding up to 64 bytes.
-                _cmdData[0] = 0x72;
+                _cmdData[0] = _cmd;
                 _cmdData[1] = _len;
                 _cmdData[2] = _crc;
                 return _cmdData;
